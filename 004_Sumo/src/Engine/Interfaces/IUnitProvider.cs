@@ -1,0 +1,10 @@
+namespace Sumo.Engine.Interfaces
+{
+    /// <summary>
+    /// Supplies the display unit string for a variable.
+    /// </summary>
+    interface IUnitProvider
+    {
+        string GetUnit(Variable variable);
+    }
+}

@@ -1,0 +1,18 @@
+using Sumo.GUI.Charts.Timecharts.CustomCharts;
+using Sumo.Logic.Projects.V1;
+
+namespace Sumo.GUI.Charts.Timecharts
+{
+    /// <summary>
+    /// User to load and save a
+    /// chart to and from a file.
+    /// </summary>
+    internal interface ITimeChartSerializer
+    {
+        /// <summary>
+        /// saveAllX defaults to false, so callers who omit it keep the default X-value behaviour.
+        /// </summary>
+        void Save(TimeChart chart, BasicProject project, string filename, bool saveAllX = false);
+        void Load(TimeChart chart, BasicProject project, string filename);
+    }
+}

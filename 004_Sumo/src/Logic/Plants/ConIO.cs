@@ -1,0 +1,7 @@
+namespace Sumo.Logic.Plants
+{
+    /// <summary>
+    /// Enumeration of connector directions
+    /// </summary>
+    internal enum ConIO { Inp, Outp }
+}

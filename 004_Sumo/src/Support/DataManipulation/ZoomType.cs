@@ -1,0 +1,7 @@
+namespace Sumo.Support.DataManipulation
+{
+    /// <summary>
+    /// Point a zoom is anchored to.
+    /// </summary>
+    internal enum ZoomType { TopLeftCorner, MousePosition }
+}
