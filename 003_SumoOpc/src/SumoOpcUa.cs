@@ -43,7 +43,8 @@ namespace SumoOpc {
         Int64,
         UInt64,
         Boolean,
-        String
+        String,
+        DOUBLE = Double, FLOAT = Single, BYTE = SByte, UBYTE = Byte, SHORT = Int16, USHORT = UInt16, LONG = Int32, ULONG = UInt32, LONGLONG = Int64, ULONGLONG = UInt64, BOOL = Boolean, STRING = String
     };
 
 
