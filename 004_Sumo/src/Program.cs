@@ -10,7 +10,6 @@ using Sumo.Logic.Projects;
 using Sumo.Plugins;
 using Sumo.Plugins.Interfaces;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Constants;
 using Sumo.Support.Initialization;
 using Sumo.Support.Logging;
 using Sumo.Translation;

@@ -14,20 +14,15 @@ using Sumo.Logic.Projects;
 using Sumo.GUI.Basic;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
-using Sumo.GUI.CrashREPORT;
-using Sumo.GUI.Update;
 using Sumo.Support.Initialization;
-using Sumo.GUI.Help;
 using Sumo.GUI.Basic.Panels;
 using Sumo.Support.DataManipulation;
 using Sumo.GUI.Charts;
 using Sumo.GUI.Panels;
-using Sumo.GUI.Messages;
 using Sumo.Plugins;
 using Sumo.Plugins.Interfaces;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Undomanager;
-using Sumo.GUI.Basic.Panels.Drawing;
 using Sumo.Support;
 
 namespace Sumo.GUI.Main

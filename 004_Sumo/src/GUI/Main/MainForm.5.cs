@@ -7,27 +7,22 @@ using System.Linq;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Panels.PlantConfiguration;
 using Sumo.GUI.Panels.OutputConfiguration;
-using Sumo.GUI.Panels.ProcessConfiguration;
 using Sumo.GUI.Panels.WelcomeToSumo;
 using Sumo.GUI.Charts;
 using Sumo.Support.Initialization;
-using Sumo.Support.Progressor;
 using Sumo.Support.DataManipulation;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
 using Sumo.Engine;
-using Sumo.Support.Progressor.Dialogs;
 using System.Threading;
 using Sumo.Logic.Plants;
 using Sumo.Support.Undomanager;
 using Sumo.GUI.Basic.Drawingboards;
 using Sumo.GUI.Basic.ToolTips;
 using System.Diagnostics;
-using Sumo.Support.CodeGeneration;
 using static System.Environment;
-using Sumo.Support.DataManipulation.Constants;
 namespace Sumo.GUI.Main
 {
     internal partial class MainForm : Form

@@ -9,23 +9,18 @@ using System.Collections.Generic;
 using Sumo.Plugins;
 using Sumo.Plugins.Interfaces;
 using Sumo.Support.Conversion;
-using Convert = Sumo.Support.Conversion.ConvertUse;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Examples;
-using Sumo.Support.App;
 using Sumo.Support.Initialization;
 using Sumo.Support.Logging;
 using System.Data;
 
 using Sumo.Logic.Plants;
 using Sumo.Logic.SystemCodes;
-using Sumo.Logic.Persistency;
 using Sumo.Engine;
 
-using Sumo.Plugins.Startup;
 using Sumo.Support.Undomanager;
-using Sumo.App.Commands;
 using Sumo.GUI.Main;
 using Sumo.SumoExport;
 using Sumo.GUI.Basic.Panels;

@@ -4,7 +4,6 @@ using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Constants;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Logging;
 using Sumo.Support.Undomanager;

@@ -7,12 +7,10 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Sumo.Support.DataManipulation;
-using Sumo.GUI.Basic.Support;
 using Sumo.GUI.Basic.Drawingboards;
 using Sumo.Logic.Plants;
 using Sumo.SumoExport;
 using Sumo.Logic.Projects;
-using Sumo.GUI.Basic.Dialogs;
 using Sumo.Support.Conversion;
 using Sumo.Support.Undomanager;
 using Sumo.Support.Logging;

@@ -1,7 +1,5 @@
 using System.Windows.Forms;
-using Sumo.Actions;
 using System.IO.Ports;
-using Sumo.GUI.Framework;
 using Sumo.Support.DataManipulation;
 
 namespace Sumo.GUI.Panels.InputConfiguration

@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using Sumo.Actions;
-using Sumo.GUI.Framework;
 using Sumo.Support.DataManipulation;
 
 namespace Sumo.GUI.Panels.InputConfiguration

@@ -9,15 +9,11 @@ using System.Xml;
 using Ionic.Zip;
 
 using Sumo.Engine;
-using Sumo.Engine.Util;
 using Sumo.GUI;
 using Sumo.GUI.Basic;
 using Sumo.GUI.Basic.Buttons;
 using Sumo.GUI.Basic.Drawingboards;
-using Sumo.GUI.Basic.ListViews;
 using Sumo.GUI.Basic.Panels;
-using Sumo.GUI.Basic.ComboBoxes;
-using Sumo.GUI.Basic.Trees;
 using Sumo.GUI.Basic.VariableTrees;
 using Sumo.Support;
 using Sumo.Support.Conversion;
@@ -32,16 +28,13 @@ using Sumo.GUI.Charts.SankeyCharts;
 using Sumo.GUI.Charts.Tables;
 using Sumo.GUI.Charts.Timecharts;
 using Sumo.GUI.Panels.OutputConfiguration.Commands;
-using Sumo.Tools;
 
 using Sumo.Support.Logging;
 using Sumo.Support.Undomanager;
-using Sumo.GUI.Basic.Panels.GraphPanels;
 using Sumo.GUI.Basic.TableViews.OutputDescriptors;
 using Sumo.Logic.Projects.V1;
 using Sumo.GUI.Charts.Popups;
 using Sumo.GUI.Basic.TableViews;
-using Sumo.GUI.Charts.Uncertainty;
 
 namespace Sumo.GUI.Panels.OutputConfiguration
 {

@@ -11,7 +11,6 @@ using Sumo.GUI.Basic.Drawingboards;
 using Sumo.GUI.Basic.InputFields;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.ToolTips;
-using Sumo.GUI.Forms.SumoTabs.SRTDefinition;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;

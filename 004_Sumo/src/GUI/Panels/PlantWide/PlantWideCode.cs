@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using Sumo.Logic.ContextMenu;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
@@ -22,7 +21,6 @@ using Sumo.GUI.Basic.EquationDefinitions.Commands;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Panels.PlantWide.Commands;
-using Sumo.Support.DataManipulation.Expression.Helper;
 
 namespace Sumo.GUI.Panels.PlantWide
 {

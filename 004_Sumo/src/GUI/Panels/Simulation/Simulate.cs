@@ -7,9 +7,7 @@ namespace Sumo.GUI.Panels.Simulation {
     using System.Linq;
     using System.Windows.Forms;
     using System.Xml;
-    using Sumo.Logic.Connections;
     using Sumo.Engine;
-    using Sumo.Engine.Extensions;
     using Sumo.Engine.Interfaces;
     using Sumo.GUI.Basic.Buttons;
     using Sumo.GUI.Basic.Drawingboards;
@@ -33,7 +31,6 @@ namespace Sumo.GUI.Panels.Simulation {
     using Sumo.Support.Initialization;
     using Sumo.Support.Logging;
     using Sumo.Support.Undomanager;
-    using Sumo.Support.DataManipulation.Events;
 
     internal partial class Simulate : SumoTabPanel, IVariablesListener {
         /// <summary>

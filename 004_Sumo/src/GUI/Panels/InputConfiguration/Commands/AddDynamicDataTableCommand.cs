@@ -1,5 +1,3 @@
-using Sumo.Logic.Manager.Nodes.PlantNodes.PlantUnits;
-using Sumo.Logic.Manager.Nodes.PlantNodes.ProcessUnitSelectors;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using System;

@@ -4,7 +4,6 @@ using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
-using Sumo.Logic.Manager;
 
 namespace Sumo.GUI.Panels.InputConfiguration.Commands
 {

@@ -5,7 +5,6 @@ using Sumo.GUI.Basic.TableViews;
 using Sumo.Support.Logging;
 using Sumo.Logic.Projects.V1;
 using Sumo.GUI.Basic.TableViews.ArrayDescriptors;
-using Sumo.GUI.Basic.TableViews.Utilities;
 using Sumo.Logic;
 
 using theForm = Sumo.GUI.Panels.InputConfiguration.InputConstantsSetup;

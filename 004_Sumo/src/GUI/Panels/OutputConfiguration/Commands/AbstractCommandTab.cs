@@ -1,4 +1,3 @@
-using Sumo.GUI.Controller;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;

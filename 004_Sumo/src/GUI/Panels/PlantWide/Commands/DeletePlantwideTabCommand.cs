@@ -1,7 +1,6 @@
 using Sumo.GUI.Basic.EquationDefinitions;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
