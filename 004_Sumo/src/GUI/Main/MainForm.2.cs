@@ -211,9 +211,9 @@ namespace Sumo.GUI.Main
             // previous command.
             this.pn_popupundo.Hide();
 
-            if (this._currentProject != null)
+            if (_currentProject != null)
             {
-              setProjectNameInTitle(this._currentProject.Name);
+              setProjectNameInTitle(_currentProject.Name);
             }
 
             // While a file is loading, the per-command side effects below are suppressed. Only the
@@ -222,7 +222,7 @@ namespace Sumo.GUI.Main
             {
               if (e.Command.InContext(Constants.UndoManager.PlantModifyingCommand))
                 {
-                  this._currentProject.OnPlantModified();
+                  _currentProject.OnPlantModified();
                 }
 
               if (e.Command.InContext(Constants.UndoManager.LayoutModifyCommand))
@@ -251,7 +251,7 @@ namespace Sumo.GUI.Main
                       if (unit.AutoChosenPU)
                         {
                           ProcUnit prototype = unit.ModelBased.ChoosePrototype(_table, out Dictionary<string, Attribute<string>> attrs);
-                          commands.Add(new Sumo.GUI.Panels.PlantConfiguration.Commands.ChangeProcessUnitCommand(this._currentProject, unit, prototype, true, attrs));
+                          commands.Add(new Sumo.GUI.Panels.PlantConfiguration.Commands.ChangeProcessUnitCommand(_currentProject, unit, prototype, true, attrs));
                         }
                     }
                   foreach (ICommand cmd in commands)
@@ -314,7 +314,7 @@ namespace Sumo.GUI.Main
               sim.LastSimulation.Reset();
 
               // build will check dllfile anyway -> put here instead of _engine.UnloadModel();
-              this._currentProject.IsPlantModified = false;
+              _currentProject.IsPlantModified = false;
               // Input and output paths must be set before Start, which reads them.
               _builder.InputFile = _currentProject.ModelXmlPath;
               _builder.OutputFile = _currentProject.ModelDllPath;
@@ -329,7 +329,7 @@ namespace Sumo.GUI.Main
               _engine.UnloadModel();
               // The plant stays flagged as modified here, so the next visit to a
               // simulation-related tab tries to rebuild again.
-              this._currentProject.IsPlantModified = true;
+              _currentProject.IsPlantModified = true;
             }
           }
           /// <summary>
@@ -348,13 +348,13 @@ namespace Sumo.GUI.Main
                 // model and plant-wide tabs never trigger a build.
                 if (e.Index == inputsetup.MyTabIndex || e.Index == monitor.MyTabIndex || e.Index == sim.MyTabIndex)
                 {
-                  if (this._currentProject != null)
+                  if (_currentProject != null)
                   {
                     // A rebuild happens when the plant changed, or when the DLL is missing and no
                     // build is already running. The second test keeps a build in progress from
                     // being started twice.
-                    if (this._currentProject.IsPlantModified
-                      || ((!_builder.BuildingInProgress) && !SumoFileHandler.Exists(this._currentProject.ModelDllPath)))
+                    if (_currentProject.IsPlantModified
+                      || ((!_builder.BuildingInProgress) && !SumoFileHandler.Exists(_currentProject.ModelDllPath)))
                     {
                       Rebuild();
                     }

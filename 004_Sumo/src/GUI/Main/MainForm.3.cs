@@ -213,7 +213,7 @@ namespace Sumo.GUI.Main
             SumoLogger.LogInfo(LogCategory.PROJECT, string.Format("Opening project ... ({0})", path));
             _basicDrawingBoard.Reset();
 
-            this._currentProject = _projectFactory.CreateProjectForLoading();
+            _currentProject = _projectFactory.CreateProjectForLoading();
 
             _currentProject.SaveFinished.RegisterProject(_currentProject_SaveFinished);
 
@@ -265,7 +265,7 @@ namespace Sumo.GUI.Main
                 // opened.
                 _autosaves.Clear();
                 Reinitialize();
-                this._currentProject = _projectFactory.Open(path, _currentProject);
+                _currentProject = _projectFactory.Open(path, _currentProject);
 
                 // When the open fails and returns null, _currentProject is left null. The loading
                 // form and DoNotRefresh are not reset on this path.

@@ -161,7 +161,7 @@ namespace Sumo.GUI.Main
 				SplashInfo("Initializing Global Models");
 				msetup.ClearControl();
 				msetup.Init(_table, _engine, _systemcode.ModelOptions);
-				_table.ModelPalette.Environment = this._currentProject.Environment;
+				_table.ModelPalette.Environment = _currentProject.Environment;
 				_table.ModelPalette.LoadPalette(_settings.GetModelBaseFolderPath());
 				assignDefaultGlobalModel();
 				msetup.CalculateMOPs();
@@ -189,7 +189,7 @@ namespace Sumo.GUI.Main
                     sp.Init(_currentProject);
                 }
 
-				UnitPalette.Instance().Environment = this._currentProject.Environment;
+				UnitPalette.Instance().Environment = _currentProject.Environment;
 
 
 				// Fill Palette
