@@ -64,12 +64,12 @@ namespace Sumo.GUI.Main
         }
         private void mi_undo_Click(object sender, EventArgs e)
         {
-            UndoManager.Instance.Undo();
+            UndoManager.Instance.Undo(null);
             this.Refresh();
         }
         private void mi_redo_Click(object sender, EventArgs e)
         {
-            UndoManager.Instance.Redo();
+            UndoManager.Instance.Redo(null);
             this.Refresh();
         }
 
@@ -77,8 +77,8 @@ namespace Sumo.GUI.Main
         {
             // The labels are rebuilt each time the menu opens so they name the action that would
             // be undone or redone next.
-            mi_undo.Text =  LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_UNDO", UndoManager.Instance.GetUndoString());
-            mi_redo.Text = LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_REDO", UndoManager.Instance.GetRedoString());
+            mi_undo.Text =  LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_UNDO", UndoManager.Instance.GetUndoString(null));
+            mi_redo.Text = LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_REDO", UndoManager.Instance.GetRedoString(null));
         }
         private void mi_clearSelection_Click(object sender, EventArgs e)
         {
@@ -610,7 +610,7 @@ namespace Sumo.GUI.Main
         private bool save(bool forClosure, bool autosave)
         {
             SumoLogger.LogDebug(LogCategory.GUI_OPERATION,"Save");
-            SaveState = (autosave) ? SaveState.Autosave : SaveState.Save;
+            SaveState = (autosave) ? SaveState.AutoSave : SaveState.Save;
             try
             {
                 if (_currentProject != null)
@@ -710,7 +710,7 @@ namespace Sumo.GUI.Main
                     }
                 }
                 SaveState = SaveState.CrashSave;
-                _projectFactory.SaveAs(_currentProject, asi.FileName, asi.SaveType, true);
+                _projectFactory.SaveAs(_currentProject, asi.FileName, asi.SaveType, true, false);
                 // The project is marked unmodified so that closing does not ask to save again.
                 _currentProject.IsProjectModified = false;
 

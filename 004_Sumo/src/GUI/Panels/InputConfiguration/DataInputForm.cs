@@ -130,7 +130,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             // There is one item per InterpolationType from None up to end, excluded, in enum
             // order. This lets the item index be cast straight to InterpolationType elsewhere, so
             // the enum order and the translation keys must stay in step.
-            for (InterpolationType type = InterpolationType.None; type < InterpolationType.end; type++) //No warning is supposed to be raised here
+            for (InterpolationType type = InterpolationType.None; type <= InterpolationType.MaxIT; type++) //No warning is supposed to be raised here
                 cb_interpolation.Items.Add(LanguageSupport.Instance().Translate("@TR_DATAINPUT_INTERPOLATION_" + type.ToString().ToUpperInvariant()));
             // Setting the index fires SelectedIndexChanged. The handler only issues a command when
             // the index differs from the table's interpolation, so restoring the same index
@@ -324,7 +324,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             // The index is checked against the enum range before casting, and unchanged values are
             // ignored, so a rebuilt list does not add undo steps.
             if (cb_interpolation.SelectedIndex >= 0 && 
-                cb_interpolation.SelectedIndex < (int)InterpolationType.end &&
+                cb_interpolation.SelectedIndex <= (int)InterpolationType.MaxIT &&
                 cb_interpolation.SelectedIndex != (int)InputData.Interpolation)
                 UndoManager.Instance.Execute(new ChangeInputInterpolationCommand(InputData,
                     (InterpolationType)cb_interpolation.SelectedIndex, Engine, WorkingTable.Project));

@@ -713,7 +713,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
                 else
                 {
                     PointF point = this.pn.PlantView.TableCoords(e.X, e.Y);
-                    ProcUnitConn con;
+                    Connector con;
 
                     // Connectors are tested before units, and units before pipes, so a connector
                     // under the point always wins.

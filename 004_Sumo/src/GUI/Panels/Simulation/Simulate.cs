@@ -82,7 +82,7 @@ namespace Sumo.GUI.Panels.Simulation {
 
         public double StopTime {
             get {
-                double val = tb_stopTime.ThreadSafeText.ToDouble();
+                double val = SumoConverter.ToDouble(tb_stopTime.ThreadSafeText);
                 if (double.IsNaN(val) || val < 0)
                     return double.NaN;
                 val *= _toms[cb_stunit.ThreadSafeSelectedIndex];
@@ -102,7 +102,7 @@ namespace Sumo.GUI.Panels.Simulation {
 
         public double DataComm {
             get {
-                double val = tb_dataComm.ThreadSafeText.ToDouble();
+                double val = SumoConverter.ToDouble(tb_dataComm.ThreadSafeText);
                 // Unlike the stop time, the data interval must be strictly positive. Zero or a
                 // negative value gives NaN, and so does anything that works out under 1 ms.
                 if (double.IsNaN(val) || val <= 0)
@@ -290,7 +290,7 @@ namespace Sumo.GUI.Panels.Simulation {
                     }
                     // Only execute the command if the undomanager is not already executing a command.
                     // This provides a safety measure against infinite recursion while working with thread-unsafe controls.
-                    if (UndoManager.Instance.State == UndoManagerState.WAITING && Project != null) {
+                    if (UndoManager.Instance.State == UndoState.Inactive && Project != null) {
                         // The command receives the previous text and unit before _lastStopTime and
                         // _lastStopUnit are updated below, so undo can restore them.
                         UndoManager.Instance.Execute(
@@ -318,7 +318,7 @@ namespace Sumo.GUI.Panels.Simulation {
                 try {
                     // Only execute the command if the undomanager is not already executing a command.
                     // This provides a safety measure against infinite recursion while working with thread-unsafe controls.
-                    if (UndoManager.Instance.State == UndoManagerState.WAITING && Project != null) {
+                    if (UndoManager.Instance.State == UndoState.Inactive && Project != null) {
                         // The same command type is reused for the data interval box. It differs
                         // only in its controls and label.
                         UndoManager.Instance.Execute(
@@ -1418,7 +1418,7 @@ namespace Sumo.GUI.Panels.Simulation {
                                 // The value is stored for this scenario id only after it passes
                                 // through the converter's value mapping.
                                 if (compat != null)
-                                    ParameterSelection.Parameters[param].SetValue(id, SumoConverter.ToString(compat.GetNewValue(val.ToDouble())));
+                                    ParameterSelection.Parameters[param].SetValue(id, SumoConverter.ToString(compat.GetNewValue(SumoConverter.ToDouble(val))));
                             }
                             catch (Exception ex) {
                                 SumoLogger.LogException(ex);
