@@ -283,7 +283,7 @@ namespace ProcessCodeLexer {
             }
         }
 
-        public static void ExpandCodeLines (this Expander exp, IPreProcess preprocessor, IList<SumoCode> source, string sheetName, List<SumoCode> expandedCodeAccumulator, IList<SumoCode> attributes, GroupedList<SumoCode> handlings) {
+        public static void ExpandCodeLines (this Expander exp, IPreProcess preprocessor, IList<SumoCode> source, string sheetName, List<SumoCode> expandedCodeAccumulator, IList<SumoCode> attributes = null, GroupedList<SumoCode> handlings = null) {
             // Row is a 1-based count over the source, written to $line; errors report $row
             // instead.
             int row = 0;
@@ -367,7 +367,7 @@ namespace ProcessCodeLexer {
                                 }
                             };
                         }
-                        if (expStatus == ExpansionStatus.Expanded) {
+                        if (expStatus == ExpansionStatus.NotNeeded) {
                             var symbol = codeLine.GetProperty("Symbol");
                             // A symbol mapped by the default expansion is renamed to its target,
                             // and its Expression is rewritten with the same map.

@@ -23,7 +23,7 @@ namespace ProcessCodeLexer
         /// </summary>
         private readonly HashSet<string> markedToDelete = [];
 
-        public Rule(string source, IList<SumoCode> attributes, GroupedList<SumoCode> handlings) : base(source)
+        public Rule(string source, IList<SumoCode> attributes = null, GroupedList<SumoCode> handlings = null) : base(source)
         {
             this.attributes = attributes;
             this.handlings = handlings;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProcessCodeReader.API;
 using Utl;
 
 namespace ProcessCodeReader

@@ -172,7 +172,7 @@ namespace ProcessCodeReader
         private SourceCode LoadWorkbookCache( string fileName )
         {
             WriteLog( fileName );
-            var catalog = XlIRApi.ReadCacheCells( fileName, CacheDirectory, InstallCacheDirectory, logger );
+            var catalog = XlIRApi.XlIRApi.ReadCacheCells( fileName, CacheDirectory, InstallCacheDirectory, logger );
 
             // The empty catalog marks a missing file name or cache directories.
             if( catalog == XlIRApi.ProcessUnitCellCatalog.Empty )
@@ -223,7 +223,7 @@ namespace ProcessCodeReader
             if( Path.GetExtension( filePath ).ToLower() == EncryptedExt )
             {
                 var    summary  = new ZipFile( filePath );
-                XlIRApi.Enc( summary );
+                XlIRApi.XlIRApi.Enc( summary );
 
                 ZipEntry               entry = null;
                 string                 name  = Path.GetFileNameWithoutExtension( filePath );

@@ -113,7 +113,7 @@ namespace ProcessCodeReader
             return source.GetTablesOf(sheetName).Where(t => filterFn(filter, t.Header)).Select(t => t.Header).ToList();
         }
 
-        public static bool IsTag(string source)
+        public static bool IsTag(this string source)
         {
             // A tag is any non-empty string starting with '$'.
             return !string.IsNullOrEmpty(source) && (source[0] == '$');

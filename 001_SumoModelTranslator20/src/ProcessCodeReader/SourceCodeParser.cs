@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using DocumentFormat.OpenXml.Spreadsheet;
-using ProcessCodeReader.API;
 
 namespace ProcessCodeReader
 {

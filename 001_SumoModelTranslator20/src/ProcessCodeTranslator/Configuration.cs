@@ -41,7 +41,7 @@ namespace ProcessCodeTranslator
             // Exceptions during path resolution also leave baseDir empty and end here.
             if (String.IsNullOrEmpty(baseDir))
             {
-                return new SmtError { Code = Code.NoAbsolutePlantFileName, MessageArgs = new object[] { plantFileName } };
+                return new SmtError { Code = SmtError.PathError, MessageArgs = new object[] { plantFileName } };
             }
             else
             {

@@ -71,7 +71,7 @@ namespace ProcessCodeTranslator
                     return null;
                 }
 
-                var outputBlock = new ModelCodeBlock(new(), mcBlock.CodeSurrounder, mcBlock.Parent)
+                var outputBlock = new ModelCodeBlock(new List<ISortableModelCode>(), mcBlock.CodeSurrounder, mcBlock.Parent)
                 {
                     CodeLocation = fn ?? mcBlock.CodeLocation,
                     ArrayIndexer = mcBlock.ArrayIndexer,
@@ -831,7 +831,7 @@ namespace ProcessCodeTranslator
                     this.plant.ModelCodeContainer.Add("LoadBlock", "setvalues", mc);
                 }
 
-                Constants sysConstants = new();
+                SumoModelTranslator20.Constants sysConstants = new();
 
                 var constants = trSettings.Constants.Select(p => new Parameter(p.GetProperty("Symbol"), p.GetProperty("Name"), p.GetProperty("Value"), p.GetProperty("Unit"),
                    p.GetProperty("Low limit"), p.GetProperty("High limit"), p.GetProperty("Rule").ToRules())

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Utl;
 using ProcessCodeTranslator;
-using ProcessCodeTranslator.Interfaces;
 using SumoModelTranslator20;
 
 namespace SMT

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using static System.String;
 using Utl;
+using SumoModelTranslator20.Interfaces;
 using System.Text.RegularExpressions;
 using static SumoModelTranslator20.DataType;
 using static SumoModelTranslator20.ExcelParser;
@@ -416,7 +417,7 @@ namespace SumoModelTranslator20
         /// Rewrites each "L op R" as "prefixop(L,R)". After each rewrite the scan goes on from just
         /// after "prefixop(L,", so the operands that were already rewritten are not scanned again.
         /// </summary>
-        public static string InfixToPrefix(this string str, char infixop, string prefixop, bool fromleft)
+        public static string InfixToPrefix(this string str, char infixop, string prefixop, bool fromleft = false)
         {
             string s = str;
 

@@ -13,7 +13,7 @@ namespace SumoModelTranslator20
         /// A null or empty namespace falls back to "Sumo__" so generated names always carry a
         /// prefix.
         /// </summary>
-        public EmptyParentOld(string nameSpace)
+        public EmptyParentOld(string nameSpace = null)
         {
             this.nameSpace = String.IsNullOrEmpty(nameSpace) ? DefaultNamespace : nameSpace;
         }

@@ -1998,7 +1998,7 @@ namespace SumoModelTranslator20
         /// </summary>
         /// <param name="logger">The logger object.</param>
         /// <param name="tracelevel">The trace level.</param>
-        public static void SetLogger(ISumoLogger logger, int tracelevel)
+        public static void SetLogger(ISumoLogger logger, int tracelevel = 0)
         {
             Logger = logger;
             SmtTraceLevel = tracelevel;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SumoModelTranslator20.Interfaces;
-using SumoModelTranslator20.Parser;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -320,6 +319,10 @@ namespace SumoModelTranslator20
             }
             return true;
         }
+
+        // Surrounded code is written without extra indentation.
+        public string Indent() => "";
+        public string IndentBody() => "";
 
         public void Surround(ISortableModelCode modelCode, ref StringBuilder strBuilder)
         {

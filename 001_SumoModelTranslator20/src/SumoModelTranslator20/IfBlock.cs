@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SumoModelTranslator20.Interfaces;
-using SumoModelTranslator20.Parser;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Linq;
@@ -172,6 +171,10 @@ namespace SumoModelTranslator20
         {
             return true;
         }
+
+        // Surrounded code is written without extra indentation.
+        public string Indent() => "";
+        public string IndentBody() => "";
 
         /// <summary>
         /// Adds comment markers only; the branch headers come from each entry's own Surround.

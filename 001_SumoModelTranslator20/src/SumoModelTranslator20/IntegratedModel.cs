@@ -77,6 +77,28 @@ namespace SumoModelTranslator20
 
         public string GasPhase { get { return GetInstanceAttribute("Gas phase"); } }
 
+        private List<CustomStateVariable> svSubstitutions = new List<CustomStateVariable>();
+
+        /// <summary>
+        /// State variable handlings given per model in the plant's MODELS table.
+        /// </summary>
+        public void SetSvSubstitutions(IEnumerable<CustomStateVariable> substitutions)
+        {
+            svSubstitutions = substitutions.ToList();
+        }
+
+        private void ApplyInstanceSVHandling(ProcessUnit pUnit)
+        {
+            // Empty cells keep the model's own handling.
+            if (pUnit.Model == null) return;
+
+            foreach (var csv in svSubstitutions.Where(c => c.ModelName == pUnit.Model.Name && !string.IsNullOrEmpty(c.SvHandling)))
+            {
+                var sv = pUnit.Model.StateVariables.FirstOrDefault(msv => msv.Symbol == csv.Name);
+                if (sv != null) sv.SetProperty("Handling", csv.SvHandling);
+            }
+        }
+
         public bool AddInstanceAttribute(string attrName, string attrValue)
         {
             // The first value set for a name wins. Later adds with the same name are refused and
@@ -1019,8 +1041,8 @@ namespace SumoModelTranslator20
 
         private void ApplyInstanceGasPhaseHandling(ProcessUnit pUnit, Handling instanceGasPhaseHandling)
         {
-            // A gas phase handling of None leaves each state variable's own handling unchanged.
-            if (pUnit.Model == null || instanceGasPhaseHandling == Handling.None) return;
+            // A gas phase handling of Default (also for an empty value) leaves each state variable's own handling unchanged.
+            if (pUnit.Model == null || instanceGasPhaseHandling == Handling.Default) return;
 
             foreach (var sv in pUnit.Model.StateVariables.Where(sv => sv.Phase == Phase.G))
             {

@@ -155,6 +155,10 @@ namespace SumoModelTranslator20 {
       return true;
     }
 
+    // Surrounded code is written without extra indentation.
+    public string Indent() => "";
+    public string IndentBody() => "";
+
     /// <summary>
     /// This function will be called from the surround function with all required loop expressions direct in leftHandside in correct order (outer to inner)!
     /// </summary>

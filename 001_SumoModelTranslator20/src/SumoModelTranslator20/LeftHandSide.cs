@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Sumo.Entity;
 using SumoModelTranslator20.Interfaces;
 using SumoModelTranslator20.Utilities;
 using Utl = SumoModelTranslator20.Utilities;
@@ -22,7 +21,7 @@ namespace SumoModelTranslator20 {
     /// The identifier takes its dimension from the first loop of the surrounder, so only the
     /// outermost loop sets it.
     /// </summary>
-    public LeftHandSide(string leftHandSide, ICodeSurrounder codeSurrounder, IList<string> rules, INamespaceProvider parent, VariableRole role, string unit) {
+    public LeftHandSide(string leftHandSide, ICodeSurrounder codeSurrounder, IList<string> rules, INamespaceProvider parent, VariableRole role, string unit = null) {
 
       TypedId = new TypedIdentifier(leftHandSide, rules, parent, role, unit);
 
@@ -41,6 +40,13 @@ namespace SumoModelTranslator20 {
       NamespaceProvider = parent;
     }
     
+    /// <summary>
+    /// A side without surrounder, typed by the given hints.
+    /// </summary>
+    public LeftHandSide(string leftHandSide, IList<string> typeHints, INamespaceProvider parent, VariableRole role)
+      : this(leftHandSide, null, typeHints, parent, role) {
+    }
+
     /// <summary>
     /// Equality and hashing use only the identifier symbol, so two sides with the same symbol count
     /// as duplicates in sets and lookups regardless of rules or surrounder.

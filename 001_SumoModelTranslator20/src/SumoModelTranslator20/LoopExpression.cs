@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using SumoModelTranslator20.Utilities;
-using Utl = SumoModelTranslator20.Utilities;
 
 namespace SumoModelTranslator20 {
   /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SumoModelTranslator20.Interfaces;
-using SumoModelTranslator20.Utilities.AlgebraicLoopConfiguration;
+using static SumoModelTranslator20.Utilities.AlgebraicLoopConfiguration;
 
 namespace SumoModelTranslator20 {
   /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sumo.Lib.Constants;
-using Sumo.Entity;
 using SumoModelTranslator20.Interfaces;
 using SumoModelTranslator20.Utilities;
 using Utl = SumoModelTranslator20.Utilities;

@@ -111,6 +111,13 @@ namespace SumoModelTranslator20
         {
         }
 
+        /// <summary>
+        /// Like AddLhsNamespace: the right-hand side arrives namespaced from the expansion.
+        /// </summary>
+        private void AddRhsNamespace()
+        {
+        }
+
         #endregion Surround Code
 
         private string RemovePortName(string source)

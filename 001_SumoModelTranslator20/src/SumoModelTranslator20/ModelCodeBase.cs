@@ -117,6 +117,31 @@ namespace SumoModelTranslator20
             return AddSymbolNamespace(match);
         }
 
+        /// <summary>
+        /// Gives null when the match is not followed by "(". A built-in C++ function keeps its name;
+        /// a function of the system code gets the namespace of the containing plant.
+        /// </summary>
+        public string AddFnNamespace(Match match)
+        {
+            string res = match.Value;
+            if (!match.Result("$'").TrimStart().StartsWith("("))
+                return null;
+
+            IntegratedModel cntModel = GetContainerIntegratedModel();
+            if (cntModel == null)
+                return res;
+
+            if (!SysCppFuncNames.Any())
+            {
+                SysCppFuncNames.UnionWith(cntModel.SystemSettings.CPPFunctions.Select(fn => fn.CPPName));
+            }
+
+            if (SysCppFuncNames.Contains(res) || !cntModel.IsFunction(res))
+                return res;
+
+            return cntModel.GetNamespace() + res;
+        }
+
         private Model GetModel()
         {
             ProcessUnit pu = GetContainerProcessUnit();
@@ -219,7 +244,7 @@ namespace SumoModelTranslator20
                 {
                     // An input port is followed up the tree towards its source; an output port is
                     // followed towards its destination.
-                    _normalizedNamespace = port.Direction == PortDirection.In ? FindInToConnections(pu, port.InternalName) : FindInFromConnections(pu, port.InternalName);
+                    _normalizedNamespace = port.Direction == ConnectionDirection.Input ? FindInToConnections(pu, port.InternalName) : FindInFromConnections(pu, port.InternalName);
                 }
             }
 

@@ -271,7 +271,7 @@ namespace SumoModelTranslator20
 
                 foreach (var port in pUnit.Ports)
                 {
-                    if (port.Direction != PortDirection.OUT)
+                    if (port.Direction != ConnectionDirection.Output)
                     {
                         string portInternalName = port.InternalName;
                         SimpleAssignment ptInEquAssignment = GetEquilibriumAssignmentOf(pUnit, port.InternalName);
@@ -540,6 +540,10 @@ namespace SumoModelTranslator20
             }
             return true;
         }
+        // Surrounded code is written without extra indentation.
+        public string Indent() => "";
+        public string IndentBody() => "";
+
         /// <summary>
         /// The loop headers are opened in order and all the tails are appended after the code, so
         /// the nesting follows the order of LoopExpressions.

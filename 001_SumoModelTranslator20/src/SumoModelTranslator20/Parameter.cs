@@ -254,6 +254,10 @@ namespace SumoModelTranslator20
             return true;
         }
 
+        // Surrounded code is written without extra indentation.
+        public string Indent() => "";
+        public string IndentBody() => "";
+
         public void Surround(Interfaces.ISortableModelCode modelCode, ref StringBuilder strBuilder)
         {
             // A ';' in Value means a list of values, one per index, handled below; otherwise the

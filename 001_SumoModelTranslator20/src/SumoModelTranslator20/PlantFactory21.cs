@@ -1,7 +1,6 @@
 using SumoModelTranslator20.Interfaces;
 using ProcessCodeReader;
 using ProcessCodeTranslator;
-using ProcessCodeUtl;
 using SumoModelTranslator20.ExcelIntegration;
 using System;
 using System.Collections.Generic;
@@ -72,7 +71,7 @@ namespace SumoModelTranslator20
                 translator.SetGlobalAttributes(ComUtl.ConvertToAttributes(parsedUnitSetting));
                 translator.SetGlobalHandlings(ComUtl.ConvertToHandlings(parsedUnitSetting));
 
-                ProcessUnit plantClass = CreatePlantClass(ComUtl.ConvertProcessUnitTable(processUnitTable), ComUtl.ConvertConnectionTable(connectionTable), translator, modelCatalog, parsedUnitSetting.Name);
+                ProcessCodeTranslator.ProcessUnit plantClass = CreatePlantClass(ComUtl.ConvertProcessUnitTable(processUnitTable), ComUtl.ConvertConnectionTable(connectionTable), translator, modelCatalog, parsedUnitSetting.Name);
 
                 try
                 {
@@ -235,7 +234,7 @@ namespace SumoModelTranslator20
         /// <param name="modelCatalog"></param>
         /// <param name="className">The class name</param>
         /// <returns></returns>
-        private static ProcessUnit CreatePlantClass(IList<ProcessUnitTableEntry> processUnitEntries, IList<ConnectionTableEntry> connectionEntries, ITranslateProcessCode translator, Dictionary<string, string> modelCatalog, string className)
+        private static ProcessCodeTranslator.ProcessUnit CreatePlantClass(IList<ProcessUnitTableEntry> processUnitEntries, IList<ConnectionTableEntry> connectionEntries, ITranslateProcessCode translator, Dictionary<string, string> modelCatalog, string className)
         {
             var plantClass = translator.CreateRoot(className, "", pu =>
             {
@@ -263,7 +262,7 @@ namespace SumoModelTranslator20
             });
         }
 
-        private static void CreatePlantClassParametersSheet(ProcessUnit plantClass, Dictionary<string,string> modelCatalog)
+        private static void CreatePlantClassParametersSheet(ProcessCodeTranslator.ProcessUnit plantClass, Dictionary<string,string> modelCatalog)
         {
             plantClass.SetParameters(modelCatalog.Keys.Select(id => ToParameter(id)));
         }
@@ -284,7 +283,7 @@ namespace SumoModelTranslator20
             return paramCode;
         }
 
-        private static void CreatePlantClassStructureSheet(ProcessUnit plantClass, IList<ProcessUnitTableEntry> processUnitEntries, IList<ConnectionTableEntry> connectionEntries)
+        private static void CreatePlantClassStructureSheet(ProcessCodeTranslator.ProcessUnit plantClass, IList<ProcessUnitTableEntry> processUnitEntries, IList<ConnectionTableEntry> connectionEntries)
         {
             // The structure and the connections are passed as lazy sequences, so each table entry
             // is converted when the unit reads it.

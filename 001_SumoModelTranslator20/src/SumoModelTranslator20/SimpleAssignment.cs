@@ -513,6 +513,10 @@ namespace SumoModelTranslator20 {
             return true;
         }
 
+        // Surrounded code is written without extra indentation.
+        public string Indent() => "";
+        public string IndentBody() => "";
+
         /// <summary>
         /// Loop headers open in order and tails close in the same order, so each tail is expected
         /// to close one loop level.

@@ -215,6 +215,10 @@ namespace SumoModelTranslator20
             return true;
         }
 
+        // Surrounded code is written without extra indentation.
+        public string Indent() => "";
+        public string IndentBody() => "";
+
         public void Surround(ISortableModelCode modelCode, ref StringBuilder strBuilder)
         {
             string precedingStatements = string.Empty;

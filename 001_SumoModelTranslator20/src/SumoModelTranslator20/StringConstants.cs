@@ -668,6 +668,13 @@ public const string _MethodPattern = "[a-zA-Z_][.a-zA-Z0-9_]*[(]";
         public const string _Boolean = "Boolean";
         public const string _String = "String";
 
+        // Unprefixed names used by ExcelParser and SimpleAssignment for the constants above.
+        public const string Integer = _Integer, Dimension = _Dimension, Boolean = _Boolean, String = _String;
+        public const string RuleBase = _RuleBase, Final = _Final, Event = _Event, Hidden = _Hidden;
+        public const string Symbol = _SymbolCellFormat, Name = _NameCellFormat, Unit = _UnitCellFormat, Rule = _RuleCellFormat;
+        public const string Decimals = _DecimalsCellFormat, Expression = _ExpressionCellFormat, Value = _ValueCellFormat;
+        public const string Minimum = _MinimumCellFormat, Maximum = _MaximumCellFormat;
+
         #endregion
 
         #region Separator

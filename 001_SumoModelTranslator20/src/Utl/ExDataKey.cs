@@ -25,6 +25,8 @@ namespace Utl
         Section,
         ExceptionMessage,
         PlantInstance,
+        FilePath_Output,
+        Title,
         /// <summary>
         /// Sentinel one past the last real key, so it equals the number of keys and can size
         /// arrays.

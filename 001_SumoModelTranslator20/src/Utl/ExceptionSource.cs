@@ -7,6 +7,7 @@ namespace Utl
     {
         ProcessCode = 0,
         Sumo = 1,
-        External = 2
+        External = 2,
+        GUI = 3
     }
 }

@@ -7,7 +7,6 @@ using SumoModelTranslator20.Utilities;
 using Utl;
 using ProcessCodeLexer;
 using ProcessCodeTranslator.SMT;
-using SumoModelTranslator20.IfContainerUtilities;
 
 namespace ProcessCodeTranslator.SMT
 {
@@ -686,7 +685,7 @@ namespace ProcessCodeTranslator.SMT
             return null; ;
         }
 
-        public ProcessUnit GetContainerProcessUnit()
+        public SumoModelTranslator20.ProcessUnit GetContainerProcessUnit()
         {
             return null; ;
         }

@@ -17,7 +17,7 @@ namespace ProcessCodeTranslator.SMT
     /// Wraps one model-code row in a C++ for loop built from the row's first array rule, and can
     /// turn an assignment into a running sum.
     /// </summary>
-    internal class ForLoopSurrounder : ICodeSurrounder
+    internal class ForLoopSurrounder : ICodeSurrounder, INamespaceProvider
     {
         public int Level { get; private set; }
         public IList<LoopExpression> LoopExpressions {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Utl;
-using static ProcessCodeReader;
+using ProcessCodeReader;
 
 namespace SMT.ProcessCodeTranslator
 {
@@ -23,7 +23,7 @@ namespace SMT.ProcessCodeTranslator
         }
 
         /// <summary>
-        /// Only process_use expressions are kept. All contributions to the same calculated variable
+        /// Only Sum expressions are kept. All contributions to the same calculated variable
         /// are summed into one equation under that symbol. For example, A and B feeding N give "N =
         /// A + B".
         /// </summary>
@@ -35,7 +35,7 @@ namespace SMT.ProcessCodeTranslator
 
             foreach (var expression in expressions)
             {
-                if (expression.Type == PlantwideExpressionType.process_use)
+                if (expression.Type == PlantwideExpressionType.Sum)
                 {
                     // expression.CalculatedVariable is the N in the output equation
                     if (!process_uses.ContainsKey(expression.CalculatedVariable))

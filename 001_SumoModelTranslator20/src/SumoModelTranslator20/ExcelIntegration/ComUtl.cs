@@ -21,7 +21,7 @@ namespace SumoModelTranslator20.ExcelIntegration
             return res;
         }
 
-        internal static ProcessCodeReader.SumoCode ToSumoCode(ProcessUnitTableEntry puEntry)
+        internal static ProcessCodeReader.SumoCode ToSumoCode(this ProcessUnitTableEntry puEntry)
         {
             var res = new ProcessCodeReader.SumoCode();
 
@@ -36,7 +36,7 @@ namespace SumoModelTranslator20.ExcelIntegration
             return res;
         }
 
-        internal static ProcessCodeReader.SumoCode ToSumoCode(ConnectionTableEntry connectionEntry)
+        internal static ProcessCodeReader.SumoCode ToSumoCode(this ConnectionTableEntry connectionEntry)
         {
             var res = new ProcessCodeReader.SumoCode();
 

@@ -1,4 +1,3 @@
-using SumoModelTranslator20.Database;
 using System;
 using System.Linq;
 using System.Xml;
