@@ -63,9 +63,9 @@ namespace SMT
                         smtCmd.InstanceFile,
                         includeDirectories == null ? null : new HashSet<string>(includeDirectories),
                         logger: logger,
-                        balancing: smtCmd.Balancing,
-                        cacheDirectory: System.IO.Path.Combine(smtHome, ".cache"),
-                        systemCodeFile: ""
+                        includeBalancing: smtCmd.Balancing,
+                        cacheDir: System.IO.Path.Combine(smtHome, ".cache"),
+                        installCacheDir: ""
                         );
 
                     if (sumoError != null)
@@ -74,7 +74,7 @@ namespace SMT
                         return;
                     }
 
-                    sumoTranslator.SerializeToXml(smtCmd.OutputFile, ToSerializeOptions(smtCmd));
+                    sumoTranslator.SerializeToXml(smtCmd.OutputFile, ToSerializeOptions(smtCmd), null);
                 }
                 catch (GUIFriendlyException x)
                 {
@@ -120,9 +120,9 @@ namespace SMT
                         smtCmd.InstanceFile,
                         includeDirectories == null ? null : new HashSet<string>(includeDirectories),
                         logger: logger,
-                        balancing: smtCmd.Balancing,
-                        cacheDirectory: System.IO.Path.Combine(smtHome, ".cache"),
-                        systemCodeFile: ""
+                        includeBalancing: smtCmd.Balancing,
+                        cacheDir: System.IO.Path.Combine(smtHome, ".cache"),
+                        installCacheDir: ""
                         );
 
                     if (sumoError != null)
@@ -131,7 +131,7 @@ namespace SMT
                         return TranslationFailure;
                     }
 
-                    sumoTranslator.SerializeToXml(smtCmd.OutputFile, ToSerializeOptions(smtCmd));
+                    sumoTranslator.SerializeToXml(smtCmd.OutputFile, ToSerializeOptions(smtCmd), null);
 
                     code = TranslationSuccess;
                 }
