@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Xml.Linq;
+using System.Linq;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Program.Tests.Translator
+{
+    public class SmtConsoleTests
+    {
+        private const string PathsKey = @"SOFTWARE\Zenlania\Sumo21\PATHS";
+
+        private static (int ExitCode, string Output) RunSmt(params string[] args)
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SMT.exe");
+            var psi = new ProcessStartInfo("mono", "\"" + exe + "\"" + string.Concat(args.Select(a => " \"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (var p = Process.Start(psi))
+            {
+                var stderr = p.StandardError.ReadToEndAsync();
+                var output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return (p.ExitCode, output + stderr.Result);
+            }
+        }
+
+        [Fact]
+        public void Smt_prints_usage_without_arguments_and_translates_a_plant_to_xml()
+        {
+            var usage = RunSmt();
+            Assert.Equal(1, usage.ExitCode);
+            Assert.Contains("Usage:", usage.Output);
+
+            // SMT reads the install folder that the installer writes; any folder will do here.
+            // Mono writes the registry lazily, so the key is flushed before SMT starts.
+            using (var paths = Registry.CurrentUser.CreateSubKey(PathsKey))
+            {
+                if (paths.GetValue("INST") == null)
+                    paths.SetValue("INST", AppDomain.CurrentDomain.BaseDirectory);
+                paths.Flush();
+            }
+
+            var outFile = Path.Combine(TranslatorData.NewTempDir(), "plant.xml");
+            var run = RunSmt(TranslatorData.Plant, outFile);
+            Assert.True(run.ExitCode == 0, run.Output);
+
+            var names = XDocument.Load(outFile).Root.Element("variabledefinitions").Elements("variable")
+                .Select(v => (string)v.Attribute("cname")).ToList();
+            // c from the plant's parameters, V and M from its class tank, pi from the system code.
+            Assert.Contains("Sumo__Plant1__c", names);
+            Assert.Contains("Sumo__Plant1__V", names);
+            Assert.Contains("Sumo__Plant1__M", names);
+            Assert.Contains("Sumo__Constant__pi", names);
+        }
+    }
+}
