@@ -21,7 +21,7 @@ namespace SumoModelTranslator20 {
     /// The identifier takes its dimension from the first loop of the surrounder, so only the
     /// outermost loop sets it.
     /// </summary>
-    public LeftHandSide(string leftHandSide, ICodeSurrounder codeSurrounder, IList<string> rules, INamespaceProvider parent, VariableRole role, string unit = null) {
+    public LeftHandSide(string leftHandSide, ICodeSurrounder codeSurrounder, IList<string> rules, INamespaceProvider parent, VariableRole role, string unit = "") {
 
       TypedId = new TypedIdentifier(leftHandSide, rules, parent, role, unit);
 

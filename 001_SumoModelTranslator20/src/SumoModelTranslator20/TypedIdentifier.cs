@@ -14,7 +14,7 @@ namespace SumoModelTranslator20
         public IList<string> Rules { get; } = new List<string>();
         public IList<string> ArrayDimensionVariables { get; } = new List<string>();
 
-        public TypedIdentifier(string identifier, IList<string> rules, INamespaceProvider parent = null, VariableRole role = VariableRole.Undefined, string unit = null) : 
+        public TypedIdentifier(string identifier, IList<string> rules, INamespaceProvider parent = null, VariableRole role = VariableRole.Undefined, string unit = "") : 
             base(identifier)
         {
             // Defaults hold for identifiers built without rules; SetTypeInfo overrides DataType
