@@ -44,7 +44,7 @@ namespace Install
         [DllImport("Shell32.dll")]
         internal static extern int SHChangeNotify(int eventId, int flags, IntPtr item1, IntPtr item2);
 
-        private static Regex AsciiDrive = new Regex(@"^[a-zA-Z]\:[\\/]?$");
+        private static Regex AsciiDrive = new Regex(@"^([a-zA-Z]\:[\\/]?|/)$");
 
         private static Regex AsciiFolder = new Regex("^[-a-zA-Z0-9_]+$", RegexOptions.Compiled);
 
@@ -269,7 +269,9 @@ namespace Install
                 bool sumo = false, excel = false, eqps = false;
                 foreach (Process p in Process.GetProcesses())
                 {
-                    string pName = p.ProcessName.ToLowerInvariant();
+                    string pName;
+                    // A process that exits during the scan has no name any more.
+                    try { pName = p.ProcessName.ToLowerInvariant(); } catch (InvalidOperationException) { continue; }
                     // The license server and service also start with "sumo" but may keep running.
                     // The installer's own process is skipped too, compared case-sensitively.
                     if (pName == "sumo network license server" ||
@@ -328,7 +330,16 @@ namespace Install
         {
             string key = all ? "HKEY_LOCAL_MACHINE" : "HKEY_CURRENT_USER";
             string name = $@"Software\Zenlania\{RegistryVersion}";
-            return DConv.ToSafeString(Registry.GetValue(Path.Combine(Path.Combine(key, name), "PATHS"), "INST", null), null);
+            return DConv.ToSafeString(Registry.GetValue(RegistryCombine(key, name, "PATHS"), "INST", null), null);
+        }
+
+        /// <summary>
+        /// Joins registry key names with '\'; Path.Combine joins with '/' outside Windows, which
+        /// the registry does not take as a separator.
+        /// </summary>
+        public static string RegistryCombine(params string[] names)
+        {
+            return string.Join("\\", names);
         }
 
         public static string DetectCurrentSumoVersion()
@@ -438,6 +449,8 @@ namespace Install
                 WindowsPrincipal principal = new WindowsPrincipal(new WindowsIdentity(hTokenToCheck.DangerousGetHandle()));
                 fInAdminGroup = principal.IsInRole(WindowsBuiltInRole.Administrator);
             }
+            // Without advapi32 (Mono outside Windows) there is no token to check.
+            catch (DllNotFoundException) { return false; }
             finally
             {
                 // Centralized cleanup for all allocated resources.
@@ -551,7 +564,9 @@ namespace Install
         public static string GetShortName(string sLongFileName)
         {
             StringBuilder shortName = new StringBuilder(259);
-            int result = GetShortPathName(sLongFileName, shortName, shortName.Capacity);
+            int result;
+            // Without kernel32 (Mono outside Windows) there are no short names: the long one stands.
+            try { result = GetShortPathName(sLongFileName, shortName, shortName.Capacity); } catch (DllNotFoundException) { return sLongFileName; }
             if (result == 0)
                 throw new Win32Exception();
             return shortName.ToString();

@@ -214,15 +214,15 @@ namespace Install.Pages
 			//Registry setup
 
 			//General information about the installation, including where it is next time the installer is launched so that will often be used as default.
-			string installerRegPath = Path.Combine(hiveType, regPath);
+			string installerRegPath = Utility.RegistryCombine(hiveType, regPath);
 			Registry.SetValue(installerRegPath, "InstallLocation", PathPage.Instance.InstallPath, RegistryValueKind.String);
 
             //Paths to files needed for function
-			Registry.SetValue(Path.Combine(installerRegPath, "PATHS"), "INST", PathPage.Instance.InstallPath, RegistryValueKind.String);
-			Registry.SetValue(Path.Combine(installerRegPath, "Core"), "buildPath", PathPage.Instance.InstallPath, RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(installerRegPath, "PATHS"), "INST", PathPage.Instance.InstallPath, RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(installerRegPath, "Core"), "buildPath", PathPage.Instance.InstallPath, RegistryValueKind.String);
 			
 			//Uninstall information, used by the Windows Uninstall/Change a program menu in Control Panel
-			string uninstallerRegPath = Path.Combine(hiveType, uninstallRegPath);
+			string uninstallerRegPath = Utility.RegistryCombine(hiveType, uninstallRegPath);
 			Registry.SetValue(uninstallerRegPath, "DisplayName", "Sumo21", RegistryValueKind.String);
 			Registry.SetValue(uninstallerRegPath, "DisplayIcon", String.Format("\"{0}\"", uninstallPath));
 			Registry.SetValue(uninstallerRegPath, "UninstallString", uninstallPath, RegistryValueKind.String);
@@ -234,33 +234,33 @@ namespace Install.Pages
 			Registry.SetValue(uninstallerRegPath, "EstimatedSize", install_size / 1024, RegistryValueKind.DWord);
 
 			//Associating .sumo/.msumo/.dsumo/.epc files with Sumo/epc opener
-			string classPath = Path.Combine(hiveType, classesRegPath);
+			string classPath = Utility.RegistryCombine(hiveType, classesRegPath);
 
 			//.sumo
-			Registry.SetValue(Path.Combine(classPath, ".sumo"), "", "Sumo.Project", RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(classPath, ".sumo"), "", "Sumo.Project", RegistryValueKind.String);
             //.msumo
-            Registry.SetValue(Path.Combine(classPath, ".msumo"), "", "Sumo.Project.Mail", RegistryValueKind.String);
+            Registry.SetValue(Utility.RegistryCombine(classPath, ".msumo"), "", "Sumo.Project.Mail", RegistryValueKind.String);
 			//.dsumo
-			Registry.SetValue(Path.Combine(classPath, ".dsumo"), "", "Sumo.Project", RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(classPath, ".dsumo"), "", "Sumo.Project", RegistryValueKind.String);
 
 			//Sumo.Project
-			Registry.SetValue(Path.Combine(classPath, "Sumo.Project"), "", "Sumo Project File", RegistryValueKind.String);
-			Registry.SetValue(Path.Combine(classPath, "Sumo.Project", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "Sumo_logo.ico"), RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(classPath, "Sumo.Project"), "", "Sumo Project File", RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(classPath, "Sumo.Project", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "Sumo_logo.ico"), RegistryValueKind.String);
 			// "%1" is quoted so that opened file paths with spaces reach the program as a single
 			// argument.
-			Registry.SetValue(Path.Combine(new String[] { classPath, "Sumo.Project", "shell", "open", "command" }), "", String.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Sumo21.exe")), RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(new String[] { classPath, "Sumo.Project", "shell", "open", "command" }), "", String.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Sumo21.exe")), RegistryValueKind.String);
             //Sumo.Project.Mail
-            Registry.SetValue(Path.Combine(classPath, "Sumo.Project.Mail"), "", "Sumo Project File for Email", RegistryValueKind.String);
-            Registry.SetValue(Path.Combine(classPath, "Sumo.Project.Mail", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "msumo.ico"), RegistryValueKind.String);
-            Registry.SetValue(Path.Combine(new String[] { classPath, "Sumo.Project.Mail", "shell", "open", "command" }), "", String.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Sumo21.exe")), RegistryValueKind.String);
+            Registry.SetValue(Utility.RegistryCombine(classPath, "Sumo.Project.Mail"), "", "Sumo Project File for Email", RegistryValueKind.String);
+            Registry.SetValue(Utility.RegistryCombine(classPath, "Sumo.Project.Mail", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "msumo.ico"), RegistryValueKind.String);
+            Registry.SetValue(Utility.RegistryCombine(new String[] { classPath, "Sumo.Project.Mail", "shell", "open", "command" }), "", String.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "Sumo21.exe")), RegistryValueKind.String);
 
 			//.epc
-			Registry.SetValue(Path.Combine(classPath, ".epc"), "", "Sumo.ProcessCode.Encrypted", RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(classPath, ".epc"), "", "Sumo.ProcessCode.Encrypted", RegistryValueKind.String);
 
 			//Sumo.ProcessCode.Encrypted
-			Registry.SetValue(Path.Combine(classPath, "Sumo.ProcessCode.Encrypted"), "", "Encrypted Sumo Process Code", RegistryValueKind.String);
-			Registry.SetValue(Path.Combine(classPath, "Sumo.ProcessCode.Encrypted", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "Sumo_logo.ico"), RegistryValueKind.String);
-			Registry.SetValue(Path.Combine(new String[] { classPath, "Sumo.ProcessCode.Encrypted", "shell", "open", "command" }), "", String.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "epcopener.exe")), RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(classPath, "Sumo.ProcessCode.Encrypted"), "", "Encrypted Sumo Process Code", RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(classPath, "Sumo.ProcessCode.Encrypted", "DefaultIcon"), "", Path.Combine(PathPage.Instance.InstallPath, "Sumo_logo.ico"), RegistryValueKind.String);
+			Registry.SetValue(Utility.RegistryCombine(new String[] { classPath, "Sumo.ProcessCode.Encrypted", "shell", "open", "command" }), "", String.Format("\"{0}\" \"%1\"", Path.Combine(PathPage.Instance.InstallPath, "epcopener.exe")), RegistryValueKind.String);
 
             // A failure from here on shows a message but does not stop the install; the shortcut
             // step still runs.
@@ -268,7 +268,8 @@ namespace Install.Pages
             {				
                 // regasm runs only with administrator rights; without them the component is not
                 // registered and nothing is reported.
-                if(Utility.IsAdministrator())
+                // Mono ships no regasm.exe; there is nothing to register with then.
+                if(Utility.IsAdministrator() && File.Exists(Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "regasm.exe")))
                 {
 					//Sumo21 regasm
 					string dotnetDir = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
@@ -320,6 +321,8 @@ namespace Install.Pages
                 // without signing out.
                 Utility.SHChangeNotify(0x8000000, 0x1000, IntPtr.Zero, IntPtr.Zero);
             }
+            // Mono has no Shell32 to notify; the shortcuts are written by then.
+            catch (DllNotFoundException) { }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message + "\n" + ex.StackTrace);

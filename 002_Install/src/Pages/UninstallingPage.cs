@@ -186,7 +186,8 @@ namespace Install.Pages
   {
    try
    {
-    if (Utility.IsAdministrator())
+    // Mono ships no regasm.exe; nothing was registered with it then.
+    if (Utility.IsAdministrator() && File.Exists(Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "regasm.exe")))
     {
      string runtimeDirectory = RuntimeEnvironment.GetRuntimeDirectory();
 
@@ -251,12 +252,13 @@ namespace Install.Pages
 
    string treePath3 = key3;
 
-   DeleteTree(rootKey, Path.Combine(treePath3, ".sumo"));
-   DeleteTree(rootKey, Path.Combine(treePath3, ".msumo"));
-   DeleteTree(rootKey, Path.Combine(treePath3, ".dsumo"));
-   DeleteTree(rootKey, Path.Combine(treePath3, "Sumo.Project"));
-   DeleteTree(rootKey, Path.Combine(treePath3, ".epc"));
-   DeleteTree(rootKey, Path.Combine(treePath3, "Sumo.ProcessCode.Encrypted"));
+   DeleteTree(rootKey, Utility.RegistryCombine(treePath3, ".sumo"));
+   DeleteTree(rootKey, Utility.RegistryCombine(treePath3, ".msumo"));
+   DeleteTree(rootKey, Utility.RegistryCombine(treePath3, ".dsumo"));
+   DeleteTree(rootKey, Utility.RegistryCombine(treePath3, "Sumo.Project"));
+   DeleteTree(rootKey, Utility.RegistryCombine(treePath3, "Sumo.Project.Mail"));
+   DeleteTree(rootKey, Utility.RegistryCombine(treePath3, ".epc"));
+   DeleteTree(rootKey, Utility.RegistryCombine(treePath3, "Sumo.ProcessCode.Encrypted"));
 
    Progress = 100;
 
