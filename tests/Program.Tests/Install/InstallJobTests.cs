@@ -53,5 +53,21 @@ namespace Program.Tests.Installer
                 Assert.False(run.RegistryKeyExists(@"Software\Classes\.sumo"));
             }
         }
+
+        [Fact]
+        public void InstalledUninstallExe_RemovesTheInstallAndExits()
+        {
+            using (InstallerRun run = new InstallerRun())
+            {
+                run.Run("config", "1|install|ok|tome|" + run.InstallDir + "#;#" + run.WorkDir, "exitonfinish");
+
+                // Named uninstall.exe it uninstalls without the "uninstall" word, and on closing
+                // tries to have cmd.exe delete it.
+                run.RunExe(Path.Combine(run.InstallDir, "uninstall.exe"), "config", "1|uninstall", "exitonfinish");
+
+                Assert.Empty(Directory.GetFileSystemEntries(run.InstallDir));
+                Assert.False(run.RegistryKeyExists(@"Software\Zenlania\Sumo21"));
+            }
+        }
     }
 }

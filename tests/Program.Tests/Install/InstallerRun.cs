@@ -33,7 +33,11 @@ namespace Program.Tests.Installer
             // (the binding redirects that its resources need).
             string testDir = Path.GetDirectoryName(new Uri(typeof(InstallerRun).Assembly.CodeBase).LocalPath);
             string config = Path.GetFileName(Path.GetDirectoryName(testDir));
-            string exe = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "..", "002_Install", "bin", config, "net48", "Install.exe"));
+            RunExe(Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "..", "002_Install", "bin", config, "net48", "Install.exe")), args);
+        }
+
+        public void RunExe(string exe, params string[] args)
+        {
             ProcessStartInfo psi = new ProcessStartInfo("mono");
             psi.Arguments = "\"" + exe + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\""));
             psi.UseShellExecute = false;
