@@ -23,7 +23,6 @@ namespace IWshRuntimeLibrary
 
     public interface IWshShortcut
     {
-        string FullName { get; }
         string Description { get; set; }
         string TargetPath { get; set; }
         string WorkingDirectory { get; set; }
@@ -45,23 +44,13 @@ namespace IWshRuntimeLibrary
     }
 
     /// <summary>
-    /// Special folders by their WSH names, mapped to the .NET special folders.
+    /// Special folders by their WSH names; the installer asks for "Desktop" only.
     /// </summary>
     class WshCollection : IWshCollection
     {
         public object Item(ref object Index)
         {
-            Environment.SpecialFolder folder;
-            switch (Convert.ToString(Index))
-            {
-                case "Desktop": folder = Environment.SpecialFolder.DesktopDirectory; break;
-                case "Programs": folder = Environment.SpecialFolder.Programs; break;
-                case "StartMenu": folder = Environment.SpecialFolder.StartMenu; break;
-                case "Startup": folder = Environment.SpecialFolder.Startup; break;
-                case "MyDocuments": folder = Environment.SpecialFolder.MyDocuments; break;
-                default: return "";
-            }
-            return Environment.GetFolderPath(folder);
+            return Convert.ToString(Index) == "Desktop" ? Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) : "";
         }
     }
 
@@ -75,7 +64,7 @@ namespace IWshRuntimeLibrary
             WorkingDirectory = "";
         }
 
-        public string FullName { get; private set; }
+        private string FullName { get; set; }
         public string Description { get; set; }
         public string TargetPath { get; set; }
         public string WorkingDirectory { get; set; }
