@@ -9,6 +9,7 @@ namespace Sumo.Support.DataManipulation
         /// Var. is NOT owned by any controller. Hence Owner == null.
         /// </summary>
         NotOwned,
+        None = NotOwned,
 
         /// <summary>
         /// Var. IS owned by at least one controller in the active tab.

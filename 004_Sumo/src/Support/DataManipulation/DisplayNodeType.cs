@@ -12,6 +12,7 @@ namespace Sumo.Support.DataManipulation
         MinorCategory,
         Table,
         Variable,
+        Input, Output, InputOutput,
         Max
     }
 }
