@@ -6,7 +6,6 @@ using Sumo.Support.DataManipulation;
 using Sumo.Support.Initialization;
 using Sumo.Support.Logging;
 using Sumo.Support.Conversion;
-using Sumo.Support.Messaging;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Support.EventArguments;
@@ -323,7 +322,7 @@ namespace Sumo.Engine
             setStopTimeDataComm(0, 1.0);
 
             SumoLogger.LogDebug(LogCategory.ENGINE, "Model loaded, sending commands");
-            string[] commands = plant.GetInputCommandsForCore(Core, SCSType.Initialize, true);
+            var commands = plant.GetInputCommandsForCore(Core, SCSType.Initialize, true);
             foreach (string command in commands)
             {
                 Core.CSumo_Command_Send(command);

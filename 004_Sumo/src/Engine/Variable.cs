@@ -20,7 +20,7 @@ namespace Sumo.Engine
 			get {
 				if (_unitfilled)
 					return _unit;
-				if (Owner.ModelLoaded == SumoCore.LoadModelState_e.NOT_LOADED)
+				if (Owner.ModelLoaded == ModelLoadedStatus.NotLoaded)
 					return "?";
 				_unit = _proxy.GetUnit(this);
 				_unitfilled = true;

@@ -35,7 +35,7 @@ namespace Sumo.Engine
         {
             get
             {
-                if (Support.DataManipulation.SumoSettings.GUISettings.VariableIdentifier == VariableIdentifierType.Symbol && ReferredVariable != null)
+                if (Support.DataManipulation.SumoSettings.GUISettings.VariableIdentifier == Support.DataManipulation.SumoSettings.VarIdentifier_e.Symbol && ReferredVariable != null)
                     return LanguageSupport.Instance().TranslateEntryWithDefault(ReferredVariable.FormattedName, ReferredVariable.FormattedName);
                 return Symbol;
             }

@@ -1,5 +1,4 @@
 using Sumo.Logic.Plants;
-using Sumo.Logic.Plants.ThermoEmu.Interfaces;
 using ProcessCodeReader;
 using System.Collections.Generic;
 

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Collections;
 using System.Collections.Generic;
 using Sumo.Plugins;
-using Sumo.Support.Initialization.GlobalSumo;
 using Sumo.Support.Conversion;
 using Sumo.Support.EventArguments;
 using Utl;
@@ -478,18 +477,18 @@ namespace Sumo.Translation
                     // structure, connections and parameters in one pass.
                     Translator.LoadProcessUnit(_root);
                     // Each letter in TranslationOptions switches on one feature: s sorts units, a
-                    // adds alignment indices, c turns on compatibility mode, l adds line
-                    // positions, and w pauses for confirmation after writing the XML.
+                    // aliases states, c emits block counters, l emits block loggers, and w
+                    // pauses for confirmation after writing the XML.
                     string txtopts = INIManager.Instance.Value("TranslationOptions");
-                    SerializeOptions sopts = SerializeOptions.None;
+                    SerializeOptions sopts = SerializeOptions.NoOptions;
                     if (txtopts.Contains("s"))
-                        sopts = sopts | SerializeOptions.SortUnits;
+                        sopts = sopts | SerializeOptions.Sort;
                     if (txtopts.Contains("a"))
-                        sopts = sopts | SerializeOptions.AligmentIndex;
+                        sopts = sopts | SerializeOptions.Aliasing;
                     if (txtopts.Contains("c"))
-                        sopts = sopts | SerializeOptions.Compat;
+                        sopts = sopts | SerializeOptions.EmitBlockCount;
                     if (txtopts.Contains("l"))
-                        sopts = sopts | SerializeOptions.LinePositions;
+                        sopts = sopts | SerializeOptions.EmitCoreLogging;
                     Translator.SerializeToXml(_outputFilePath, sopts, pinfo.ControlVars);
                     if (txtopts.Contains("w"))
                         SumoMessageBox.Show("XML ready, click OK to continue with compilation.");

@@ -11,7 +11,6 @@ using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Initialization;
 using Sumo.Support.Logging;
-using Sumo.Support.SMTStub;
 using Utl;
 using ProcessCodeLexer;
 
@@ -637,7 +636,7 @@ namespace Sumo.Translation
                         foreach (var rule in part.PropertyNames)
                         {
                             var lr = rule.ToLowerInvariant();
-                            var m = Constants.ParameterTables.ArrayHeaderIntervalRegex.Match(lr);
+                            m = Constants.ParameterTables.ArrayHeaderIntervalRegex.Match(lr);
 
                             if (m != null && m.Success)
                             {

@@ -4,9 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 using Sumo.Logic.Plants;
-using Sumo.Model;
-using Sumo.Logic.Modelling;
-using Sumo.API;
 using Sumo.Support.Logging;
 using System.Diagnostics.CodeAnalysis;
 using Sumo.Logic.SystemCodes;

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 using Sumo.Support.Logging;
 
 namespace Sumo.Support.Conversion
 {
-    class SumoConverter
+    static class SumoConverter
     {
         static public Dictionary<string, double> KnownValues { get; private set; }
         static public ParameterCollection SystemSettings { get; set; }
@@ -42,7 +42,7 @@ namespace Sumo.Support.Conversion
         /// Returns NaN rather than throwing for empty, unknown or unparsable text, so callers test
         /// with double.IsNaN. A comma is treated as the decimal point, so "1,5" gives 1.5.
         /// </summary>
-        static public double ToDouble(string data)
+        static public double ToDouble(this string data)
         {
             if (string.IsNullOrEmpty(data))
                 return double.NaN;
@@ -72,7 +72,7 @@ namespace Sumo.Support.Conversion
             return double.NaN;
         }
 
-        static public double ToDouble(string data, double fallbackvalue)
+        static public double ToDouble(this string data, double fallbackvalue)
         {
             double value = ToDouble(data);
             if (double.IsNaN(value))
@@ -128,7 +128,7 @@ namespace Sumo.Support.Conversion
         /// Only the first character counts: 't' or 'T', or a digit from 1 to 9, is true. "0",
         /// "false" and "yes" are false.
         /// </summary>
-        static public bool ToBool(string data)
+        static public bool ToBool(this string data)
         {
             if (string.IsNullOrEmpty(data))
                 return false;

@@ -20,12 +20,12 @@ namespace Sumo.Support.DataManipulation
         {
             // The size is scaled by the DPI ratio and truncated toward zero, for example 16 pixels
             // at ratio 1.5 gives 24.
-            get { return (int)(_image.Width * Sumo.SumoSettings.GUISettings.DPIHandler.DPIRatio); }
+            get { return (int)(_image.Width * SumoSettings.GUISettings.DPIHandler.DPIRatio); }
         }
 
         public int Height
         {
-            get { return (int)(_image.Height * Sumo.SumoSettings.GUISettings.DPIHandler.DPIRatio); }
+            get { return (int)(_image.Height * SumoSettings.GUISettings.DPIHandler.DPIRatio); }
         }
     }
 }

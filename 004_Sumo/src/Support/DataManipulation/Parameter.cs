@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Sumo.Support.DataManipulation.BinaryLogic;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.Support.Conversion;
-using Sumo.Support.Data;
 using Sumo.Support.Logging;
 using Sumo.GUI.Basic.TableViews;
 

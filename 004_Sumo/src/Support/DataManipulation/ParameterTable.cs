@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ProcessCodeReader;
-using Sumo.Support.Data;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support;
 using Sumo.Support.Conversion;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Sumo.Logic.Base;
 using Microsoft.Win32;
 using Sumo.Engine;
 using System.Globalization;
