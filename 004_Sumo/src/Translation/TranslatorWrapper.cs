@@ -444,7 +444,7 @@ namespace Sumo.Translation
                         // The terminator type is the direction prefix followed by the connector's
                         // AType. If the palette has no such unit, the open connector is left
                         // unconnected without any message.
-                        string emptyunittype = ((con.CType == ConnectorCategory.INPUT) ? "EmptyInput" : "EmptyOutput") + con.AType;
+                        string emptyunittype = ((con.CType == ConIO.Inp) ? "EmptyInput" : "EmptyOutput") + con.AType;
                         if (_table.UnitPalette.Units.ContainsKey(emptyunittype))
                         {
                             empty.SetProperty("Unit component", emptyunittype);
@@ -453,7 +453,7 @@ namespace Sumo.Translation
                             structure.Add(empty);
                             empty = new ProcessCodeReader.SumoCode();
                             empty.SetProperty("Symbol", con.Owner.CalculatedSumoName + con.OriginalName);
-                            if (con.CType == ConnectorCategory.INPUT)
+                            if (con.CType == ConIO.Inp)
                             {
                                 empty.SetProperty("To", string.Format("{0}..{1}", con.Owner.CalculatedSumoName, con.OriginalName));
                                 empty.SetProperty("From", string.Format("{0}_{1}_{2}..{3}", emptyunittype, con.Owner.CalculatedSumoName, con.OriginalName, "empty")); // the next Translator version generates this output name

@@ -55,11 +55,11 @@ namespace Sumo.Translation
 
             IList<SumoCode> expansion = null;
 
-            var status = ExpansionStatus.SYMBOL;
-            // Symbol expansion only returns its own list when the status is FILTERED. Any other
+            var status = ExpansionStatus.NotNeeded;
+            // Symbol expansion only returns its own list when the status is Successful. Any other
             // status falls back to the single unexpanded line.
             _translatorLock.Protect(() => status = _translator.ExpandSymbol(codeLine, "MODEL", table.GlobalModel.Name, new Rule("", id.Attributes, id.Handlings), out expansion));
-            if (status != ExpansionStatus.FILTERED)
+            if (status != ExpansionStatus.Successful)
             {
                 expansion = new List<SumoCode>();
                 expansion.Add(codeLine);

@@ -356,7 +356,7 @@ namespace Sumo.Support.Conversion
 		public virtual void ChangeLanguage(string lang)
 		{
 			_language = lang;
-			LanguageChanged(this, new EventArgs());
+			LanguageChanged.Invoke(this, new EventArgs());
 		}
 
 		public IEnumerable<string> GetLanguages()

@@ -163,7 +163,7 @@ namespace Sumo.Support.Conversion
 			set
 			{
 				_currentsystem = value;
-				CurrentUnitSystemChanged(this, EventArgs.Empty);
+				CurrentUnitSystemChanged.Invoke(this, EventArgs.Empty);
 			}
 		}
 		/// <summary>
