@@ -5,7 +5,7 @@ namespace Sumo.Engine
         System,Constant,Unit,UnitModel,Connector,ConnectorModel,Model,PlantWide,Debug,Undefined
     };
     //-----------------------------------------------------------
-    enum CType_e { REAL, INT, BOOL, STRING, REALARRAY, NumOfTypes, Unknown };
+    enum CType_e { REAL, INT, BOOL, STRING, REALARRAY, NumOfTypes, Unknown, NONEXISTING = NumOfTypes, Unknown_Empty = NumOfTypes, CalculatedValue = REAL };
 
     //-----------------------------------------------------------
     enum InitModelReturnVal : int
