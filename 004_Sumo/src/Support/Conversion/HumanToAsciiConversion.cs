@@ -114,7 +114,7 @@ namespace Sumo.Support.Conversion
 			else
 				return Translate(string.Format("Sumo__{0}__{1}__{2}{3}", owner.Parent.PlantInstanceName, owner.GetFullName(), namespacelink, p), "_");
 		}
-		public static string SumoName(Connector c, string param, bool paramns)
+		public static string SumoName(Connector c, string param, bool paramns = false)
 		{
 
 			if (paramns)
