@@ -65,7 +65,7 @@ namespace Sumo.Support.Conversion
         /// </summary>
         public static string Reformat(string number, int decimals)
         {
-            double value = SumoConverter.ToDouble(number);
+            double value = StrToDouble(number);
             if (double.IsNaN(value)) return number;
             return value.ToString("F" + Math.Max(0, decimals), CultureInfo.InvariantCulture);
         }
