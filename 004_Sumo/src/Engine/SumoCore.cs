@@ -376,7 +376,7 @@ namespace Sumo.Engine
             unsafe
             {
                 // Convert the string to C-string (null terminated)
-                fixed (Byte* bPtr = _encoding.GetBytes(command))
+                fixed (Byte* bPtr = _encoding.GetBytes(command + "\0"))
                 {
                     SumoLogger.LogDebug(LogCategory.CORE_COMMUNICATION, "Send command: " + command);
                     _csumo_command_send(_corehandle, (IntPtr)bPtr);
@@ -394,9 +394,8 @@ namespace Sumo.Engine
             // Convert the string to C-string (null terminated)
             unsafe
             {
-                // GetBytes produces no terminating zero byte, so the native side must find the end
-                // of the text some other way.
-                fixed (Byte* bPtr = _encoding.GetBytes(command))
+                // GetBytes produces no terminating zero byte, so one is appended to the text.
+                fixed (Byte* bPtr = _encoding.GetBytes(command + "\0"))
                 {
                     SumoLogger.LogDebug(LogCategory.CORE_COMMUNICATION, "Send command: " + command);
                     _csumo_command_send_blocking(_corehandle, (IntPtr)bPtr);
@@ -508,7 +507,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (Byte* bPtr = _encoding.GetBytes(var))
+                fixed (Byte* bPtr = _encoding.GetBytes(var + "\0"))
                 {
                     IntPtr res = _csumo_var_get(_corehandle, (IntPtr)bPtr);
                     return PtrToString(res);
@@ -558,7 +557,7 @@ namespace Sumo.Engine
             unsafe
             {
                 // Convert the string to C-string (null terminated)
-                fixed (Byte* bPtr = _encoding.GetBytes(variable))
+                fixed (Byte* bPtr = _encoding.GetBytes(variable + "\0"))
                 {
                     IntPtr res = _csumo_model_get_variable_info_unit(_corehandle, (IntPtr)bPtr);
                     return PtrToString(res);
@@ -633,7 +632,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (Byte* bPtr = _encoding.GetBytes(mode))
+                fixed (Byte* bPtr = _encoding.GetBytes(mode + "\0"))
                 {
                     SumoLogger.LogDebug(LogCategory.CORE_COMMUNICATION, "Setting core initial mode: " + mode + " ...");
                     _csumo_set_initial_mode(_corehandle, (IntPtr)bPtr);
@@ -671,7 +670,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (Byte* bPtr = _encoding.GetBytes(model))
+                fixed (Byte* bPtr = _encoding.GetBytes(model + "\0"))
                 {
                     SumoLogger.LogDebug(LogCategory.CORE_COMMUNICATION, "Loading model: " + model + " ...");
                     Int32 ret = _csumo_model_load(_corehandle, (IntPtr)bPtr);
@@ -701,7 +700,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (Byte* bPtr = _encoding.GetBytes(fileName))
+                fixed (Byte* bPtr = _encoding.GetBytes(fileName + "\0"))
                 {
                     SumoLogger.LogDebug(LogCategory.CORE_COMMUNICATION, "Checking license file: " + fileName);
                     // The native call returns a short and only 1 counts as valid; every other
@@ -795,7 +794,7 @@ namespace Sumo.Engine
             unsafe
             {
                 // Convert the string to C-string (null terminated)
-                fixed (Byte* bPtr = _encoding.GetBytes(filename))
+                fixed (Byte* bPtr = _encoding.GetBytes(filename + "\0"))
                 {
                     return _csumo_license_update_dongle(_corehandle, (IntPtr)bPtr);
                 }
@@ -906,7 +905,7 @@ namespace Sumo.Engine
         {
             unsafe
             {
-                fixed (Byte* bPtr = _encoding.GetBytes(name))
+                fixed (Byte* bPtr = _encoding.GetBytes(name + "\0"))
                 {
                     IntPtr ptrDims = _csumo_var_get_dimension_variables(_corehandle, (IntPtr)bPtr, '|');
                     return PtrToStrList(ptrDims, (byte)'|', false);
@@ -942,7 +941,7 @@ namespace Sumo.Engine
                             variable.Type = (CType_e)pInt[count];
                             variable.ArrayIndex = pPos[count];
                             if (variable.Type == CType_e.REALARRAY) {
-                                fixed (Byte* bPtr = _encoding.GetBytes(variable.FullName))
+                                fixed (Byte* bPtr = _encoding.GetBytes(variable.FullName + "\0"))
                                 {
                                     variable.Sizes.Add(_csumo_var_get_pvtarray_size(_corehandle, (IntPtr)bPtr));
                                 }
