@@ -849,6 +849,10 @@ static void run_commands(core_t *c, const char *text, int depth);
 static void start_run(core_t *c, int from_zero)
 {
     pthread_mutex_lock(&c->mu);
+    if (!c->loaded) {
+        pthread_mutex_unlock(&c->mu);
+        return;
+    }
     if (from_zero)
         c->v[c->i_time].cur.num = 0;
     c->running = 1;
@@ -1080,6 +1084,11 @@ static void step(core_t *c)
     double t, stop, dc;
     int finished = 0;
     pthread_mutex_lock(&c->mu);
+    if (!c->loaded || c->running != 1) {
+        /* the model was unloaded or the run stopped meanwhile */
+        pthread_mutex_unlock(&c->mu);
+        return;
+    }
     t = c->v[c->i_time].cur.num;
     stop = c->v[c->i_stop].cur.num;
     dc = c->v[c->i_comm].cur.num;
