@@ -241,7 +241,7 @@ static void resolve(core_t *c, const char *name, char *out, size_t size)
         tmp[i] = name[i] == '\\' ? '/' : name[i];
     tmp[i] = 0;
     if (tmp[0] != '/' && c->dir[0])
-        snprintf(out, size, "%s/%s", c->dir, tmp);
+        snprintf(out, size, "%s%s%s", c->dir, c->dir[strlen(c->dir) - 1] == '/' ? "" : "/", tmp);
     else
         snprintf(out, size, "%s", tmp);
 }
