@@ -158,8 +158,10 @@ namespace Sumo.Support.DataManipulation
             // resolution for the metafile.
             using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
             {
-                // The device context taken by GetHdc is not released in this method.
-                return new Metafile(g.GetHdc(), EmfType.EmfPlusOnly);
+                // The device context is released again before the Graphics is disposed.
+                IntPtr hdc = g.GetHdc();
+                try { return new Metafile(hdc, EmfType.EmfPlusOnly); }
+                finally { g.ReleaseHdc(hdc); }
             }
 
         }
