@@ -674,7 +674,7 @@ namespace Sumo.GUI.Main
 
         private void showDPIToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            MessageBox.Show("DPI: " + DPI.DPIScale);
+            MessageBox.Show("DPI: " + Constants.DPI.DPIScale);
         }
 
         private void mi_updateParameters_Click(object sender, EventArgs e)

@@ -111,8 +111,8 @@ namespace Sumo.GUI.Panels.InputConfiguration
             // Cycle values are kept in milliseconds and shown in hours, for example 2 h shows as 2
             // once divided by HOURS_TO_MS. The double cast keeps the fraction, so 1.5 h is not
             // truncated to 1.
-            tb_cyclestart.Text = SumoConverter.ToString(((double)InputData.CycleStartMs / UnitConversion.HOURS_TO_MS));
-            tb_cycletime.Text = SumoConverter.ToString(((double)InputData.CycleTimeMs / UnitConversion.HOURS_TO_MS));
+            tb_cyclestart.Text = SumoConverter.ToString(((double)InputData.CycleStartMs / Constants.UnitConversion.HOURS_TO_MS));
+            tb_cycletime.Text = SumoConverter.ToString(((double)InputData.CycleTimeMs / Constants.UnitConversion.HOURS_TO_MS));
             cb_cycle.Checked = InputData.Cycle;
             _applying = false;
         }
@@ -278,8 +278,8 @@ namespace Sumo.GUI.Panels.InputConfiguration
             ShowTable(table);
             tb_cyclestart.BackColor = Color.White;
             tb_cycletime.BackColor = Color.White;
-            tb_cyclestart.Text = SumoConverter.ToString((double)table.CycleStartMs / UnitConversion.HOURS_TO_MS);
-            tb_cycletime.Text = SumoConverter.ToString((double)table.CycleTimeMs / UnitConversion.HOURS_TO_MS);
+            tb_cyclestart.Text = SumoConverter.ToString((double)table.CycleStartMs / Constants.UnitConversion.HOURS_TO_MS);
+            tb_cycletime.Text = SumoConverter.ToString((double)table.CycleTimeMs / Constants.UnitConversion.HOURS_TO_MS);
             cb_cycle.Checked = table.Cycle;
             tb_name.Text = table.Name;
             _applying = false;
@@ -352,7 +352,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
                 // Hours are turned back into whole milliseconds. Convert.ToInt64 rounds to the
                 // nearest value (ties to even), and it throws OverflowException for values outside
                 // the long range.
-                long ms = Convert.ToInt64(num * UnitConversion.HOURS_TO_MS);
+                long ms = Convert.ToInt64(num * Constants.UnitConversion.HOURS_TO_MS);
                 // A command is only issued when the value really changes, so leaving the box
                 // unedited adds nothing to the undo history.
                 if (ms != InputData.CycleStartMs)
@@ -378,7 +378,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             {
                 // Hours are turned back into whole milliseconds in the same way as the cycle
                 // start, rounding to the nearest value.
-                long ms = Convert.ToInt64(num * UnitConversion.HOURS_TO_MS);
+                long ms = Convert.ToInt64(num * Constants.UnitConversion.HOURS_TO_MS);
                 if (ms != InputData.CycleTimeMs)
                     UndoManager.Instance.Execute(new ChangeCycleTimeCommand(InputData, ms, Engine, WorkingTable.Project));
                 tb_cycletime.BackColor = Color.White;
@@ -438,7 +438,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
         public void DPIChanged(object sender, DPIChangedEventArgs e)
         {
             // The top strip is 40 px at 100 % scale and grows in step with the DPI scale.
-            sc.SplitterDistance = (int)(40 * DPI.DPIScale);
+            sc.SplitterDistance = (int)(40 * Constants.DPI.DPIScale);
         }
         /// <summary>
         /// Whenever the user asks for help

@@ -489,7 +489,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
                                     // "Effluent (Measured)" in both the column title and the
                                     // dialog's array.
                                     dt.Headers[i] = dt.Headers[i] + " (Measured)";
-                                    indices[i] = tableTab.Chart.AddColumn(dt.Headers[i], (VariableItem)null);
+                                    indices[i] = tableTab.Chart.AddColumn(dt.Headers[i], (VariableItem)null, -1);
                                 }
                                 //locate rows and units
                                 for (int i = 0; i < dt.Symbols.Length; i++)

@@ -581,7 +581,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
                 // one are changed. Msg2 must be a key in UnitPalette.Units.
                 if (unit.Shared.MultiPU == newpu.Shared.MultiPU && unit.Shared.CompName != newpu.Shared.CompName)
                 {
-                    commands.Add(new ChangeProcessUnitCommand(_table.Project, unit, newpu, false));
+                    commands.Add(new ChangeProcessUnitCommand(_table.Project, unit, newpu, false, null));
                 }
             }   
 
