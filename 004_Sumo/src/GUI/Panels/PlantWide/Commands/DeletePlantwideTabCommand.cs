@@ -86,7 +86,7 @@ namespace Sumo.GUI.Panels.PlantWide.Commands
         public override bool InContext(object context)
         {
             // Also counts as a control-modifying command, since it changes unit control data.
-            if (context == Constants.UndoManager.ControlModifyingCommand)
+            if (context == Sumo.Support.DataManipulation.Constants.UndoManager.ControlModifyingCommand)
                 return true;
 
             return base.InContext(context);
