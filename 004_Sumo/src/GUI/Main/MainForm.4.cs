@@ -565,6 +565,8 @@ namespace Sumo.GUI.Main {
             if (!handleLicense()) {
                 //User chose not to use the program, close directly.
                 Close();
+                // Under Mono a form closed before the message loop runs does not end Application.Run.
+                Application.Exit();
                 return;
             }
             // The test run and opening a project at startup both go through _loadtimer. Its 100 ms
