@@ -565,7 +565,9 @@ namespace Sumo.GUI.Main {
             if (!handleLicense()) {
                 //User chose not to use the program, close directly.
                 Close();
-                // Under Mono a form closed before the message loop runs does not end Application.Run.
+                // Under Mono a form closed before the message loop runs does not end Application.Run;
+                // the hidden licence window (its closing is always cancelled) is disposed first so the exit goes through.
+                Application.ExitThread();
                 Application.Exit();
                 return;
             }
