@@ -3,15 +3,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Xml.Linq;
 using System.Linq;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Program.Tests.Translator
 {
+    [Collection("Sumo registry")]
     public class SmtConsoleTests
     {
-        private const string PathsKey = @"SOFTWARE\Zenlania\Sumo21\PATHS";
-
         private static (int ExitCode, string Output) RunSmt(params string[] args)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SMT.exe");
@@ -38,13 +36,7 @@ namespace Program.Tests.Translator
             Assert.Contains("Usage:", usage.Output);
 
             // SMT reads the install folder that the installer writes; any folder will do here.
-            // Mono writes the registry lazily, so the key is flushed before SMT starts.
-            using (var paths = Registry.CurrentUser.CreateSubKey(PathsKey))
-            {
-                if (paths.GetValue("INST") == null)
-                    paths.SetValue("INST", AppDomain.CurrentDomain.BaseDirectory);
-                paths.Flush();
-            }
+            TranslatorData.SetSumoRegistryValue("PATHS", "INST", AppDomain.CurrentDomain.BaseDirectory, keepExisting: true);
 
             var outFile = Path.Combine(TranslatorData.NewTempDir(), "plant.xml");
             var run = RunSmt(TranslatorData.Plant, outFile);
