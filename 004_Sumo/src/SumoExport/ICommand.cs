@@ -47,7 +47,10 @@ namespace Sumo.SumoExport
         PlantModifying,
 
         /// <summary>"Not yet fully implemented entirely in Sumo and as such not usable"</summary>
-        ModelModifying
+        ModelModifying,
+
+        /// <summary>Not wrapped: the command keeps only its own InContext</summary>
+        Pure
     }
 
      

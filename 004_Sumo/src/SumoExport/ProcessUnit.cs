@@ -69,7 +69,7 @@ namespace Sumo.SumoExport
         /// </summary>
         public bool SetGUIName(string name)
         {
-            if (_table.AllowedLabel(name, this.Id) == Sumo.Logic.Common.NameRestrictions.NameOk)
+            if (_table.AllowedLabel(name, this.Id) == Sumo.Logic.Plants.AllowedNameResult.Valid)
             {
                 _table.Units[this.Id].Label = name;
                 return true;
@@ -84,7 +84,7 @@ namespace Sumo.SumoExport
 
         public bool SetSumoName(string name)
         {
-            if (_table.AllowedName(name, _table.Units[this.Id]) == Sumo.Logic.Common.NameRestrictions.NameOk)
+            if (_table.AllowedName(name, _table.Units[this.Id]) == Sumo.Logic.Plants.AllowedNameResult.Valid)
             {
                 _table.Units[this.Id].Name = name;
                 return true;

@@ -6,7 +6,6 @@ using System.Reflection;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
-using Sumo.Logic.Projects.Versioning;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
 using Sumo.Support.Initialization;

@@ -4,8 +4,7 @@ namespace SumoXMLDebugger
 	using System.Collections.Generic;
 	using System.Windows.Forms;
 
-	using Sumo.Support.DataManipulation.Constants;
-	using Sumo.Support.Parsing.XML;
+	using static Sumo.Support.DataManipulation.Constants;
 
 
 	/// <summary>

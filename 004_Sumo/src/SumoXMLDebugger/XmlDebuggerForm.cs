@@ -14,7 +14,7 @@ using Utl;
 using Sumo.Support.Initialization;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 using System.Drawing.Drawing2D;
 
 namespace SumoXMLDebugger

@@ -3,7 +3,6 @@ using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.MathTools;
 using System;
 using System.Collections.Generic;
 using System.IO;

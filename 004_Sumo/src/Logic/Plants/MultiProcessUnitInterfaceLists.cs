@@ -4,7 +4,6 @@ using Sumo.Support.DataManipulation;
 using Sumo.Support.DataManipulation.BinaryLogic;
 using Sumo.Support.Initialization;
 using Sumo.Support.Logging;
-using Sumo.Support.Various;
 
 namespace Sumo.Logic.Plants
 {

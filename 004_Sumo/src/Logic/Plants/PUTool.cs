@@ -4,7 +4,6 @@ using System.IO;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
-using Sumo.Support.OPC;
 
 namespace Sumo.Logic.Plants
 {

@@ -1,4 +1,3 @@
-using SMT21;
 using System;
 using System.Collections.Generic;
 

@@ -4,24 +4,14 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Text;
 
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
 
 using Sumo.Logic.Plants;
 
 using Sumo.Plugins;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Project;
-using Sumo.Support.Dialogues;
-using Sumo.Support.ODE;
-using Sumo.Support.Solver;
-using Sumo.Support.XLSXInterop;
 using Sumo.Support.Logging;
-using Sumo.Support.MML;
 using Sumo.Logic.Models;
-using Sumo.Support.Solver.FFTW;
 
 namespace Sumo.Logic.Plants {
   class InputDataColumn {
@@ -364,7 +354,7 @@ namespace Sumo.Logic.Plants {
       }
       foreach (KeyValuePair<string, Attribute<string>> pair in pu.Attributes.CustomSVHandling) {
         // Do attribute expansions, even reverse ones Q -> V1 'Q1': V1:Q1 - because we need it.
-        ProcessCodeReader.SumoCode[] expanded = table.Project.Environment.UnitExpander.ExpandExpression(pair.Value.Symbol, table, pu);
+        ProcessCodeReader.SumoCode[] expanded = table.Project.Environment.UnitExpander.ExpandExpression(pair.Value.Symbol, table, pu).ToArray();
         foreach (ProcessCodeReader.SumoCode expandCode in expanded) {
           string symbol = expandCode.GetProperty("Symbol");
           Attribute<string> attribute = new Attribute<string>(symbol, pair.Value.Name, pair.Value.Value);

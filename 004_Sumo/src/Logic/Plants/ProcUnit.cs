@@ -6,9 +6,7 @@ using Sumo.Support.Logging;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
 using Sumo.Logic.Models;
-using Sumo.Support.Equations;
 using Sumo.Support.DataManipulation;
-using Sumo.Logic.Plants.PUDataTransfer;
 using Sumo.Plugins;
 using Sumo.Translation;
 using Sumo.GUI.Basic.EquationDefinitions;
@@ -629,7 +627,7 @@ namespace Sumo.Logic.Plants
                     markpos++;
                 }
                 var cctype = ControlData.IsControlled();
-                if (cctype != ControlOwnership.None)
+                if (cctype != ControlOwnership.NotOwned)
                 {
                     gr.DrawImage(ImageCache.GetBitmap("ControlMark", cctype == ControlOwnership.Active ? ImageCache.Mark_Manipulated : ImageCache.Mark_Manipulated_disabled, markwidth, markwidth), cx - Width / 2 * zoom + (markpos) * markwidth, cy + Height / 2 * zoom, markwidth, markwidth);
                     markpos++;

@@ -59,7 +59,7 @@ namespace Sumo.Logic.Plants
       {
         if ( group.Values.ContainsKey( key ) )
         {
-          return group.Rule_GUIGroup ? AttributePresent.AsGuiGroup : AttributePresent.AsGroup;
+          return group.Rule_GUIGroup ? AttributePresent.InGUIGroup : AttributePresent.InAttributeGroup;
         }
       }
 

@@ -3,5 +3,5 @@ namespace Sumo.Logic.Plants
     /// <summary>
     /// Start-up mode of the simulation core.
     /// </summary>
-    internal enum SCSType { Initialize, ColdStart }
+    internal enum SCSType { Initialize, ColdStart, FullInit = Initialize }
 }

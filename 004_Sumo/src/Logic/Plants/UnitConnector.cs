@@ -3,7 +3,6 @@ using System;
 using System.Drawing;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Conversion;
-using Sumo.Support.Various;
 using Sumo.Support.Initialization;
 
 namespace Sumo.Logic.Plants

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
-using Sumo.Logic.OpenXML.Reader;
 using Sumo.Support.DataManipulation.BinaryLogic;
 using Utl;
 using Sumo.Logic.Projects;

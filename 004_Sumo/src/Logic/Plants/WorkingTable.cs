@@ -13,16 +13,13 @@ using Sumo;
 using Sumo.Support.EventArguments;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Undomanager;
-using Sumo.Support.Output;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
-using Sumo.Support.Environment;
 using Sumo.Support.Initialization;
-using Sumo.Support.Initialization.GlobalSumo;
+using static Sumo.Support.Initialization.GlobalSumo;
 using Sumo.Support;
 using Sumo.SumoExport;
 using Sumo.Logic.Plants.Commands;
-using Sumo.Logic.Exceptions;
 using Sumo.Logic.Models;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
@@ -30,10 +27,6 @@ using Sumo.GUI;
 using Sumo.GUI.Basic.EquationDefinitions;
 using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Panels.PlantConfiguration.Commands;
-using Sumo.GUI.GUIMessage;
-using Sumo.GUI.MDIForms;
-using Sumo.GUI.Utility;
-using Sumo.Logic.SuStructure;
 using Sumo.Engine;
 
 namespace Sumo.Logic.Plants
@@ -587,9 +580,9 @@ namespace Sumo.Logic.Plants
 			Connector output;
 			// Sorts the ends into input and output. One input and one output is accepted in either
 			// order; two of the same direction are rejected.
-			if (A.CType == ConIO.Inpt)
+			if (A.CType == ConIO.Inp)
 			{
-				if (B.CType == ConIO.Inpt)
+				if (B.CType == ConIO.Inp)
 				{
 					return null; // 2 inputs
 				}
@@ -718,7 +711,7 @@ namespace Sumo.Logic.Plants
 		/// <param name="newconn">New connector.</param>
 		public void ChangePipeInput(Pipe pipe, Connector newcon)
 		{
-			if (newcon.CType != ConIO.Inpt) { return; }
+			if (newcon.CType != ConIO.Inp) { return; }
 			_undomanager.Execute(new ChangePipeInputCommand(_project, pipe, newcon));
 		}
 

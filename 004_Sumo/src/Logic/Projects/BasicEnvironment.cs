@@ -1,16 +1,9 @@
-using SumoParallelism;
 using Sumo.Translation;
 using Sumo.SumoExport;
-using SumoCRM;
-using SumoParallelism.Control;
 using Sumo.GUI.Main;
 using Sumo.GUI.Basic.Drawingboards;
-using Sumo.Language.Reader;
-using Sumo.Logic.Documents;
-using Sumo.Logic.NativeScript.System;
 using Sumo.Support.Initialization;
 using Sumo.Logic.Plants;
-using static SumoParallelism.Control.SumoProgressFormController;
 using Sumo.Logic.SystemCodes;
 using Sumo.Support.Logging;
 using Sumo.Logic.Projects.V1;

@@ -1,4 +1,3 @@
-using SumoParallelism;
 
 namespace Sumo.Logic.Projects
 {
@@ -9,11 +8,9 @@ namespace Sumo.Logic.Projects
     using System.Threading;
     using Ionic.Zip;
     using Support.EventArguments;
-    using Sumo.CustomForm;
     using Sumo.Support.DataManipulation;
     using Sumo.Support.Initialization;
     using Sumo.Support.Logging;
-    using SumoParallelism;
     using Sumo.Logic.Projects.V1;
 
     /// <summary>

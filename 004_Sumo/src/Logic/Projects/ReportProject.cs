@@ -390,7 +390,7 @@ internal class ReportProject : IDisposable
     /// smallest X not yet written across all lines. A line whose next point lies at a later X gets
     /// an empty cell in that row.
     /// </summary>
-    private void FillingData(TimeChart chart, SheetFillingInfo info, string tabletitle)
+    private void FillingData(Sumo.GUI.Charts.Timecharts.CustomCharts.TimeChart chart, SheetFillingInfo info, string tabletitle)
     {
 
         // This holds one cursor per line, pointing at the next point still to be written. A null

@@ -119,7 +119,7 @@ namespace Sumo.Logic.SystemCodes
 					// store prefixes in dictionary
 					foreach (string name in sc.PropertyNames)
 					{
-						if (!name.IsTag() && (name != ProcessCodeReader.Constants.ColumnName.VariableType))
+						if (!ProcessCodeReader.SourceCodeExtension.IsTag(name) && (name != ProcessCodeReader.Constants.ColumnName.VariableType))
 							prefixes.Add(name, sc.GetProperty(name));
 					}
 				}

@@ -20,11 +20,9 @@ namespace Sumo.Plugins.PRITAVIK
     using System.Windows.Forms;
     using System.IO;
     using Sumo.GUI.Main;
-    using Sumo.ModelObjects;
     using Sumo.Logic.Projects.V1;
     using Sumo.Plugins.Interfaces;
     using Sumo.Logic.Projects;
-    using Sumo.Support.DataManipulation.VersionedTypes;
 
     /// <summary>
     /// Plugin that imports measured plant data from the scenario's input*.tsv and output*.tsv files

@@ -9,12 +9,10 @@ using Sumo.Plugins.Interfaces;
 using Sumo.Support.Initialization;
 using System.Windows.Forms;
 using Sumo.GUI.Main;
-using Sumo.Support.Initialization.Settings;
 using Sumo.Logic.Models;
 using Sumo.Support.Conversion;
 using ProcessCodeReader;
 using Sumo.Support.DataManipulation;
-using Sumo.Logic.PlantDefinitions;
 
 namespace Sumo.Plugins.PUConverter
 {

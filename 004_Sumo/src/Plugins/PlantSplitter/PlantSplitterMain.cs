@@ -4,11 +4,9 @@ using Sumo.Logic.Projects.V1;
 using System.Windows.Forms;
 using Sumo.Support.Logging;
 using Sumo.Support.Initialization;
-using FolderSelect;
 using SumoOpc;
 using Sumo.Translation;
 using ProcessCodeReader;
-using Sumo.Plugins.Attributes;
 using Sumo.Logic.Plants;
 
 namespace Sumo.Plugins.PlantSplitter

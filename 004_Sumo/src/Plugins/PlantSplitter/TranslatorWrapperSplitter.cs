@@ -1,7 +1,6 @@
 namespace Sumo.Plugins.PlantSplitter
 {
     using ProcessCodeTranslator;
-    using NetSim;
     using ProcessCodeTranslator.Events;
     using ProcessCodeReader;
     using Sumo.Logic.Plants;
@@ -11,7 +10,6 @@ namespace Sumo.Plugins.PlantSplitter
     using Sumo.Support.Conversion;
     using Sumo.Support.DataManipulation;
     using Sumo.Support.Initialization;
-    using Sumo.Support.IO;
     using Sumo.Support.Logging;
     using Sumo.Support.Undomanager;
     using Sumo.Translation;

@@ -5,8 +5,6 @@ using Sumo.Support.Initialization;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
-using Sumo.Plugins.Attributes;
-using Ionic.Zip;
 using System.Windows.Forms;
 using Sumo.Logic.Plants;
 
@@ -60,7 +58,7 @@ namespace Sumo.Plugins.RecycleChecker
                         break;
                 }
 
-                if (u.Attributes.IsAttributePresent("Volumeless"))
+                if (u.Attributes.IsAttributePresent("Volumeless") != AttributePresent.NotPresent)
                     volumeless = true;
             }
 

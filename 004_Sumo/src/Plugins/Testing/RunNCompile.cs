@@ -1,10 +1,8 @@
 using Sumo.GUI.Main;
-using Sumo.Logic.Models.V21;
 using Sumo.Logic.Projects.V1;
 using Sumo.Plugins.Interfaces;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Initialization;
-using Sumo.Support.LogBuilding;
 using System;
 using System.Windows.Forms;
 

@@ -1,5 +1,5 @@
 using Sumo.Logic.Projects.V1;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 
 namespace Sumo.SumoExport.Hidden
 {

@@ -6,9 +6,9 @@ using Sumo.Support.Logging;
 
 namespace Sumo.Support.Conversion
 {
-    class ProjectXmlHelper
+    static class ProjectXmlHelper
     {
-        public static void StartXmlTag(DataManipulation.IStringBuilder sbuild, string name)
+        public static void StartXmlTag(this DataManipulation.IStringBuilder sbuild, string name)
         {
 
             sbuild.Append("<");
@@ -23,7 +23,7 @@ namespace Sumo.Support.Conversion
             sbuild.Append(name);
 
         }
-        public static void CloseXmlTag(DataManipulation.IStringBuilder sbuild, string name)
+        public static void CloseXmlTag(this DataManipulation.IStringBuilder sbuild, string name)
         {
 
             sbuild.Append("</");
@@ -34,7 +34,7 @@ namespace Sumo.Support.Conversion
         /// <summary>
         /// Key and value are HTML encoded so quotes and angle brackets cannot break the attribute.
         /// </summary>
-        public static void AddXmlParam(DataManipulation.IStringBuilder sbuild, string key, string value)
+        public static void AddXmlParam(this DataManipulation.IStringBuilder sbuild, string key, string value)
         {
             sbuild.Append(" ");
             sbuild.Append(HttpUtility.HtmlEncode(key));
@@ -43,14 +43,14 @@ namespace Sumo.Support.Conversion
             sbuild.Append("\"");
 
         }
-        public static string ReadParamString(XmlNode node, string key, string defaultvalue)
+        public static string ReadParamString(this XmlNode node, string key, string defaultvalue)
         {
             // A missing attribute, or a node without attributes, gives the default.
             if (node.Attributes == null || node.Attributes[key] == null)
                 return defaultvalue;
 			return node.Attributes[key].Value;
         }
-        public static Int32 ReadParamInt(XmlNode node, string key, Int32 defaultvalue)
+        public static Int32 ReadParamInt(this XmlNode node, string key, Int32 defaultvalue)
         {
             if (node.Attributes == null || node.Attributes[key] == null)
                 return defaultvalue;
@@ -66,7 +66,7 @@ namespace Sumo.Support.Conversion
             }
         }
 
-        public static bool ReadParamBool(XmlNode node, string key, bool defaultvalue)
+        public static bool ReadParamBool(this XmlNode node, string key, bool defaultvalue)
         {
             if (node.Attributes == null || node.Attributes[key] == null)
                 return defaultvalue;
@@ -74,7 +74,7 @@ namespace Sumo.Support.Conversion
             return SumoConverter.ToBool(node.Attributes[key].Value);
         }
 
-        public static double ReadParamDouble(XmlNode node, string key, double defaultvalue)
+        public static double ReadParamDouble(this XmlNode node, string key, double defaultvalue)
         {
             if (node.Attributes == null || node.Attributes[key] == null)
                 return defaultvalue;
@@ -83,7 +83,7 @@ namespace Sumo.Support.Conversion
 
         }
 
-        public static Int64 ReadParamLong(XmlNode node, string key, Int64 defaultvalue)
+        public static Int64 ReadParamLong(this XmlNode node, string key, Int64 defaultvalue)
         {
             if (node.Attributes == null || node.Attributes[key] == null)
                 return defaultvalue;

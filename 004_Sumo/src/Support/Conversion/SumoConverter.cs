@@ -8,7 +8,7 @@ using Sumo.Support.Logging;
 
 namespace Sumo.Support.Conversion
 {
-    class SumoConverter
+    static class SumoConverter
     {
         static public Dictionary<string, double> KnownValues { get; private set; }
         static public ParameterCollection SystemSettings { get; set; }
@@ -72,7 +72,7 @@ namespace Sumo.Support.Conversion
             return double.NaN;
         }
 
-        static public double ToDouble(string data, double fallbackvalue)
+        static public double ToDouble(this string data, double fallbackvalue)
         {
             double value = ToDouble(data);
             if (double.IsNaN(value))
@@ -128,7 +128,7 @@ namespace Sumo.Support.Conversion
         /// Only the first character counts: 't' or 'T', or a digit from 1 to 9, is true. "0",
         /// "false" and "yes" are false.
         /// </summary>
-        static public bool ToBool(string data)
+        static public bool ToBool(this string data)
         {
             if (string.IsNullOrEmpty(data))
                 return false;

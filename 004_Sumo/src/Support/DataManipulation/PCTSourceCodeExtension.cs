@@ -16,10 +16,10 @@ namespace Sumo.Support.DataManipulation
             _filter.SetProperty("$name", (string)null);
         }
         private static CodeQueryFilter _filter = new CodeQueryFilter();
-        public static IList<SumoCode> GetTaggedCode(this SourceCode source, string sheetName)
+        public static List<SumoCode> GetTaggedCode(this SourceCode source, string sheetName)
         {
-            return source.GetTaggedCode<SumoCode>(sheetName, (Utl.IProvideSumoProperty<string>)_filter,
-                                                  SourceCodeExtension.NotEqual);
+            return new List<SumoCode>(source.GetTaggedCode<SumoCode>(sheetName, (Utl.IProvideSumoProperty<string>)_filter,
+                                                  SourceCodeExtension.NotEqual));
         }
 
         /// <summary>

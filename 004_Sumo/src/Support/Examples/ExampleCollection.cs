@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Sumo.Logic.Base;
 using Sumo.Logic.Projects;
 
 namespace Sumo.Support.Examples

@@ -159,7 +159,7 @@ namespace Sumo.Support.Undomanager
         /// <summary>
         /// Undoes a command
         /// </summary>
-        public void Undo(object context)
+        public void Undo(object context = null)
         {
             int error = Core.CSumo_License_Is_Active();
             if (error != 0)
@@ -205,7 +205,7 @@ namespace Sumo.Support.Undomanager
         /// <summary>
         /// Redoes a command that was formerly undone.
         /// </summary>
-        public void Redo(object context)
+        public void Redo(object context = null)
         {
             int error = Core.CSumo_License_Is_Active();
             if (error != 0)
@@ -248,7 +248,7 @@ namespace Sumo.Support.Undomanager
             _redostack.Clear();
         }
 
-        public string GetUndoString(object context)
+        public string GetUndoString(object context = null)
         {
             int index = 0;
             foreach (ICommand command in _undostack)
@@ -267,7 +267,7 @@ namespace Sumo.Support.Undomanager
             return "-";
         }
 
-        public string GetRedoString(object context)
+        public string GetRedoString(object context = null)
         {
             int index = 0;
             foreach (ICommand command in _redostack)
@@ -290,7 +290,7 @@ namespace Sumo.Support.Undomanager
         /// Removes the newest command in that context without undoing it, so its effects stay in
         /// place.
         /// </summary>
-        public void DropUndoCommand(object context)
+        public void DropUndoCommand(object context = null)
         {
             int index = 0;
             foreach (ICommand command in _undostack)
@@ -309,7 +309,7 @@ namespace Sumo.Support.Undomanager
 
         }
 
-        public void DropRedoCommand(object context)
+        public void DropRedoCommand(object context = null)
         {
             int index = 0;
             foreach (ICommand command in _redostack)
@@ -336,11 +336,12 @@ namespace Sumo.Support.Undomanager
         /// being placed on the undo stack one by one.
         /// </summary>
         /// <param name="gc">The GroupCommand that collects the commands</param>
-        public void BeginGroupCommandExecution(GroupCommand gc)
+        public GroupCommand BeginGroupCommandExecution(GroupCommand gc)
         {
             // Groups nest: the newest group sits at index 0 and receives commands until it is
             // finished.
             _gcstack.Insert(0, gc);
+            return gc;
         }
 
 	    public bool FinishGroupCommandExecution()

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using Sumo.Engine;
-using Sumo.Logic.Analysis.OtherAlgorithms.AdvancedReport;
 using Sumo.Logic.Plants;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
@@ -10,7 +9,6 @@ using Sumo.Support.Initialization;
 using System.IO.Compression;
 using Sumo.SumoExport;
 using Sumo.Support.Logging;
-using Sumo.Support.DataManipulation.Constants;
 using Sumo.Support.Undomanager;
 using Sumo.Support.Conversion;
 
