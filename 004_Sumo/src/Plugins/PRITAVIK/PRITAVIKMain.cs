@@ -859,7 +859,7 @@ namespace Sumo.Plugins.PRITAVIK
         /// </summary>
         private void UpgradeTimeChart(TimeChartTab timechart)
         {
-            TimeChart chart = timechart.Chart;
+            Sumo.GUI.Charts.Timecharts.TimeChart chart = timechart.Chart;
             List<TimeLine> lines = new List<TimeLine>();
             // The loop runs over a copy because adding measured lines changes TimeLines.
             lines.AddRange(chart.Chart.TimeLines);
