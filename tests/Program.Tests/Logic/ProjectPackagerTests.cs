@@ -37,13 +37,13 @@ namespace Program.Tests.Logic
         }
 
         [Theory]
-        [InlineData(SaveType.Normal, "plantwide.xlsx,sumoproject.dll,sumoproject.plant,sumoproject.proj,sumoproject.xml,systemstate.xml")]
-        [InlineData(SaveType.Email, "plantwide.xlsx,sumoproject.plant,sumoproject.proj")]
-        [InlineData(SaveType.Debug, "systemstate.xml")]
-        [InlineData(SaveType.Full, "model.cpp,model.obj,plantwide.xlsx,script_Initialize.scs,sumoproject.dll,sumoproject.plant,sumoproject.proj,sumoproject.xml,systemstate.xml")]
-        public void SaveTypePacksItsFiles(SaveType type, string expected)
+        [InlineData("Normal", "plantwide.xlsx,sumoproject.dll,sumoproject.plant,sumoproject.proj,sumoproject.xml,systemstate.xml")]
+        [InlineData("Email", "plantwide.xlsx,sumoproject.plant,sumoproject.proj")]
+        [InlineData("Debug", "systemstate.xml")]
+        [InlineData("Full", "model.cpp,model.obj,plantwide.xlsx,script_Initialize.scs,sumoproject.dll,sumoproject.plant,sumoproject.proj,sumoproject.xml,systemstate.xml")]
+        public void SaveTypePacksItsFiles(string type, string expected)
         {
-            Assert.Equal(expected, string.Join(",", Pack(type)));
+            Assert.Equal(expected, string.Join(",", Pack((SaveType)Enum.Parse(typeof(SaveType), type))));
         }
 
         [Fact]
