@@ -410,17 +410,17 @@ namespace Sumo.Plugins.PlantSplitter
 
                 //// Option flags
                 string optionsFlagsString = INIManager.Instance.Value("TranslationOptions");
-                // Each letter in the setting adds one flag; for example "sc" gives Simulate |
-                // PlantWide.
-                SerializeOptions options = SerializeOptions.None;
+                // Each letter in the setting adds one flag; for example "sc" gives Sort |
+                // EmitBlockCount.
+                SerializeOptions options = SerializeOptions.NoOptions;
                 if (optionsFlagsString.Contains("s"))
-                    options |= SerializeOptions.Simulate;
+                    options |= SerializeOptions.Sort;
                 if (optionsFlagsString.Contains("a"))
-                    options |= SerializeOptions.Animate;
+                    options |= SerializeOptions.Aliasing;
                 if (optionsFlagsString.Contains("c"))
-                    options |= SerializeOptions.PlantWide;
+                    options |= SerializeOptions.EmitBlockCount;
                 if (optionsFlagsString.Contains("l"))
-                    options |= SerializeOptions.TranslateLog;
+                    options |= SerializeOptions.EmitCoreLogging;
                 translator.SerializeToXml(_outputFilePath, options, pinfo.ControlVars);
 
                 return true;
