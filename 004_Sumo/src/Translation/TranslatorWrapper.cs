@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Collections;
 using System.Collections.Generic;
 using Sumo.Plugins;
-using Sumo.Support.Initialization.GlobalSumo;
 using Sumo.Support.Conversion;
 using Sumo.Support.EventArguments;
 using Utl;
@@ -445,7 +444,7 @@ namespace Sumo.Translation
                         // The terminator type is the direction prefix followed by the connector's
                         // AType. If the palette has no such unit, the open connector is left
                         // unconnected without any message.
-                        string emptyunittype = ((con.CType == ConnectorCategory.INPUT) ? "EmptyInput" : "EmptyOutput") + con.AType;
+                        string emptyunittype = ((con.CType == ConIO.Inp) ? "EmptyInput" : "EmptyOutput") + con.AType;
                         if (_table.UnitPalette.Units.ContainsKey(emptyunittype))
                         {
                             empty.SetProperty("Unit component", emptyunittype);
@@ -454,7 +453,7 @@ namespace Sumo.Translation
                             structure.Add(empty);
                             empty = new ProcessCodeReader.SumoCode();
                             empty.SetProperty("Symbol", con.Owner.CalculatedSumoName + con.OriginalName);
-                            if (con.CType == ConnectorCategory.INPUT)
+                            if (con.CType == ConIO.Inp)
                             {
                                 empty.SetProperty("To", string.Format("{0}..{1}", con.Owner.CalculatedSumoName, con.OriginalName));
                                 empty.SetProperty("From", string.Format("{0}_{1}_{2}..{3}", emptyunittype, con.Owner.CalculatedSumoName, con.OriginalName, "empty")); // the next Translator version generates this output name
@@ -478,18 +477,18 @@ namespace Sumo.Translation
                     // structure, connections and parameters in one pass.
                     Translator.LoadProcessUnit(_root);
                     // Each letter in TranslationOptions switches on one feature: s sorts units, a
-                    // adds alignment indices, c turns on compatibility mode, l adds line
-                    // positions, and w pauses for confirmation after writing the XML.
+                    // aliases states, c emits block counters, l emits block loggers, and w
+                    // pauses for confirmation after writing the XML.
                     string txtopts = INIManager.Instance.Value("TranslationOptions");
-                    SerializeOptions sopts = SerializeOptions.None;
+                    SerializeOptions sopts = SerializeOptions.NoOptions;
                     if (txtopts.Contains("s"))
-                        sopts = sopts | SerializeOptions.SortUnits;
+                        sopts = sopts | SerializeOptions.Sort;
                     if (txtopts.Contains("a"))
-                        sopts = sopts | SerializeOptions.AligmentIndex;
+                        sopts = sopts | SerializeOptions.Aliasing;
                     if (txtopts.Contains("c"))
-                        sopts = sopts | SerializeOptions.Compat;
+                        sopts = sopts | SerializeOptions.EmitBlockCount;
                     if (txtopts.Contains("l"))
-                        sopts = sopts | SerializeOptions.LinePositions;
+                        sopts = sopts | SerializeOptions.EmitCoreLogging;
                     Translator.SerializeToXml(_outputFilePath, sopts, pinfo.ControlVars);
                     if (txtopts.Contains("w"))
                         SumoMessageBox.Show("XML ready, click OK to continue with compilation.");

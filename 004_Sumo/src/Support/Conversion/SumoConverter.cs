@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Constants;
+using static Sumo.Support.DataManipulation.Constants;
 using Sumo.Support.Logging;
 
 namespace Sumo.Support.Conversion
@@ -42,7 +42,7 @@ namespace Sumo.Support.Conversion
         /// Returns NaN rather than throwing for empty, unknown or unparsable text, so callers test
         /// with double.IsNaN. A comma is treated as the decimal point, so "1,5" gives 1.5.
         /// </summary>
-        static public double ToDouble(string data)
+        static public double ToDouble(this string data)
         {
             if (string.IsNullOrEmpty(data))
                 return double.NaN;
