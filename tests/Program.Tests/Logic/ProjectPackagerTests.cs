@@ -38,7 +38,7 @@ namespace Program.Tests.Logic
 
         [Theory]
         [InlineData("Normal", "plantwide.xlsx,sumoproject.dll,sumoproject.plant,sumoproject.proj,sumoproject.xml,systemstate.xml")]
-        [InlineData("Email", "plantwide.xlsx,sumoproject.plant,sumoproject.proj")]
+        [InlineData("Email", "plantwide.xlsx,sumoproject.plant,sumoproject.proj,systemstate.xml")]
         [InlineData("Debug", "systemstate.xml")]
         [InlineData("Full", "model.cpp,model.obj,plantwide.xlsx,script_Initialize.scs,sumoproject.dll,sumoproject.plant,sumoproject.proj,sumoproject.xml,systemstate.xml")]
         public void SaveTypePacksItsFiles(string type, string expected)
