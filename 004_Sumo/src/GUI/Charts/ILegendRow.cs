@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using Sumo.GUI.Charts.Barcharts;
-using Sumo.Support.Language;
 using Sumo.Support.Conversion;
 
 namespace Sumo.GUI.Charts

@@ -6,7 +6,6 @@ namespace Sumo.GUI.Basic.Drawingboards
     using Sumo.Logic.Plants;
     using System.Drawing;
     using Support.EventArguments;
-    using Support.Ranges;
     using Support.DataManipulation;
     using System.Windows.Forms;
     using Sumo.Support.Conversion;

@@ -21,7 +21,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using Sumo.Support;
-using Sumo.Support.Extensions;
 
 namespace Sumo.GUI.Basic.EquationDefinitions
 {

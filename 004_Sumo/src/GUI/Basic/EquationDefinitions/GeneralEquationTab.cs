@@ -8,7 +8,6 @@ using Sumo.GUI.Basic.EquationDefinitions.Generalized;
 using Sumo.GUI.Basic.Panels;
 using Sumo.Logic.Models;
 using Sumo.Logic.Projects.V1;
-using Sumo.Logic.Sumo_Events;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using Sumo.Translation;

@@ -2,7 +2,6 @@ using Sumo.Engine;
 using Sumo.GUI.Basic.TableViews;
 using Sumo.GUI.Basic.TableViews.ParameterDescriptors;
 using Sumo.GUI.Main;
-using Sumo.Logic.Views;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using System;

@@ -2,9 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 
-using Sumo.Resources.ControlResources;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Parsing;
 using Sumo.Support.Logging;
 
 

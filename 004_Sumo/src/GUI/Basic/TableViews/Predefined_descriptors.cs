@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Sumo.Engine;
-using Sumo.GUI.Basic.ChooseLists;
-using Sumo.GUI.Basic.ImageLists;
-using Sumo.GUI.Basic.StateControl;
 using Sumo.GUI.Basic.TableViews.Interfaces;
-using Sumo.GUI.Basic.TableViews.FileDescriptors;
 using Sumo.GUI.Basic.TableViews.OutputDescriptors;
-using Sumo.GUI.Basic.TableViews.InputDescriptors;
 using Sumo.Support.Conversion;
 
 namespace Sumo.GUI.Basic.TableViews

@@ -1,13 +1,7 @@
 using System.Windows.Forms;
 using Sumo.Engine;
-using Sumo.GUI.Basic.ChooseLists;
-using Sumo.GUI.Basic.DataGridViewContextMenuHandler;
-using Sumo.GUI.Basic.StateControl;
 using Sumo.Support.Conversion;
-using Sumo.GUI.Basic.TableViews.InputDescriptors;
 using Sumo.GUI.Basic.TableViews.ArrayDescriptors;
-using Sumo.Support.Interfaces;
-using Sumo.GUI.Basic.Events;
 
 using Sumo.GUI.Basic.TableViews.Interfaces;
 

@@ -3,7 +3,6 @@ using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.GUI.Main;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Constants;
 using Sumo.Support.Logging;
 using System;
 using System.Collections.Generic;

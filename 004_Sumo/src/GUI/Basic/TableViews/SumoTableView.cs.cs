@@ -1,11 +1,6 @@
 using System.Windows.Forms;
-using Sumo.GUI.Basic.DataGridViewContextMenuHandler;
-using Sumo.GUI.Basic.Events;
-using Sumo.GUI.Basic.Interfaces;
-using Sumo.GUI.Basic.StateControl;
 using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.Support.Conversion;
-using Sumo.Support.Interfaces;
 
 namespace Sumo.GUI.Basic.TableViews
 {

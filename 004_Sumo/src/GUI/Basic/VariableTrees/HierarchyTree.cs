@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Sumo.Engine;
-using Sumo.GUI.Basic.ImageLists;
 using Sumo.GUI.Basic.ToolTips;
 using Sumo.Support.Conversion;
-using Sumo.Support.Interfaces;
 
 namespace Sumo.GUI.Basic.VariableTrees
 {

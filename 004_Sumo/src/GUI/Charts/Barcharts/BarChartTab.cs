@@ -1,7 +1,5 @@
 using Sumo.GUI.Charts.Barcharts.Commands;
-using Sumo.GUI.Charts.Barcharts.Commands.SetterCommands;
 using Sumo.GUI.Charts.Barcharts.CustomCharts;
-using Sumo.GUI.Charts.Barcharts.Export;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Plants.Commands;
 using Sumo.Support.Conversion;

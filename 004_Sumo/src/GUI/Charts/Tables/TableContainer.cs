@@ -18,7 +18,6 @@ using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support;
 using Sumo.Support.Conversion;
-using Sumo.Support.Conversion.FormatterProviders;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Logging;

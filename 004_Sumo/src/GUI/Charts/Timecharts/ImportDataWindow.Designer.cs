@@ -2,14 +2,11 @@ using System.ComponentModel;
 using Sumo.Support;
 using Sumo.Support.DataManipulation;
 using Sumo.GUI.Charts.Timecharts;
-using Sumo.Support.MessageReporting;
 using Sumo.Support.Undomanager;
 using Sumo.Logic.Plants;
 using Sumo.Support.Conversion;
-using Sumo.Support.Io;
 using Sumo.Logic.Projects.V1;
 using Sumo.Engine;
-using Sumo.Support.FileManagement;
 
 namespace Sumo.GUI.Charts.Timecharts
 {

@@ -8,7 +8,6 @@ using Sumo.Logic.Plants;
 using Sumo.Support;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.MessageReporting;
 
 #endregion
 

@@ -5,7 +5,6 @@ using Sumo.Engine.Interfaces;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using Sumo.Support;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.MessageReporting;
 using System;
 using System.Windows.Forms;
 

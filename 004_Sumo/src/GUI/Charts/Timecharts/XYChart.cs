@@ -1,6 +1,5 @@
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Version;
 using System;
 using System.IO;
 using System.Xml;
@@ -9,7 +8,6 @@ using Sumo.Engine.Interfaces;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using Sumo.Engine;
 using System.Windows.Forms;
-using Sumo.GUI.Charts.Timecharts.Forms;
 using Sumo.Support.Logging;
 
 namespace Sumo.GUI.Charts.Timecharts {

@@ -12,15 +12,12 @@ using Sumo.Engine;
 using Sumo.Engine.Interfaces;
 using Sumo.GUI.Charts.Timecharts.Commands;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
-using Sumo.GUI.Panels.FileManager;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Plants.Commands;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
-using Sumo.Support.FileManagement;
-using Sumo.Support.MessageReporting;
 using Sumo.Support.Undomanager;
 using static Sumo.Support.Conversion.LanguageSupport;
 

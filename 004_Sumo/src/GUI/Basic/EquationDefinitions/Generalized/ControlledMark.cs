@@ -9,7 +9,6 @@ using Sumo.Logic.Projects.V1;
 using ProcessCodeReader;
 using Sumo.Logic;
 using System.Windows.Forms;
-using Sumo.Global.Reporter;using Sumo.Global.Reporter.Events;
 using Sumo.Support.Conversion;
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
 {

@@ -11,14 +11,9 @@ using Sumo.Logic.Plants;
 using Sumo.Logic.Plants.Commands;
 using Sumo.Logic;
 using ProcessCodeReader;
-using Sumo.GUI.Panels.Units;
-using Sumo.Support.Attributes;
 using Sumo.GUI.Panels.PlantWide.Commands;
 using Sumo.Support.Undomanager;
-using Sumo.GUI.Panels.Units.BitmapButton;
-using Sumo.GUI.Panels.Units.DataRow;
 using Sumo.GUI.Basic.EquationDefinitions.Commands;
-using Sumo.Global.Reporter;using Sumo.Global.Reporter.Events;
 namespace Sumo.GUI.Basic.EquationDefinitions.Generalized{
     /// <summary>
     /// Root element of a calculation tab: the Calculated unit slot followed by either the CV area

@@ -1,11 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Sumo.Engine;
-using Sumo.GUI.Basic.ChooseLists;
-using Sumo.GUI.Basic.ImageLists;
-using Sumo.GUI.Basic.StateControl;
 using Sumo.GUI.Basic.TableViews.Interfaces;
-using Sumo.GUI.Basic.TableViews.InputDescriptors;
 using Sumo.Support.Conversion;
 
 namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors

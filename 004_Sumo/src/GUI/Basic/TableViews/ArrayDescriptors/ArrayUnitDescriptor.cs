@@ -1,6 +1,6 @@
 using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using UnitConversion = Sumo.Support.DataManipulation.Constants.UnitConversion;
 using System.Collections.Generic;
 
 namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors

@@ -4,7 +4,6 @@ using System.Drawing;
 using Sumo.Support.Conversion;
 using Sumo.Logic.Plants;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Language;
 
 namespace Sumo.GUI.Basic.TableViews.Interfaces
 {

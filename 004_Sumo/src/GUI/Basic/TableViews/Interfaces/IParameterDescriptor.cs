@@ -1,7 +1,6 @@
 using Sumo.Engine;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Language;
 
 namespace Sumo.GUI.Basic.TableViews.Interfaces
 {

@@ -2,13 +2,8 @@ using System.Windows.Forms;
 
 using Sumo.Support.Conversion;
 
-using Sumo.Support.DataStructures;
 using Sumo.Engine;
 using Sumo.GUI.Basic.TableViews.Interfaces;
-using Sumo.GUI.Basic.TableViews.InputDescriptors;
-using Sumo.GUI.Basic.ImageLists;
-using Sumo.GUI.Basic.ChooseLists;
-using Sumo.GUI.Basic.StateControl;
 
 namespace Sumo.GUI.Basic.TableViews.MatrixView
 {

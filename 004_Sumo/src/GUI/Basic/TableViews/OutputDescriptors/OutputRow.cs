@@ -1,9 +1,6 @@
 using System.Windows.Forms;
 using Sumo.Engine;
-using Sumo.GUI.Basic.ImageLists;
-using Sumo.GUI.Basic.TableViews.InputDescriptors;
 using Sumo.Support.Conversion;
-using Sumo.GUI.Basic.ChooseLists;
 
 namespace Sumo.GUI.Basic.TableViews.OutputDescriptors
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using UnitConversion = Sumo.Support.DataManipulation.Constants.UnitConversion;
 
 namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors {
     /// <summary>

@@ -7,7 +7,6 @@ using Sumo.Engine;
 using Sumo.Support.Conversion;
 using Sumo.Support.EventArguments;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Utility;
 
 namespace Sumo.GUI.Charts.Barcharts.Commands
 {

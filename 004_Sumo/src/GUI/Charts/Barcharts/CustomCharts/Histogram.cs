@@ -7,7 +7,6 @@ using System.IO;
 using Sumo.Engine;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Conversion;
-using Sumo.Support.Utility;
 
 namespace Sumo.GUI.Charts.Barcharts.CustomCharts
 {

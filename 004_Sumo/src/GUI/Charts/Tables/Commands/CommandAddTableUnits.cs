@@ -1,5 +1,3 @@
-using SMT.MVP.Commands;
-using SMT.Support;
 using Sumo.Engine;
 using Sumo.GUI.Basic.TableViews.OutputDescriptors;
 using Sumo.Logic.Plants;

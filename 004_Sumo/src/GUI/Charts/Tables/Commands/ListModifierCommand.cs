@@ -1,5 +1,3 @@
-using SMT.MVP.Commands;
-using SMT.Support;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
 using Sumo.Support.Conversion;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
 using System.Text;
-using Sumo.GUI.Charts.Legends;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using UnitConversion = Sumo.Support.Conversion.UnitConverter.Conversion;
