@@ -12,6 +12,9 @@ namespace Sumo.Support.DataManipulation
         MinorCategory,
         Table,
         Variable,
+        Input,
+        Output,
+        InputOutput,
         Max
     }
 }

@@ -885,7 +885,7 @@ namespace Sumo.GUI.Basic.TableViews
                 }
             }
 
-            if (setresult != SetEvent.None)
+            if (setresult != SetEvent.Failed)
             {
                 CellChanged.Invoke(this, new EventArgsTableGeneralArgs<P>(param, desc));
             }

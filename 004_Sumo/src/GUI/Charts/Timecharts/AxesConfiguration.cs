@@ -15,7 +15,7 @@ namespace Sumo.GUI.Charts.Timecharts
 {
 internal class AxesConfiguration : Form
 {
-    public TimeChart ModifiedChart
+    public CustomCharts.TimeChart ModifiedChart
     {
         get
         {
@@ -23,8 +23,8 @@ internal class AxesConfiguration : Form
         }
     }
 
-    TimeChart _chart;
-    TimeChart _appliedchart;
+    CustomCharts.TimeChart _chart;
+    CustomCharts.TimeChart _appliedchart;
     bool _loaded;
     TimeLine _currentLine;
 
@@ -56,7 +56,7 @@ internal class AxesConfiguration : Form
         sfd_export.Filter = s.ToString().Substring(1);
     }
 
-    public void ApplyChart(TimeChart chart, InitialPage initpage, TimeLine selectedtimeline = null)
+    public void ApplyChart(CustomCharts.TimeChart chart, InitialPage initpage, TimeLine selectedtimeline = null)
     {
         _appliedchart = chart;
         // Every edit in the dialog goes to this clone; _appliedchart stays as the source of the
@@ -71,9 +71,9 @@ internal class AxesConfiguration : Form
         tb_height.Text = pb_axles.Height.ToString();
         // For X, any AutoMode other than Off counts as "fixed value" and ticks the box; for Y, a
         // false auto flag does.
-        cb_maxx.Checked = (chart.AutoXMax != AutoMode.Off);
+        cb_maxx.Checked = (chart.AutoXMax != AutoMode.None);
         cb_maxy.Checked = !chart.AutoYMax;
-        cb_minx.Checked = (chart.AutoXMin != AutoMode.Off);
+        cb_minx.Checked = (chart.AutoXMin != AutoMode.None);
         cb_miny.Checked = !chart.AutoYMin;
         // These handlers are called directly because setting Checked to a value it already has
         // raises no CheckedChanged event, so the text boxes and the copy's auto flags would
@@ -101,10 +101,10 @@ internal class AxesConfiguration : Form
         cb_pointstyle.Items.Clear();
         i = 0;
         int index2 = 0;
-        // Relies on PointStyle values running contiguously from None up to Count, so the combo
+        // Relies on PointStyle values running contiguously from None up to Max, so the combo
         // index equals the enum value; cb_pointstyle_SelectedIndexChanged and
         // cb_lines_SelectedIndexChanged cast in both directions.
-        for (PointStyle s = PointStyle.None; s < PointStyle.Count; s++)
+        for (PointStyle s = PointStyle.None; s < PointStyle.Max; s++)
         {			
             cb_pointstyle.Items.Add(s.ToString());			
         }
@@ -182,9 +182,9 @@ internal class AxesConfiguration : Form
         // so a language switch keeps the chosen legend option.
         int selected = cb_legend.SelectedIndex;
         cb_legend.Items.Clear();
-        // Items are added from None up to Count, so the combo index equals the LegendExport value
+        // Items are added from None up to Max, so the combo index equals the LegendExport value
         // that bt_export_Click casts back.
-        for (LegendExport l = LegendExport.None; l < LegendExport.Count ; l++)
+        for (LegendExport l = LegendExport.None; l < LegendExport.Max ; l++)
         {
             cb_legend.Items.Add(LanguageSupport.Instance().Translate("@TR_AXESCONFIGURATION_PNG_LEGEND_OPTION_"+l.ToString().ToUpperInvariant()));			
         }		
@@ -296,7 +296,7 @@ internal class AxesConfiguration : Form
         // The X limits use AutoMode rather than a bool: ticked means Off (fixed value), unticked
         // means Fixed. The sliding-window mode is set only by cb_window and is overwritten here
         // when either X checkbox changes.
-        _chart.AutoXMin = (tb_minx.Enabled = cb_minx.Checked) ? AutoMode.Off : AutoMode.Fixed;
+        _chart.AutoXMin = (tb_minx.Enabled = cb_minx.Checked) ? AutoMode.None : AutoMode.Growing;
         if (cb_minx.Checked)
         {
             tb_minx.Text = SumoConverter.ToString(_appliedchart.MinX);
@@ -314,7 +314,7 @@ internal class AxesConfiguration : Form
     {
         if (_appliedchart == null)
             return;
-        _chart.AutoXMax = (tb_maxx.Enabled = cb_maxx.Checked) ? AutoMode.Off : AutoMode.Fixed;
+        _chart.AutoXMax = (tb_maxx.Enabled = cb_maxx.Checked) ? AutoMode.None : AutoMode.Growing;
         if (cb_maxx.Checked)
         {
             tb_maxx.Text = SumoConverter.ToString(_appliedchart.MaxX);
@@ -336,12 +336,12 @@ internal class AxesConfiguration : Form
         {
             // Both X limits switch to SlidingWindow together, so the window width in tb_window
             // drives the visible X range.
-            _chart.AutoXMax = _chart.AutoXMin = AutoMode.SlidingWindow;
+            _chart.AutoXMax = _chart.AutoXMin = AutoMode.Window;
             tb_window.Enabled = true;
         }
         else
         {
-            _chart.AutoXMax = _chart.AutoXMin = AutoMode.Off;
+            _chart.AutoXMax = _chart.AutoXMin = AutoMode.None;
             tb_window.Enabled = false;
         }
     }

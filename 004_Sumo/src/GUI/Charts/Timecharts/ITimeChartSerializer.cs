@@ -12,7 +12,7 @@ namespace Sumo.GUI.Charts.Timecharts
         /// <summary>
         /// saveAllX defaults to false, so callers who omit it keep the default X-value behaviour.
         /// </summary>
-        void Save(TimeChart chart, BasicProject project, string filename, bool saveAllX = false);
-        void Load(TimeChart chart, BasicProject project, string filename);
+        void Save(CustomCharts.TimeChart chart, BasicProject project, string filename, bool saveAllX = false);
+        void Load(CustomCharts.TimeChart chart, BasicProject project, string filename);
     }
 }

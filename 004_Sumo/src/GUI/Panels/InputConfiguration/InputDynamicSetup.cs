@@ -436,7 +436,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
         private void pn_MouseClick(object sender, MouseEventArgs e)
         {
             //only allow selection when there is no drag (except for prepare drag)
-            if (pn.DraggingState == DragEnum.NoDrag || pn.DraggingState == DragEnum.PrepareUnitMove || pn.DraggingState == DragEnum.UnitMove || pn.DraggingState == DragEnum.PrepareUnitMoveDisabled)
+            if (pn.DraggingState == DragEnum.None || pn.DraggingState == DragEnum.PrepareUnitMove || pn.DraggingState == DragEnum.UnitMove || pn.DraggingState == DragEnum.PrepareUnitMoveDisabled)
             {
                 PointF coords = pn.PlantView.TableCoords(e.X, e.Y);
 

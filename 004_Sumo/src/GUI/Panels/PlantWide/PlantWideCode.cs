@@ -309,7 +309,7 @@ namespace Sumo.GUI.Panels.PlantWide
       if (e.Button != MouseButtons.Left)
         return;
       // Drags start only while the board is idle or in PrepareUnitMoveDisabled state.
-      if (pn.DraggingState == DragEnum.NoDrag || pn.DraggingState == DragEnum.PrepareUnitMoveDisabled)
+      if (pn.DraggingState == DragEnum.None || pn.DraggingState == DragEnum.PrepareUnitMoveDisabled)
       {
         // A double click goes to the board's own handler and starts no drag.
         if (e.Clicks == 2)

@@ -6,7 +6,7 @@ namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors
     /// One entry of an array parameter; Index, not list position, identifies it, and Decimals
     /// defaults to 3.
     /// </summary>
-    internal class ArrayRow
+    internal partial class ArrayRow
     {
         public int Index { get; set; }
         public double Value { get; set; }

@@ -9,7 +9,7 @@ namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors
     /// <summary>
     /// One row of an array table: the variable and the element index passed in.
     /// </summary>
-    class ArrayRow
+    partial class ArrayRow
     {
         public ArrayRow(Variable variable, int Index)
         {

@@ -3,7 +3,7 @@ namespace Sumo.GUI.Basic.TableViews.MatrixView
     /// <summary>
     /// Decimals starts at 3 until an edit widens it.
     /// </summary>
-    internal class MatrixRow
+    internal partial class MatrixRow
     {
         public int Index { get; set; }
         public int Decimals { get; set; }

@@ -10,7 +10,7 @@ namespace Sumo.GUI.Basic.TableViews.MatrixView
     /// <summary>
     /// One row of a matrix table: the variable and the row number passed in.
     /// </summary>
-    class MatrixRow
+    partial class MatrixRow
     {
         public MatrixRow( Variable variable, int RowNum)
         {

@@ -171,8 +171,8 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
         if (_autoscale) {
           if (AutoYMin) { _mins.Y =0; } 
           if (AutoYMax) { _maxs.Y =double.NegativeInfinity; }
-          if (AutoXMin!=AutoMode.off) { _mins.X =0; }
-          if (AutoXMax!=AutoMode.off) { _maxs.X =double.NegativeInfinity; }
+          if (AutoXMin!=AutoMode.None) { _mins.X =0; }
+          if (AutoXMax!=AutoMode.None) { _maxs.X =double.NegativeInfinity; }
           SetMax();
         }
       }
@@ -277,8 +277,8 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
       foreach(TimeLine tl in TimeLines) tl.Points.Clear();
       if (AutoYMin) { _mins.Y =0; }
       if (AutoYMax) { _maxs.Y =double.NegativeInfinity; }
-      if (AutoXMin!=AutoMode.off) { _mins.X =0; }
-      if (AutoXMax!=AutoMode.off) { _maxs.X =double.NegativeInfinity; }
+      if (AutoXMin!=AutoMode.None) { _mins.X =0; }
+      if (AutoXMax!=AutoMode.None) { _maxs.X =double.NegativeInfinity; }
       _fast=false;
     }
 
