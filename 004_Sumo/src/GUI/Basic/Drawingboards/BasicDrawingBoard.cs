@@ -1717,7 +1717,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 foreach (var dat in _plantview.Selected.ControlData.Data)
                 {
                     string symb = dat.Key;
-                    if (SumoSettings.GUISettings.VariableIdentifier == IdentifierType.Name)
+                    if (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Name)
                     {
                         if (_plantview.Selected.Parameters.ParameterByCppSymbol.ContainsKey(dat.Key))
                         {
@@ -2704,7 +2704,7 @@ namespace Sumo.GUI.Basic.Drawingboards
             // SameAsPrev means the name is unchanged and is ignored quietly. Every other rejection
             // becomes a translated warning whose key is built from the result name.
             var resp = _table.AllowedName(newname, unit);
-            if (resp == AllowedNameResult.Allowed)
+            if (resp == AllowedNameResult.Valid)
             {
                 UndoManager.Instance.Execute(new ChangeUnitNameCommand(_table.Project, unit, newname));
             }
@@ -2722,7 +2722,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 if (unit.Label != tb_rolling.GetText(1))
                 {//label change
                     var resp = _table.AllowedLabel(tb_rolling.GetText(1), unit.Identifier);
-                    if (resp == AllowedNameResult.Allowed)
+                    if (resp == AllowedNameResult.Valid)
                     {
                         UndoManager.Instance.Execute(new ChangeUnitLabelCommand(_table.Project, unit, tb_rolling.GetText(1)));
                     }
@@ -2745,7 +2745,7 @@ namespace Sumo.GUI.Basic.Drawingboards
         public void ChangePipeName(Pipe pipe, string newname)
         {
             var resp = _table.AllowedName(newname, pipe);
-            if (resp == AllowedNameResult.Allowed)
+            if (resp == AllowedNameResult.Valid)
             {
                 UndoManager.Instance.Execute(new ChangePipeNameCommand(_table.Project, pipe, newname, _table.GlobalModel));
             }
@@ -2762,7 +2762,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 if (pipe.Label != tb_rolling.GetText(1))
                 {
                     var resp = _table.AllowedLabel(tb_rolling.GetText(1), pipe.Identifier);
-                    if (resp == AllowedNameResult.Allowed)
+                    if (resp == AllowedNameResult.Valid)
                     {
                         UndoManager.Instance.Execute(new ChangePipeLabelCommand(_table.Project, pipe, tb_rolling.GetText(1)));
                     }

@@ -811,14 +811,14 @@ namespace Sumo.GUI.Basic.Drawingboards
                     // plain form is also the fallback base when the copied name is not acceptable.
                     pu.Name = HumanToAsciiConversion.Translate(pu.Shared.CompName, "");
                     AllowedNameResult r = this._table.AllowedName(resName, pu);
-                    if (!(r == AllowedNameResult.OK || r == AllowedNameResult.SameAsPrev || r == AllowedNameResult.ProcUnitName || r == AllowedNameResult.PipeName))
+                    if (!(r == AllowedNameResult.Valid || r == AllowedNameResult.SameAsPrev || r == AllowedNameResult.ProcUnitName || r == AllowedNameResult.PipeName))
                     {
                         resName = pu.Name;
                     }
                     // The suffix counts up from 1 until it is free. A copied "pump" becomes
                     // "pump_1", or "pump_2" if "pump_1" is taken. A suffix is always added, even
                     // when the bare name would be allowed.
-                    while (this._table.AllowedName(resName + "_" + ctr.ToString(), pu) != AllowedNameResult.OK)
+                    while (this._table.AllowedName(resName + "_" + ctr.ToString(), pu) != AllowedNameResult.Valid)
                     {
                         ctr++;
                     }
@@ -837,11 +837,11 @@ namespace Sumo.GUI.Basic.Drawingboards
                                 resName = p.Name;
                                 p.Name = "pipe";
                                 r = this._table.AllowedName(resName, p);
-                                if (!(r == AllowedNameResult.OK || r == AllowedNameResult.SameAsPrev || r == AllowedNameResult.ProcUnitName || r == AllowedNameResult.PipeName))
+                                if (!(r == AllowedNameResult.Valid || r == AllowedNameResult.SameAsPrev || r == AllowedNameResult.ProcUnitName || r == AllowedNameResult.PipeName))
                                 {
                                     resName = p.Name;
                                 }
-                                while (this._table.AllowedName(resName + "_" + ctr.ToString(), p) != AllowedNameResult.OK)
+                                while (this._table.AllowedName(resName + "_" + ctr.ToString(), p) != AllowedNameResult.Valid)
                                 {
                                     ctr++;
                                 }

@@ -102,7 +102,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions
 
             LanguageSupport.Instance().AddControl(mi_delete, LanguageSupport.MenuItemText, "@TR_PLANTWIDE_GENERALEQUATION_DELETEELEMENT");
             ForcedUnit = "!!SystemDefault!!";
-            Parameters = new ParameterTable();
+            Parameters = new ParameterTable(null);
 
             _project.Plant.UnitBeingDeleted.RegisterProject(this.Plant_UnitBeingDeleted);
 
@@ -699,7 +699,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions
                 // An undoable command is made only for a visible box while the undo manager is
                 // idle and no init is running. In every other case the command is executed
                 // directly, so a replay or a rebuild does not push new history.
-                if (cb.Visible && UndoManager.Instance.State == UndoState.Idle && !_underInit)
+                if (cb.Visible && UndoManager.Instance.State == UndoState.Inactive && !_underInit)
                 {
                     UndoManager.Instance.Execute(cmd);
                 }
@@ -736,7 +736,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions
                 entry.TextBox.Show();
                 // Unlike the other branches, a custom choice may also run while a command is
                 // executing, so it can be part of a command that is in progress.
-                if (UndoManager.Instance.State == UndoState.Idle || UndoManager.Instance.State == UndoState.Command)
+                if (UndoManager.Instance.State == UndoState.Inactive || UndoManager.Instance.State == UndoState.Command)
                 {
                     ICommand cmd = new SelectVariableChoiceCommand(_project, this, entry,
                         entry.ComboBox.SelectedIndex, entry.ComboBox2.SelectedIndex, entry.Choices.CustomChoice, entry.Choices.CustomChoice);
@@ -762,7 +762,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions
                     {
                         entry.ComboBox2.Items.Add(choice);
                     }
-                    if (UndoManager.Instance.State == UndoState.Idle && !_underInit)
+                    if (UndoManager.Instance.State == UndoState.Inactive && !_underInit)
                     {
                         UndoManager.Instance.Execute(new SelectVariableChoiceCommand(_project, this, entry,
                         entry.ComboBox.SelectedIndex, (sec < entry.ComboBox2.Items.Count) ? sec : 0, entry.Choices.CustomChoice, null));
@@ -776,7 +776,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions
                 else
                 {
                     entry.ComboBox2.Hide();
-                    if (UndoManager.Instance.State == UndoState.Idle && !_underInit)
+                    if (UndoManager.Instance.State == UndoState.Inactive && !_underInit)
                     {
                         UndoManager.Instance.Execute(new SelectVariableChoiceCommand(_project, this, entry, 
                             entry.ComboBox.SelectedIndex, 

@@ -4,13 +4,12 @@ namespace Sumo.GUI.Basic.Panels
     using System.Collections.Generic;
     using System.Drawing;
     using System.Windows.Forms;
-    using global::Sumo.GUI.Basic.GuiAux;
     using global::Sumo.GUI.Basic.ToolTips;
     using global::Sumo.Logic.Plants;
     using global::Sumo.Logic.Projects;
     using global::Sumo.Support.Conversion;
     using global::Sumo.Support.DataManipulation;
-    using global::Sumo.Support.DataManipulation.Constants;
+    using DPI = global::Sumo.Support.DataManipulation.Constants.DPI;
     using global::Sumo.Support.EventArguments;
     using global::Sumo.Support.Logging;
 

@@ -3,6 +3,7 @@ using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.GUI.Main;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
+using DPI = Sumo.Support.DataManipulation.Constants.DPI;
 using Sumo.Support.Logging;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Sumo.Support.DataManipulation;
 using System;
 using System.Collections.Generic;
 
-using static Sumo.Support.DataManipulation.Constants.RuleText;
 
 namespace Sumo.GUI.Basic.TableViews {
     /// <summary>

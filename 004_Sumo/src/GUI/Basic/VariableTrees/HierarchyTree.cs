@@ -163,7 +163,7 @@ namespace Sumo.GUI.Basic.VariableTrees
         {
             if (_core == null)
                 return;
-            if ((int)_core.ModelLoaded < (int)ModelState.Loaded)
+            if ((int)_core.ModelLoaded < (int)ModelLoadedStatus.Loaded)
                 return;
             if (tn_lastshown == null)
                 return;
@@ -238,7 +238,7 @@ namespace Sumo.GUI.Basic.VariableTrees
         {
             if (_core == null)
                 return;
-            if ((int)_core.ModelLoaded < (int)ModelState.Loaded)
+            if ((int)_core.ModelLoaded < (int)ModelLoadedStatus.Loaded)
                 return;
             var node = e.Node;
             // The tooltip is shown once per node and is not shown again until the pointer leaves

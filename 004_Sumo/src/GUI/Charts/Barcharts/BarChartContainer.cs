@@ -568,7 +568,7 @@ namespace Sumo.GUI.Charts.Barcharts
                                             LanguageSupport.Instance().Translate(
                                                 "@PROJECTISSUES_BARCHARTCOLUMNMISSING", node.ParentNode.Attributes["name"] == null ? "(null)" : node.ParentNode.Attributes["name"].Value, subnode.Attributes["name"].Value),
                                             LanguageSupport.Instance().Translate(
-                                                "@PROJECTISSUES_BARCHARTCOLUMNMISSING_SUGGESTION"));
+                                                "@PROJECTISSUES_BARCHARTCOLUMNMISSING_SUGGESTION"), Constants.IssuePriorities.Chart);
                                         continue;
                                     }
                                 }
@@ -585,7 +585,7 @@ namespace Sumo.GUI.Charts.Barcharts
                                         LanguageSupport.Instance().Translate(
                                             "@PROJECTISSUES_BARCHARTCOLUMNDUPLICATE", node.ParentNode.Attributes["name"] == null ? "(null)" : node.ParentNode.Attributes["name"].Value, subnode.Attributes["name"].Value),
                                         LanguageSupport.Instance().Translate(
-                                            "@PROJECTISSUES_BARCHARTCOLUMNDUPLICATE_SUGGESTION"));
+                                            "@PROJECTISSUES_BARCHARTCOLUMNDUPLICATE_SUGGESTION"), Constants.IssuePriorities.Chart);
                                 }
                                 break;
 

@@ -189,7 +189,7 @@ namespace Sumo.GUI.Charts.SankeyCharts
 
 			// When names come from the model, the label shows the formatted name of the last pipe
 			// that has a matching variable.
-			if (SumoSettings.GUISettings.VariableIdentifier == GUISettings.EVariableIdentifier.TakeFromModel &&
+			if (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Name &&
 				this._table.Project.Environment.Engine.Core.Variables != null)
 			{
 				foreach (Pipe pipe in this._table.Pipes.Values)
@@ -427,7 +427,7 @@ namespace Sumo.GUI.Charts.SankeyCharts
 			if (this._table.Project.Engine.IsModelLoaded && this._table.Project.Engine.Core.Variables.ContainsKey(simname))
 			{
 				Sumo.Engine.Variable v = this._table.Project.Engine.Core.Variables[simname];
-				if (v.Type == eVarType.DYNAMIC)
+				if (v.Type == CType_e.REAL)
 				{
 					flow = this._table.Project.Engine.GetCurrentValue(v.FullName);
 					try
@@ -642,7 +642,7 @@ namespace Sumo.GUI.Charts.SankeyCharts
 				// Draw Procunits
 				foreach (ProcUnit pu in this._table.Units.Values)
 				{
-					if (pu.Shared.MultiPU.ProcUnitType == eMultiPuType.NORMAL)
+					if (pu.Shared.MultiPU.ProcUnitType == ProcUnitType.Regular)
 					{
 						DrawArrow(gr, pu, ff);
 					}

@@ -695,7 +695,7 @@ namespace Sumo.GUI.Charts.Tables
                   if (v.Type == VariableType.Undefined)
                   {
                     table.Project.ErrorManager.AddError(BasicErrorTypes.Warning, LanguageSupport.Instance().Translate("@PROJECTISSUES_TABLECOLUMNMISSING", node.ParentNode.Attributes["name"] == null ? "(null)" : node.ParentNode.Attributes["name"].Value, n.Attributes["name"].Value),
-                      LanguageSupport.Instance().Translate("@PROJECTISSUES_TABLECOLUMNMISSING_SUGGESTION"));
+                      LanguageSupport.Instance().Translate("@PROJECTISSUES_TABLECOLUMNMISSING_SUGGESTION"), Constants.IssuePriorities.Chart);
                     // A column whose reference no longer resolves becomes a warning and is left
                     // out. Cells saved for it in rows find no matching key and are dropped.
                     continue;
@@ -761,7 +761,7 @@ namespace Sumo.GUI.Charts.Tables
                 else
                 {
                   table.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@ERROR_TABLE_LOAD_VARIABLEPARSING",
-                    n.Attributes["symbol"].Value == null ? "(null)" : n.Attributes["symbol"].Value), LanguageSupport.Instance().Translate("@ERROR_TABLE_LOAD_VARIABLEPARSING_SUGGESTION"));
+                    n.Attributes["symbol"].Value == null ? "(null)" : n.Attributes["symbol"].Value), LanguageSupport.Instance().Translate("@ERROR_TABLE_LOAD_VARIABLEPARSING_SUGGESTION"), Constants.IssuePriorities.Chart);
                 }
               }
 
@@ -780,14 +780,14 @@ namespace Sumo.GUI.Charts.Tables
                     string sv = ProjectXmlHelper.ReadParamString(n2, "value", "");
                     // Cells are matched to columns by title. A cell whose column was not loaded is
                     // ignored, and a missing or non-numeric value becomes NaN and marks the cell
-                    // NONEXISTING.
+                    // Unknown.
                     foreach (ColumnDescriptor cd in row.Cells.Keys)
                     {
                       if (cd.Title == cname)
                       {
                         row.Cells[cd].Value = val;
                         row.Cells[cd].StringValue = sv;
-                        row.Cells[cd].Type = double.IsNaN(val) ? CType_e.NONEXISTING : CType_e.REAL;
+                        row.Cells[cd].Type = double.IsNaN(val) ? CType_e.Unknown : CType_e.REAL;
                         break;
                       }
                     }

@@ -781,7 +781,7 @@ namespace Sumo.GUI.Charts.Timecharts
                         // not read.
                         if (reference.Type == VariableType.Undefined)
                         {
-                            _project.ErrorManager.AddError(BasicErrorTypes.Warning, LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING", (node.ParentNode.Attributes["name"] == null) ? "(null)" : (node.ParentNode.Attributes["name"].Value), xn.Attributes["name"].Value), LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING_SUGGESTION"));
+                            _project.ErrorManager.AddError(BasicErrorTypes.Warning, LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING", (node.ParentNode.Attributes["name"] == null) ? "(null)" : (node.ParentNode.Attributes["name"].Value), xn.Attributes["name"].Value), LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING_SUGGESTION"), Constants.IssuePriorities.Chart);
                             break;
                         }
                         tl = AddSimulatedParameter(reference, arrayindex);

@@ -71,9 +71,9 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                 string loc = "Codelocation(Integrated)";
                 string guardString = t.Chart.SumoName + " ifblock";
                 string eptav = $"{t.Chart.SumoName}_prop";
-                string targetName = computedDependency.Calculated.GetElementCode(new List<string>());
+                string targetName = computedDependency.Calculated.GetElementCode(new List<string>(), false);
                 string measurementUnit = computedDependency.Calculated.GetMeasurementUnit();
-                string timedetCode = $"{eptav} * {computedDependency.Base.GetElementCode(new List<string>())}";
+                string timedetCode = $"{eptav} * {computedDependency.Base.GetElementCode(new List<string>(), false)}";
                 pinfo.PlantwideParam.Add(PCTSourceCodeExtension.CreateSumoParameter(eptav, "0.5", "-", null));
 
                 pinfo.PlantwideCode.Add(PCTSourceCodeExtension.CreateSumoCode(targetName, guardString,

@@ -75,7 +75,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                     // marked connector, divided by that connector's XTSS. For example, with mass
                     // 2000, target 20 and other flow 40, (100 - 40)/XTSS.
                     string equ =
-                        $"(({upsum.GetElementCode(data)}/{targetName})-{lowsum.GetElementCode(data)})/{HumanToAsciiConversion.SumoName(mark.AttachedTo.GetConnector(), "XTSS")}";
+                        $"(({upsum.GetElementCode(data, false)}/{targetName})-{lowsum.GetElementCode(data, false)})/{HumanToAsciiConversion.SumoName(mark.AttachedTo.GetConnector(), "XTSS", false)}";
 
                     pinfo.PlantwideParam.Add(PCTSourceCodeExtension.CreateSumoParameter(targetName, "20", "d", null));
                     pinfo.PlantwideParam.Add(PCTSourceCodeExtension.CreateSumoParameter(guardName, "0", "", "Boolean"));

@@ -14,7 +14,7 @@ namespace Sumo.GUI.Basic.TableViews.OutputDescriptors {
 
         public override string Title {
             get {
-                if (SumoSettings.GUISettings.VariableIdentifier == VariableIdentifier_e.Symbol) {
+                if (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Symbol) {
                     return "@TR_TABLEVIEW_HEADER_SYMBOL";
                 } else {
                     return "@TR_TABLEVIEW_HEADER_NAME";

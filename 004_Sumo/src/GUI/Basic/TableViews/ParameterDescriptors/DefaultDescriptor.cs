@@ -1,7 +1,6 @@
 using System;
 using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.Support.Conversion;
-using static Sumo.Support.DataManipulation.Constants.RuleText;
 
 namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors {
     /// <summary>

@@ -15,7 +15,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors {
 
         public override string Title {
             get {
-                if (SumoSettings.GUISettings.VariableIdentifier == VariableIdentifier_e.Symbol) {
+                if (SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Symbol) {
                     return "@TR_TABLEVIEW_HEADER_SYMBOL";
                 } else {
                     return "@TR_TABLEVIEW_HEADER_NAME";
@@ -26,7 +26,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors {
 
         public override string GetStringValue(TableViewParameter parameter, IFormatter format, IUnitConverter conv) {
             // Names are translated; symbols are shown as they are.
-            if(SumoSettings.GUISettings.VariableIdentifier != VariableIdentifier_e.Symbol) { 
+            if(SumoSettings.GUISettings.VariableIdentifier != SumoSettings.VarIdentifier_e.Symbol) { 
                 return LanguageSupport.Instance().TranslateEntryWithDefault(parameter.Name, parameter.Name);
             } else {
                 return parameter.Symbol;
@@ -34,7 +34,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors {
         }
 
         public override string GetToolTip(TableViewParameter parameter) {
-            if(SumoSettings.GUISettings.VariableIdentifier == VariableIdentifier_e.Symbol) { 
+            if(SumoSettings.GUISettings.VariableIdentifier == SumoSettings.VarIdentifier_e.Symbol) { 
                 return LanguageSupport.Instance().TranslateEntryWithDefault(parameter.Name, parameter.Name);
             } else {
                 return parameter.Symbol;
