@@ -352,12 +352,12 @@ namespace Sumo.GUI.Panels.InputConfiguration
                 else
                     t1 = (tablCtl.HoveredTabIndex != e.Index || tablCtl.HoverPoint.Y >= e.ButtonPos.Height/2)
                         ? (int)DySelected.NotSelected
-                        : (int)DySelected.Hover;
+                        : (int)DySelected.Hovered;
                 int t2;
                 if (!Dynamics)
                     t2 = (tablCtl.HoveredTabIndex != e.Index || tablCtl.HoverPoint.Y <= e.ButtonPos.Height/2)
                         ? (int)DySelected.NotSelected
-                        : (int)DySelected.Hover;
+                        : (int)DySelected.Hovered;
                 else
                     t2 = (int)DySelected.Selected;
                 ctlTab.DrawDoubleButton(s1, s2, (DySelected)t1, (DySelected)t2, e);
