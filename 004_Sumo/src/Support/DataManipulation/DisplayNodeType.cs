@@ -12,9 +12,6 @@ namespace Sumo.Support.DataManipulation
         MinorCategory,
         Table,
         Variable,
-        Input,
-        Output,
-        InputOutput,
         Max
     }
 }
