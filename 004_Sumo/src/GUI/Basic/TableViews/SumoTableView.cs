@@ -3,7 +3,7 @@ using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.GUI.Main;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.DataManipulation.Constants;
+using DPI = Sumo.Support.DataManipulation.Constants.DPI;
 using Sumo.Support.Logging;
 using System;
 using System.Collections.Generic;
@@ -886,7 +886,7 @@ namespace Sumo.GUI.Basic.TableViews
                 }
             }
 
-            if (setresult != SetEvent.None)
+            if (setresult != SetEvent.Failed)
             {
                 CellChanged.Invoke(this, new EventArgsTableGeneralArgs<P>(param, desc));
             }

@@ -1,6 +1,5 @@
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
-using Sumo.Support.Version;
 using System;
 using System.IO;
 using System.Xml;
@@ -9,7 +8,6 @@ using Sumo.Engine.Interfaces;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using Sumo.Engine;
 using System.Windows.Forms;
-using Sumo.GUI.Charts.Timecharts.Forms;
 using Sumo.Support.Logging;
 
 namespace Sumo.GUI.Charts.Timecharts {
@@ -186,9 +184,9 @@ namespace Sumo.GUI.Charts.Timecharts {
 			string xaxle = node.Attributes["xaxle"].Value;
 
 			_chart.AutoScale = ProjectXmlHelper.ReadParamBool(node, "autoscale", _chart.AutoScale);
-			_chart.AutoXMax = ProjectXmlHelper.ReadParamBool(node, "autoxmax", _chart.AutoXMax == AutoMode.Growing) ? AutoMode.Growing : AutoMode.Fixed;
+			_chart.AutoXMax = ProjectXmlHelper.ReadParamBool(node, "autoxmax", _chart.AutoXMax == AutoMode.Growing) ? AutoMode.Growing : AutoMode.None;
 			_chart.AutoYMax = ProjectXmlHelper.ReadParamBool(node, "autoymax", _chart.AutoYMax);
-			_chart.AutoXMin = ProjectXmlHelper.ReadParamBool(node, "autoxmin", _chart.AutoXMin == AutoMode.Growing) ? AutoMode.Growing : AutoMode.Fixed;
+			_chart.AutoXMin = ProjectXmlHelper.ReadParamBool(node, "autoxmin", _chart.AutoXMin == AutoMode.Growing) ? AutoMode.Growing : AutoMode.None;
 			_chart.AutoYMin = ProjectXmlHelper.ReadParamBool(node, "autoymin", _chart.AutoYMin);
 			bool windowmode = ProjectXmlHelper.ReadParamBool(node, "windowmode", false);
 			_chart.AutoXWindow = (float)ProjectXmlHelper.ReadParamDouble(node, "windowsize", 1.0);

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
 using System.Text;
-using Sumo.GUI.Charts.Legends;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using UnitConversion = Sumo.Support.Conversion.UnitConverter.Conversion;
@@ -172,8 +171,8 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
         if (_autoscale) {
           if (AutoYMin) { _mins.Y =0; } 
           if (AutoYMax) { _maxs.Y =double.NegativeInfinity; }
-          if (AutoXMin!=AutoMode.off) { _mins.X =0; }
-          if (AutoXMax!=AutoMode.off) { _maxs.X =double.NegativeInfinity; }
+          if (AutoXMin!=AutoMode.None) { _mins.X =0; }
+          if (AutoXMax!=AutoMode.None) { _maxs.X =double.NegativeInfinity; }
           SetMax();
         }
       }
@@ -278,8 +277,8 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
       foreach(TimeLine tl in TimeLines) tl.Points.Clear();
       if (AutoYMin) { _mins.Y =0; }
       if (AutoYMax) { _maxs.Y =double.NegativeInfinity; }
-      if (AutoXMin!=AutoMode.off) { _mins.X =0; }
-      if (AutoXMax!=AutoMode.off) { _maxs.X =double.NegativeInfinity; }
+      if (AutoXMin!=AutoMode.None) { _mins.X =0; }
+      if (AutoXMax!=AutoMode.None) { _maxs.X =double.NegativeInfinity; }
       _fast=false;
     }
 
