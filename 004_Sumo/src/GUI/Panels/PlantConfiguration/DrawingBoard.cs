@@ -11,7 +11,6 @@ using Sumo.GUI.Basic.Drawingboards;
 using Sumo.GUI.Basic.InputFields;
 using Sumo.GUI.Basic.Panels;
 using Sumo.GUI.Basic.ToolTips;
-using Sumo.GUI.Forms.SumoTabs.SRTDefinition;
 using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Logic.Projects.V1;
@@ -582,7 +581,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration
                 // one are changed. Msg2 must be a key in UnitPalette.Units.
                 if (unit.Shared.MultiPU == newpu.Shared.MultiPU && unit.Shared.CompName != newpu.Shared.CompName)
                 {
-                    commands.Add(new ChangeProcessUnitCommand(_table.Project, unit, newpu, false));
+                    commands.Add(new ChangeProcessUnitCommand(_table.Project, unit, newpu, false, null));
                 }
             }   
 
