@@ -14,20 +14,15 @@ using Sumo.Logic.Projects;
 using Sumo.GUI.Basic;
 using Sumo.Support.Conversion;
 using Sumo.Support.Logging;
-using Sumo.GUI.CrashREPORT;
-using Sumo.GUI.Update;
 using Sumo.Support.Initialization;
-using Sumo.GUI.Help;
 using Sumo.GUI.Basic.Panels;
 using Sumo.Support.DataManipulation;
 using Sumo.GUI.Charts;
 using Sumo.GUI.Panels;
-using Sumo.GUI.Messages;
 using Sumo.Plugins;
 using Sumo.Plugins.Interfaces;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Undomanager;
-using Sumo.GUI.Basic.Panels.Drawing;
 using Sumo.Support;
 
 namespace Sumo.GUI.Main
@@ -69,12 +64,12 @@ namespace Sumo.GUI.Main
         }
         private void mi_undo_Click(object sender, EventArgs e)
         {
-            UndoManager.Instance.Undo();
+            UndoManager.Instance.Undo(null);
             this.Refresh();
         }
         private void mi_redo_Click(object sender, EventArgs e)
         {
-            UndoManager.Instance.Redo();
+            UndoManager.Instance.Redo(null);
             this.Refresh();
         }
 
@@ -82,8 +77,8 @@ namespace Sumo.GUI.Main
         {
             // The labels are rebuilt each time the menu opens so they name the action that would
             // be undone or redone next.
-            mi_undo.Text =  LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_UNDO", UndoManager.Instance.GetUndoString());
-            mi_redo.Text = LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_REDO", UndoManager.Instance.GetRedoString());
+            mi_undo.Text =  LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_UNDO", UndoManager.Instance.GetUndoString(null));
+            mi_redo.Text = LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_REDO", UndoManager.Instance.GetRedoString(null));
         }
         private void mi_clearSelection_Click(object sender, EventArgs e)
         {
@@ -218,7 +213,7 @@ namespace Sumo.GUI.Main
             SumoLogger.LogInfo(LogCategory.PROJECT, string.Format("Opening project ... ({0})", path));
             _basicDrawingBoard.Reset();
 
-            this._currentProject = _projectFactory.CreateProjectForLoading();
+            _currentProject = _projectFactory.CreateProjectForLoading();
 
             _currentProject.SaveFinished.RegisterProject(_currentProject_SaveFinished);
 
@@ -270,7 +265,7 @@ namespace Sumo.GUI.Main
                 // opened.
                 _autosaves.Clear();
                 Reinitialize();
-                this._currentProject = _projectFactory.Open(path, _currentProject);
+                _currentProject = _projectFactory.Open(path, _currentProject);
 
                 // When the open fails and returns null, _currentProject is left null. The loading
                 // form and DoNotRefresh are not reset on this path.
@@ -615,7 +610,7 @@ namespace Sumo.GUI.Main
         private bool save(bool forClosure, bool autosave)
         {
             SumoLogger.LogDebug(LogCategory.GUI_OPERATION,"Save");
-            SaveState = (autosave) ? SaveState.Autosave : SaveState.Save;
+            SaveState = (autosave) ? SaveState.AutoSave : SaveState.Save;
             try
             {
                 if (_currentProject != null)
@@ -715,7 +710,7 @@ namespace Sumo.GUI.Main
                     }
                 }
                 SaveState = SaveState.CrashSave;
-                _projectFactory.SaveAs(_currentProject, asi.FileName, asi.SaveType, true);
+                _projectFactory.SaveAs(_currentProject, asi.FileName, asi.SaveType, true, false);
                 // The project is marked unmodified so that closing does not ask to save again.
                 _currentProject.IsProjectModified = false;
 

@@ -9,23 +9,18 @@ using System.Collections.Generic;
 using Sumo.Plugins;
 using Sumo.Plugins.Interfaces;
 using Sumo.Support.Conversion;
-using Convert = Sumo.Support.Conversion.ConvertUse;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Examples;
-using Sumo.Support.App;
 using Sumo.Support.Initialization;
 using Sumo.Support.Logging;
 using System.Data;
 
 using Sumo.Logic.Plants;
 using Sumo.Logic.SystemCodes;
-using Sumo.Logic.Persistency;
 using Sumo.Engine;
 
-using Sumo.Plugins.Startup;
 using Sumo.Support.Undomanager;
-using Sumo.App.Commands;
 using Sumo.GUI.Main;
 using Sumo.SumoExport;
 using Sumo.GUI.Basic.Panels;
@@ -166,7 +161,7 @@ namespace Sumo.GUI.Main
 				SplashInfo("Initializing Global Models");
 				msetup.ClearControl();
 				msetup.Init(_table, _engine, _systemcode.ModelOptions);
-				_table.ModelPalette.Environment = this._currentProject.Environment;
+				_table.ModelPalette.Environment = _currentProject.Environment;
 				_table.ModelPalette.LoadPalette(_settings.GetModelBaseFolderPath());
 				assignDefaultGlobalModel();
 				msetup.CalculateMOPs();
@@ -194,7 +189,7 @@ namespace Sumo.GUI.Main
                     sp.Init(_currentProject);
                 }
 
-				UnitPalette.Instance().Environment = this._currentProject.Environment;
+				UnitPalette.Instance().Environment = _currentProject.Environment;
 
 
 				// Fill Palette

@@ -9,15 +9,11 @@ using System.Xml;
 using Ionic.Zip;
 
 using Sumo.Engine;
-using Sumo.Engine.Util;
 using Sumo.GUI;
 using Sumo.GUI.Basic;
 using Sumo.GUI.Basic.Buttons;
 using Sumo.GUI.Basic.Drawingboards;
-using Sumo.GUI.Basic.ListViews;
 using Sumo.GUI.Basic.Panels;
-using Sumo.GUI.Basic.ComboBoxes;
-using Sumo.GUI.Basic.Trees;
 using Sumo.GUI.Basic.VariableTrees;
 using Sumo.Support;
 using Sumo.Support.Conversion;
@@ -32,16 +28,13 @@ using Sumo.GUI.Charts.SankeyCharts;
 using Sumo.GUI.Charts.Tables;
 using Sumo.GUI.Charts.Timecharts;
 using Sumo.GUI.Panels.OutputConfiguration.Commands;
-using Sumo.Tools;
 
 using Sumo.Support.Logging;
 using Sumo.Support.Undomanager;
-using Sumo.GUI.Basic.Panels.GraphPanels;
 using Sumo.GUI.Basic.TableViews.OutputDescriptors;
 using Sumo.Logic.Projects.V1;
 using Sumo.GUI.Charts.Popups;
 using Sumo.GUI.Basic.TableViews;
-using Sumo.GUI.Charts.Uncertainty;
 
 namespace Sumo.GUI.Panels.OutputConfiguration
 {
@@ -496,7 +489,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
                                     // "Effluent (Measured)" in both the column title and the
                                     // dialog's array.
                                     dt.Headers[i] = dt.Headers[i] + " (Measured)";
-                                    indices[i] = tableTab.Chart.AddColumn(dt.Headers[i], (VariableItem)null);
+                                    indices[i] = tableTab.Chart.AddColumn(dt.Headers[i], (VariableItem)null, -1);
                                 }
                                 //locate rows and units
                                 for (int i = 0; i < dt.Symbols.Length; i++)
@@ -720,7 +713,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
                 else
                 {
                     PointF point = this.pn.PlantView.TableCoords(e.X, e.Y);
-                    ProcUnitConn con;
+                    Connector con;
 
                     // Connectors are tested before units, and units before pipes, so a connector
                     // under the point always wins.

@@ -1,7 +1,7 @@
 using Sumo.GUI.Basic.EquationDefinitions;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
-using Sumo.Support.DataManipulation.Constants;
+using Sumo.Support.DataManipulation;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -87,7 +87,7 @@ namespace Sumo.GUI.Panels.PlantWide.Commands
         public override bool InContext(object context)
         {
             // Also counts as a control-modifying command, since it changes unit control data.
-            if (context == UndoManager.ControlModifyingCommand)
+            if (context == Constants.UndoManager.ControlModifyingCommand)
                 return true;
 
             return base.InContext(context);
