@@ -34,6 +34,8 @@ namespace Program.Tests.Support
             Assert.Equal("5.0E+00", f.Format(5));
             f.Maximum = 100;
             Assert.Equal("5.0", f.Format(5));
+            Assert.Equal("0.1", new EmptyFormatter().Format(0.1));
+            Assert.Equal("nan", new EmptyFormatter().Format(double.NaN));
         }
     }
 }
