@@ -26,9 +26,12 @@ namespace Sumo.Support.Conversion
             Constants.DPI.DPIScale = DPIRatio;
         }
 
+        /// <summary>
+        /// The screen's DPI; read from the desktop, so the form's handle is not created early.
+        /// </summary>
         private int CurrentDPI()
         {
-            using (Graphics g = _form.CreateGraphics())
+            using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
             {
                 return (int)Math.Round(g.DpiX);
             }
