@@ -49,7 +49,7 @@ namespace Sumo.Support.Initialization
 
             if (!string.IsNullOrEmpty(customDLLfolder))
             {
-                newPath = string.Format("{0};{1}", OriginalPath, customDLLfolder);
+                newPath = string.Format("{0}{1}{2}", OriginalPath, System.IO.Path.PathSeparator, customDLLfolder);
             }
 
             Environment.SetEnvironmentVariable("PATH", newPath);
