@@ -20,11 +20,9 @@ namespace Sumo.Plugins.PRITAVIK
     using System.Windows.Forms;
     using System.IO;
     using Sumo.GUI.Main;
-    using Sumo.ModelObjects;
     using Sumo.Logic.Projects.V1;
     using Sumo.Plugins.Interfaces;
     using Sumo.Logic.Projects;
-    using Sumo.Support.DataManipulation.VersionedTypes;
 
     /// <summary>
     /// Plugin that imports measured plant data from the scenario's input*.tsv and output*.tsv files
@@ -861,7 +859,7 @@ namespace Sumo.Plugins.PRITAVIK
         /// </summary>
         private void UpgradeTimeChart(TimeChartTab timechart)
         {
-            TimeChart chart = timechart.Chart;
+            Sumo.GUI.Charts.Timecharts.TimeChart chart = timechart.Chart;
             List<TimeLine> lines = new List<TimeLine>();
             // The loop runs over a copy because adding measured lines changes TimeLines.
             lines.AddRange(chart.Chart.TimeLines);

@@ -1,6 +1,7 @@
 using Sumo.GUI.Basic.EquationDefinitions;
 using Sumo.Logic.Projects;
 using Sumo.Support.Conversion;
+using Sumo.Support.DataManipulation;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
