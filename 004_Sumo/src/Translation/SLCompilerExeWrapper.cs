@@ -60,7 +60,7 @@ namespace Sumo.Translation
                     _proc.StartInfo.CreateNoWindow = true;
                     // Putting the build folder first on PATH means DLLs in the build folder are
                     // found before same-named ones elsewhere on the system.
-                    _proc.StartInfo.EnvironmentVariables["PATH"] = _buildPath + ";" + _proc.StartInfo.EnvironmentVariables["PATH"];
+                    _proc.StartInfo.EnvironmentVariables["PATH"] = _buildPath + Path.PathSeparator + _proc.StartInfo.EnvironmentVariables["PATH"];
                     _proc.OutputDataReceived += new DataReceivedEventHandler(_proc_OutputDataReceived);
                     // Standard error goes to the same handler as standard output, so "[Error]:"
                     // lines are reported whichever stream they arrive on.

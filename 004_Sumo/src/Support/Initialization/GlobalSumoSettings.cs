@@ -49,7 +49,7 @@ namespace Sumo.Support.Initialization
 
             if (!string.IsNullOrEmpty(customDLLfolder))
             {
-                newPath = string.Format("{0};{1}", OriginalPath, customDLLfolder);
+                newPath = string.Format("{0}{2}{1}", OriginalPath, customDLLfolder, System.IO.Path.PathSeparator);
             }
 
             Environment.SetEnvironmentVariable("PATH", newPath);
