@@ -1,0 +1,69 @@
+using System.Linq;
+using Sumo.GUI.Charts.Timecharts;
+using Sumo.GUI.Charts.Timecharts.CustomCharts;
+using Xunit;
+
+namespace Program.Tests.Charts
+{
+    [Collection("Engine")]
+    public class TimeChartTests
+    {
+        [Fact]
+        public void TimeChart_DrawsItsLines_AndKeepsThemThroughProjectXml()
+        {
+            using (var p = new ChartProject())
+            {
+                var tab = new TimeChartTab(p.Project, 10);
+                var chart = tab.Chart;
+                var a = chart.AddSimulatedParameter(p.Variable("Sumo__Plant__Q"), -1);
+                var b = chart.AddSimulatedParameter(p.Variable("Sumo__Plant__T"), -1);
+                for (int i = 0; i <= 10; i++)
+                {
+                    chart.Chart.AddDataPoint(a, new PointD(i, i * 2.0));
+                    chart.Chart.AddDataPoint(b, new PointD(i, 20 - i));
+                }
+                chart.Chart.SplitY = 7;
+                chart.Chart.AutoYMax = false;
+                chart.Chart.MaxY = 25;
+                chart.Chart.Width = 640;
+                chart.Chart.Height = 400;
+
+                Assert.True(ChartProject.Paint(g => chart.Chart.Paint(g, 0, 0)) > 500);
+
+                var back = new TimeChartTab(p.Project, 10);
+                back.FromXML(ChartProject.ToXml(sb => tab.ObjectXML(sb, "")));
+                var c2 = back.Chart.Chart;
+                Assert.Equal(new[] { "Sumo__Plant__Q", "Sumo__Plant__T" }, c2.TimeLines.Select(t => t.Name).ToArray());
+                Assert.Equal(new[] { a.Color.ToArgb(), b.Color.ToArgb() }, c2.TimeLines.Select(t => t.Color.ToArgb()).ToArray());
+                Assert.Equal(7, c2.SplitY);
+                Assert.False(c2.AutoYMax);
+                Assert.Equal(25, c2.MaxY);
+            }
+        }
+
+        [Fact]
+        public void XYChart_DrawsAgainstItsXVariable_AndKeepsItThroughProjectXml()
+        {
+            using (var p = new ChartProject())
+            {
+                var tab = new XYChartTab(p.Project, 10);
+                var chart = tab.Chart;
+                chart.SumoNameXAxle = p.Variable("Sumo__Plant__T");
+                var y = chart.AddSimulatedParameter(p.Variable("Sumo__Plant__Q"), -1);
+                for (int i = 0; i <= 10; i++)
+                    chart.Chart.AddDataPoint(y, new PointD(i * 3.0, i * i));
+                chart.Chart.SplitX = 4;
+                chart.Chart.Width = 640;
+                chart.Chart.Height = 400;
+
+                Assert.True(ChartProject.Paint(g => chart.Chart.Paint(g, 0, 0)) > 500);
+
+                var back = new XYChartTab(p.Project, 10);
+                back.FromXML(ChartProject.ToXml(sb => tab.ObjectXML(sb, "")));
+                Assert.Equal("Sumo__Plant__T", back.Chart.SumoNameXAxle.FullName);
+                Assert.Equal(new[] { "Sumo__Plant__Q" }, back.Chart.Chart.TimeLines.Select(t => t.Name).ToArray());
+                Assert.Equal(4, back.Chart.Chart.SplitX);
+            }
+        }
+    }
+}
