@@ -55,6 +55,7 @@ namespace Program.Tests.Charts
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             Assert.True(Engine.Core.LoadCore("sumocore.dll"), Engine.Core.LastError);
             Assert.Equal(InitModelReturnVal.OK, Engine.Core.InitModel(Path.Combine(dir, "Data", "Charts", "plant.model"), true));
+            Engine.IsModelLoaded = true;
         }
 
         public VariableItem Variable(string fullname)

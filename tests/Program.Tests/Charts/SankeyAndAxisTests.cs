@@ -1,4 +1,8 @@
+using System.Collections.Generic;
 using System.Drawing;
+using Sumo.Logic.Plants;
+using Sumo.Logic.SystemCodes;
+using Sumo.Support.Conversion;
 using Sumo.GUI.Charts.SankeyCharts;
 using Sumo.GUI.Charts.Timecharts;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
@@ -9,26 +13,56 @@ namespace Program.Tests.Charts
     [Collection("Engine")]
     public class SankeyAndAxisTests
     {
+        private static ProcUnit Unit(ChartProject p, string name, int id, ProcUnitType type, float left)
+        {
+            var pu = new ProcUnit { Name = name, Identifier = id, Parent = p.Plant, Width = 40, Height = 30, Left = left, Top = 100 };
+            pu.Shared.MultiPU = new MultiProcessUnit { ProcUnitType = type, CompName = type == ProcUnitType.Hidden ? "pipe" : "tank" };
+            p.Plant.Units[id] = pu;
+            return pu;
+        }
+
         [Fact]
-        public void Sankey_chart_of_a_flow_variable_draws_and_keeps_its_settings_through_project_xml()
+        public void Sankey_chart_draws_the_flow_of_its_variable_through_the_pipes_and_keeps_its_settings_through_project_xml()
         {
             using (var p = new ChartProject())
             {
+                p.LoadModel();
+                var sc = new SystemCode("");
+                sc.SumoConv = new Dictionary<string, string>();
+                HumanToAsciiConversion.Init(sc);
+                UnitConverter.MasterInstance.Add("m3/d", "SI", "m3/d", 1);
+                Unit(p, "", -1, ProcUnitType.Plantwide, 0);
+                var a = Unit(p, "Tank1", 1, ProcUnitType.Regular, 100);
+                var b = Unit(p, "Tank2", 2, ProcUnitType.Regular, 300);
+                Unit(p, "P1", 3, ProcUnitType.Hidden, 0);
+                var outp = new Connector(a, "out", "Water", ConIO.Outp, new PointF(100, 50), "", 8);
+                var inp = new Connector(b, "in", "Water", ConIO.Inp, new PointF(0, 50), "", 8);
+                a.Connectors.Add(outp);
+                b.Connectors.Add(inp);
+                a.SankeyPort = outp;
+                b.SankeyPort = inp;
+                var pipe = new Pipe { Input = inp, Output = outp, Identifier = 3, Parent = p.Plant };
+                pipe.Name = "P1";
+                inp.Pipes.Add(pipe);
+                outp.Pipes.Add(pipe);
+                p.Plant.Pipes[3] = pipe;
+
                 var tab = new SankeyTab(p.Project);
                 var sankey = tab.Chart;
-                sankey.SankeySymbol = "T";
-                sankey.MUnit = "C";
+                sankey.MUnit = "m3/d";
                 sankey.Size = new Size(640, 400);
                 using (var bmp = new Bitmap(640, 400))
                 {
                     sankey.DrawToBitmap(bmp, new Rectangle(0, 0, 640, 400));
-                    Assert.True(ChartProject.Inked(bmp) > 0);
+                    Assert.True(ChartProject.Inked(bmp) > 500);
                 }
+                Assert.Equal(250, sankey.PipeData[pipe].NativeValue, 6);
 
+                sankey.SankeySymbol = "T";
                 var back = new SankeyTab(p.Project);
                 back.FromXML(ChartProject.ToXml(sb => tab.ObjectXML(sb, "")));
                 Assert.Equal("T", back.Chart.SankeySymbol);
-                Assert.Equal("C", back.Chart.MUnit);
+                Assert.Equal("m3/d", back.Chart.MUnit);
             }
         }
 
