@@ -18,10 +18,10 @@ namespace Sumo.GUI.Basic.ProgressBars
     internal static partial class TaskbarProgress
     {
         /// <summary>
-        /// Calls are skipped entirely on OS versions below 6.1.
+        /// Calls are skipped entirely on OS versions below 6.1 and off Windows.
         /// </summary>
-        private static ITaskbarList3 taskbarInstance = (ITaskbarList3)new TaskbarInstance();
-        private static bool taskbarSupported = Environment.OSVersion.Version >= new Version(6, 1);
+        private static bool taskbarSupported = Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 1);
+        private static ITaskbarList3 taskbarInstance = taskbarSupported ? (ITaskbarList3)new TaskbarInstance() : null;
 
         /// <summary>
         /// Method order must match the native interface's vtable, including inherited methods,
