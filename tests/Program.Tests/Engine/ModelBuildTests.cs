@@ -87,7 +87,7 @@ namespace Program.Tests.Engine
         }
 
         [Fact]
-        public void Tank_plant_is_translated_compiled_loaded_run_and_its_states_saved_and_loaded()
+        public void Tank_plant_is_translated_compiled_loaded_run_its_states_saved_and_loaded_and_rebuilt()
         {
             MixedSettingsMgr settings = Settings.Value;
             // the program stops here (MainForm.handleLicense); what follows lies behind the check
@@ -170,6 +170,16 @@ namespace Program.Tests.Engine
             WaitFor(() => loaded == states);
             Assert.Equal(250, engine.GetCurrentValue("Sumo__Plant__Tank1__V"));
             Assert.DoesNotContain(_messages, m => m.MessageType == BasicErrorTypes.Error);
+
+            // the next tab switch with the plant unchanged keeps the model file; the load takes
+            // back the saved states
+            string stamp = File.GetLastWriteTimeUtc(project.ModelDllPath).ToString("o");
+            Thread.Sleep(1100);
+            builder.Start(project, table);
+            WaitFor(() => finished == 3);
+            Assert.Equal(stamp, File.GetLastWriteTimeUtc(project.ModelDllPath).ToString("o"));
+            Assert.True(engine.IsModelLoaded);
+            Assert.Equal(250, engine.GetCurrentValue("Sumo__Plant__Tank1__V"));
         }
 
         [Fact]
