@@ -198,7 +198,7 @@ namespace Sumo.Plugins.Testing
 
 					// The cold start button becoming enabled is the sign that the model has loaded
 					// and the run can start; the extra 2 s wait comes before pressing.
-					if(_state == TestState.None && _project.Environment.Simulate.bt_coldstart.Enabled)
+					if(_state == TestState.WaitForColdStart && _project.Environment.Simulate.bt_coldstart.Enabled)
 					{
 						Thread.Sleep(2000);
 						SumoLogger.XLSXLibLogger.LogInfo("TESTING", "OT: pressing cold start");
