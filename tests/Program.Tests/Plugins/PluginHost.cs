@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Sumo.Plugins;
 using Sumo.Plugins.Interfaces;
+using Sumo.Support.Conversion;
 using Sumo.Support.Initialization;
 using Sumo.Support.Logging;
 using Xunit;
@@ -45,11 +47,18 @@ namespace Program.Tests.Plugins
                 Directory.CreateDirectory(settings.LogDirectory);
                 SumoLogger.Init(Path.Combine(settings.LogDirectory, "sumo.log"));
             }
+            GlobalSumo.Settings.SetSettings(settings);
             if (PluginList.Plugins.Count == 0)
                 PluginList.LoadPlugins();
             foreach (ISumoPlugin plugin in PluginList.Plugins)
                 plugin.SetDefaultINI(INIManager.Instance);
             GlobalSumo.ReloadINI();
+            // languages as the main window loads them in HitNRun mode, before the plug-ins' GUILoaded
+            if (!LanguageSupport.Instance().Dict.ContainsKey("English"))
+            {
+                LanguageSupport.Instance().Dict["English"] = new Dictionary<string, string>();
+                LanguageSupport.Instance().ChangeLanguage("English");
+            }
             return settings;
         }
 
