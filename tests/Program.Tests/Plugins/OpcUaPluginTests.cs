@@ -72,9 +72,11 @@ namespace Program.Tests.Plugins
                 Assert.Null(plugin.CheckMandatoryTags());
                 plugin.OldFileName = "mapping.csv";
                 Assert.Null(plugin.LoadMappings());
-                Assert.Single(plugin.OutputMappings);
+                Assert.Equal(2, plugin.OutputMappings.Count);
                 Assert.Equal(2, plugin.InputMappings.Count);
 
+                var changed = new ConcurrentQueue<string>();
+                plugin.PropertyChanged += (s, e) => { if (!mainform.InvokeRequired) changed.Enqueue(e.PropertyName); };
                 var messages = new ConcurrentQueue<string>();
                 core.CoreMessages.RegisterPermanent((s, e) => { foreach (var m in e.Message.Split('#')) messages.Enqueue(m); });
                 core.CSumo_Command_Send("set Sumo__StopTime 7200000; set Sumo__DataComm 3600000; start");
@@ -90,7 +92,11 @@ namespace Program.Tests.Plugins
                 Assert.Null(OpcUaWrapper.Read(client, read));
                 Assert.Equal(new object[] { 750f, true, (ushort)3 }, read.Values);
                 OpcUaWrapper.Close(client);
-                Assert.False(plugin.HasMappingError);
+                // a tag the server lacks marks its own mapping only, and the form hears of it on its thread
+                Assert.Null(plugin.OutputMappings[0].Error);
+                Assert.Contains("Plant.Missing", plugin.OutputMappings[1].Error);
+                Assert.True(plugin.HasMappingError);
+                Assert.Equal(new[] { "HasMappingError" }, changed);
             }
             finally
             {
