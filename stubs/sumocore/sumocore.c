@@ -609,6 +609,9 @@ static void add_core_vars(core_t *c)
         { "Sumo__CompositeSolverSequence_SteadyState", T_STRING, "", "3c2d" },
         { "Sumo__Debug", T_INT, "", "0" },
         { "Sumo__SilentSolvers", T_INT, "", "1" },
+        /* what ProtoEngine reads after loading: this core integrates every model in time */
+        { "Sumo__IntegratedModel", T_INT, "", "1" },
+        { "Sumo__AlgebraicModel", T_INT, "", "0" },
     };
     size_t k;
     char value[64];

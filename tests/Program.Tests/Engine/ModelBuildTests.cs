@@ -37,7 +37,7 @@ namespace Program.Tests.Engine
 
         private static string Out => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
 
-        private static readonly Lazy<MixedSettingsMgr> Settings = new Lazy<MixedSettingsMgr>(() =>
+        internal static readonly Lazy<MixedSettingsMgr> Settings = new Lazy<MixedSettingsMgr>(() =>
         {
             string work = Path.Combine(Path.GetTempPath(), "modelbuild-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(work);
@@ -86,6 +86,34 @@ namespace Program.Tests.Engine
             Assert.True(condition());
         }
 
+        /// <summary>
+        /// MainForm.SplashInit, createDefaultProject and MainForm_OldLoad: the default project on
+        /// the shipped process code, in an environment that holds the engine (and any panels).
+        /// </summary>
+        internal static BasicProject NewProject(BasicEnvironment env)
+        {
+            MixedSettingsMgr settings = Settings.Value;
+            ISystemCode systemcode = new SystemCodeParser().Parse(settings.GetSystemFilePath());
+            SumoConverter.SystemSettings = systemcode.Settings;
+            env.PlantWide = new PlantWideCode();
+            env.WorkingTable = new WorkingTable(env.Engine);
+            env.SystemCode = systemcode;
+            env.ScriptForm = env.ScriptForm ?? new NoteForm();
+            env.Settings = settings;
+            env.UnitExpander = new UnitExpander();
+            BasicProject project = new BasicProjectFactory(env).Create("Unnamed_plant");
+            project.SetPlantWideCodeFile(settings.GetClassTemplateFilePath());
+            WorkingTable table = project.Plant;
+            table.ModelPalette.Environment = env;
+            table.ModelPalette.LoadPalette(settings.GetModelBaseFolderPath());
+            table.AssignDefaultGlobalModel();
+            PluginList.RecycleChecker.Init(project);
+            UnitPalette.Instance().Environment = env;
+            table.UnitPalette.LoadPalette(settings.ProcessCodes, d => { });
+            table.NewPlantwide();
+            return project;
+        }
+
         [Fact]
         public void Tank_plant_is_translated_compiled_loaded_run_its_states_saved_and_loaded_and_rebuilt()
         {
@@ -100,29 +128,8 @@ namespace Program.Tests.Engine
             var builder = new BackgroundModelBuilder(settings, new TranslatorWrapper(), slc, engine);
             builder.BuildFinished.RegisterPermanent(engine.OnBuildFinished);
 
-            // MainForm.SplashInit, createDefaultProject and MainForm_OldLoad
-            ISystemCode systemcode = new SystemCodeParser().Parse(settings.GetSystemFilePath());
-            SumoConverter.SystemSettings = systemcode.Settings;
-            var env = new BasicEnvironment
-            {
-                PlantWide = new PlantWideCode(),
-                Engine = engine,
-                WorkingTable = new WorkingTable(engine),
-                SystemCode = systemcode,
-                ScriptForm = new NoteForm(),
-                Settings = settings,
-                UnitExpander = new UnitExpander()
-            };
-            BasicProject project = new BasicProjectFactory(env).Create("Unnamed_plant");
-            project.SetPlantWideCodeFile(settings.GetClassTemplateFilePath());
+            BasicProject project = NewProject(new BasicEnvironment { Engine = engine });
             WorkingTable table = project.Plant;
-            table.ModelPalette.Environment = env;
-            table.ModelPalette.LoadPalette(settings.GetModelBaseFolderPath());
-            table.AssignDefaultGlobalModel();
-            PluginList.RecycleChecker.Init(project);
-            UnitPalette.Instance().Environment = env;
-            table.UnitPalette.LoadPalette(settings.ProcessCodes, d => { });
-            table.NewPlantwide();
 
             ProcUnit tank = table.AddUnit(UnitPalette.Instance().Units["tank"], false);
             Assert.Equal("Tank1", tank.Name);

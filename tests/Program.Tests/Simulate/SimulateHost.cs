@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Program.Tests.Engine;
+using Sumo.Engine;
+using Sumo.GUI.Main;
+using Sumo.GUI.Panels.Simulation;
+using Sumo.Logic.Plants;
+using Sumo.Logic.Projects;
+using Sumo.Logic.Projects.V1;
+using Sumo.Support.DataManipulation;
+using Sumo.Support.Logging;
+using Sumo.Support.Undomanager;
+using Sumo.Translation;
+using Xunit;
+
+namespace Program.Tests.Simulate
+{
+    /// <summary>
+    /// The Simulate panel in a window on its own UI thread, wired to the engine as MainForm wires
+    /// it (Init, Project, the engine events), on the default project with one tank whose model is
+    /// built and loaded into the stand-in core the way a tab switch builds it.
+    /// </summary>
+    internal sealed class SimulateHost : IDisposable
+    {
+        public Form Window { get; private set; }
+        public Sumo.GUI.Panels.Simulation.Simulate Panel { get; private set; }
+        public NoteForm Script { get; private set; }
+        public ProtoEngine Engine { get; }
+        public SumoCore Core { get; } = new SumoCore();
+        public BasicProject Project { get; private set; }
+        public WorkingTable Table => Project.Plant;
+        public ProcUnit Tank { get; private set; }
+        public readonly ConcurrentQueue<SumoMessage> Messages = new ConcurrentQueue<SumoMessage>();
+        public readonly ConcurrentQueue<string> Codes = new ConcurrentQueue<string>();
+        private int _finished;
+        public int Finished => _finished;
+        private readonly Thread _ui;
+
+        public SimulateHost(bool build = true)
+        {
+            var settings = ModelBuildTests.Settings.Value;
+            Assert.True(Core.LoadCore("sumocore.dll"), Core.LastError);
+            Engine = new ProtoEngine(settings, Core);
+            var ready = new ManualResetEventSlim();
+            _ui = new Thread(() =>
+            {
+                Window = new Form { Width = 1000, Height = 700 };
+                Panel = new Sumo.GUI.Panels.Simulation.Simulate { Dock = DockStyle.Fill };
+                Window.Controls.Add(Panel);
+                Script = new NoteForm(false);
+                Window.Shown += (s, e) => ready.Set();
+                Application.Run(Window);
+            });
+            _ui.SetApartmentState(ApartmentState.STA);
+            _ui.IsBackground = true;
+            _ui.Start();
+            Assert.True(ready.Wait(30000));
+            TextBroadcaster.BroadcastingMsg.RegisterProject((s, e) => Messages.Enqueue(e.Message));
+            Engine.CoreMessageArrived.RegisterProject((s, e) => Codes.Enqueue(e.Code + " " + e.Message));
+            Engine.SimulationFinished.RegisterProject((s, e) => Interlocked.Increment(ref _finished));
+            Ui(() =>
+            {
+                var env = new BasicEnvironment { Engine = Engine, Simulate = Panel, ScriptForm = Script };
+                Project = ModelBuildTests.NewProject(env);
+                // MainForm: the engine events the panel listens to, then Init and Project
+                Engine.BeforeModelLoaded.RegisterPermanent(RunTimeVariablesPool.Instance.OnModelLoaded);
+                Engine.ModelInitialized.RegisterPermanent(Panel.OnModelInitialized);
+                Engine.ModelUnloaded.RegisterPermanent(Panel.OnModelUnloaded);
+                Engine.SystemStateLoaded.RegisterPermanent(Panel.OnEngineSystemStateLoaded);
+                Engine.CallbackStarted.RegisterPermanent(Panel.OnCallbackStarted);
+                Engine.CallbackEnded.RegisterPermanent(Panel.OnCallbackEnded);
+                Panel.Init(Table, Engine);
+                Panel.Project = Project;
+                Tank = Table.AddUnit(UnitPalette.Instance().Units["tank"], false);
+            });
+            if (!build)
+                return;
+            var slc = new SLCompilerExeWrapper();
+            slc.Init();
+            var builder = new BackgroundModelBuilder(settings, new TranslatorWrapper(), slc, Engine);
+            builder.BuildFinished.RegisterPermanent(Engine.OnBuildFinished);
+            builder.InputFile = Project.ModelXmlPath;
+            builder.OutputFile = Project.ModelDllPath;
+            builder.Start(Project, Table);
+            WaitFor(() => Finished == 1);
+            Assert.True(Engine.IsModelLoaded);
+            Ui(() => { });
+        }
+
+        public void Ui(Action action)
+        {
+            Window.Invoke(action);
+        }
+
+        public T Ui<T>(Func<T> func)
+        {
+            return (T)Window.Invoke(func);
+        }
+
+        public T Field<T>(string name)
+        {
+            return (T)typeof(Sumo.GUI.Panels.Simulation.Simulate).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Panel);
+        }
+
+        /// <summary>Calls one of the panel's private handlers on the UI thread.</summary>
+        public void Click(string handler, params object[] args)
+        {
+            MethodInfo m = typeof(Sumo.GUI.Panels.Simulation.Simulate).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            Ui(() => m.Invoke(Panel, args.Length > 0 ? args : new object[] { Panel, EventArgs.Empty }));
+        }
+
+        /// <summary>
+        /// Runs a handler that shows a message box: waits for the box, reads its text, answers it
+        /// and returns the text.
+        /// </summary>
+        public string ClickAnswering(string handler, DialogResult answer, params object[] args)
+        {
+            MethodInfo m = typeof(Sumo.GUI.Panels.Simulation.Simulate).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            IAsyncResult done = Window.BeginInvoke(new Action(() => m.Invoke(Panel, args.Length > 0 ? args : new object[] { Panel, EventArgs.Empty })));
+            Form box = null;
+            WaitFor(() => (box = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Window && f.Visible && f.Modal))) != null);
+            string text = Ui(() => string.Join("\n", box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))));
+            Ui(() => box.DialogResult = answer);
+            Window.EndInvoke(done);
+            return text;
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 3000 && !condition(); i++)
+                Thread.Sleep(10);
+            Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            EventHandling.ClearProject();
+            Core.Stop();
+            Core.CSumo_Destroy();
+            Core.FreeCore();
+            UndoManager.Instance.Core = null;
+            try { Window.BeginInvoke(new Action(() => Window.Close())); } catch (Exception) { }
+            _ui.Join(10000);
+        }
+    }
+}
