@@ -37,7 +37,7 @@ namespace Program.Tests.Engine
 
         private static string Out => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
 
-        private static readonly Lazy<MixedSettingsMgr> Settings = new Lazy<MixedSettingsMgr>(() =>
+        internal static readonly Lazy<MixedSettingsMgr> Settings = new Lazy<MixedSettingsMgr>(() =>
         {
             string work = Path.Combine(Path.GetTempPath(), "modelbuild-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(work);
