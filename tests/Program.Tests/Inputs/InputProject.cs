@@ -63,9 +63,17 @@ namespace Program.Tests.Inputs
                 Plant.NewPlantwide();
             Tank = Plant.AddUnit(UnitPalette.Instance().Units["tank"], false);
             Directory.CreateDirectory(Project.ProjectDataPath);
-            Assert.Equal(InitModelReturnVal.OK, Core.InitModel(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Charts", "plant.model"), true));
+            Assert.Equal(InitModelReturnVal.OK, Core.InitModel(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Inputs", "tank.model"), true));
             Engine.IsModelLoaded = true;
             UndoManager.Instance.LicenseInactive.RegisterProject((s, e) => Refused++);
+        }
+
+        /// <summary>Waits for the core's command thread to give a variable the value.</summary>
+        public void WaitForValue(string variable, double value)
+        {
+            for (int i = 0; i < 300 && Engine.GetCurrentValue(variable) != value; i++)
+                System.Threading.Thread.Sleep(10);
+            Assert.Equal(value, Engine.GetCurrentValue(variable));
         }
 
         public void Dispose()
