@@ -705,7 +705,8 @@ static const char *load_tsv(core_t *c, const char *file, char *opts)
             cell = strsep(&p, "\t");
             if (cell && strcmp(trim(cell), "?") && !parse_num(cell, &d))
                 d = NAN;
-            t->data[t->nrows * (t->ncols + 1) + col] = d;
+            /* the time column is in days, as the program writes its input tables; time runs in ms */
+            t->data[t->nrows * (t->ncols + 1) + col] = col == 0 ? d * MS_PER_DAY : d;
         }
         t->nrows++;
         row++;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -106,7 +107,83 @@ namespace Program.Tests.Inputs
                 Assert.Empty(p.Tank.InputData);
                 Assert.Null(form.InputData);
                 Assert.Empty(Field<DataGridView>(form, "dgv_data").Columns);
+
+                // the table as the add command (run on its own) leaves it, shown for the unit
+                var idt = new InputDataTable(p.Project);
+                Assert.True(idt.PastedData("Time\tV\nh\tm3\n0\t1\n6\t?\n", true, p.Tank));
+                new AddDynamicDataTableCommand(idt, p.Tank, p.Project).Execute();
+                panel.Table_SelectionChanged(bdb, EventArgs.Empty);
+                Assert.Same(idt, form.InputData);
+                var grid = Field<DataGridView>(form, "dgv_data");
+                Assert.Equal(new[] { "Time\n(h)", "V\n(m3)" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+                Assert.Equal(6.0, grid.Rows[1].Cells[0].Value);
+                Assert.Equal("?", grid.Rows[1].Cells[1].Value);
+
+                // interpolation, cycle and disabling go to the undo manager and are refused
+                Field<ComboBox>(form, "cb_interpolation").SelectedIndex = (int)InterpolationType.Linear;
+                Field<CheckBox>(form, "cb_cycle").Checked = true;
+                Field<ListBox>(panel, "lb_partable").SelectedIndex = 0;
+                Handler(panel, "mi_disabletable_Click", panel, EventArgs.Empty);
+                Assert.Equal(4, p.Refused);
+                Assert.Equal(InterpolationType.None, idt.Interpolation);
+                Assert.False(idt.Cycle);
+                Assert.True(idt.Enabled);
+                Settle();
                 }
+            }
+        }
+
+        private static void Run(InputProject p, double stopMs, double commMs)
+        {
+            int finished = 0;
+            p.Engine.SimulationFinished.RegisterProject((o, e) => finished++);
+            p.Engine.Start(stopMs, commMs);
+            for (int i = 0; i < 300 && finished == 0; i++)
+                System.Threading.Thread.Sleep(10);
+            Assert.Equal(1, finished);
+        }
+
+        [Fact]
+        public void Added_input_table_is_loaded_by_the_core_with_its_interpolation_and_cycle_and_unloaded_when_disabled_or_undone()
+        {
+            const double Hour = 3600000;
+            using (var p = new InputProject())
+            {
+                var idt = new InputDataTable(p.Project);
+                Assert.True(idt.PastedData("Time\tV\nh\tm3\n0\t10\n2\t30\n", true, p.Tank), idt.LastError);
+                var add = new AddDynamicDataTableCommand(idt, p.Tank, p.Project);
+                add.Execute();
+                Assert.Equal("Table1", idt.Name);
+                Assert.Same(idt, Assert.Single(p.Tank.InputData));
+                Assert.True(idt.Loaded);
+                Assert.True(File.Exists(idt.Filename));
+
+                var linear = new ChangeInputInterpolationCommand(idt, InterpolationType.Linear, p.Engine, p.Project);
+                linear.Execute();
+                Run(p, Hour, Hour);
+                Assert.Equal(20, p.Engine.GetCurrentValue("Sumo__Plant__Tank1__param__V"), 6);
+                linear.Undo();
+                Assert.Equal(InterpolationType.None, idt.Interpolation);
+
+                // a one-hour cycle: at 2.5 h the table is read at 0.5 h (without it, at 2 h: 30)
+                new ChangeCycleTimeCommand(idt, (long)Hour, p.Engine, p.Project).Execute();
+                new ChangeCycleActiveCommand(idt, true, p.Engine, p.Project).Execute();
+                p.Engine.SendCommand("set Sumo__Plant__Tank1__param__V 0;");
+                Run(p, 2.5 * Hour, Hour / 2);
+                Assert.Equal(2.5 / 24, p.Engine.GetCurrentSimTimeInDays(), 9);
+                Assert.Equal(10, p.Engine.GetCurrentValue("Sumo__Plant__Tank1__param__V"), 6);
+
+                var disable = new ToggleEnabledInputTableCommand(idt, false, p.Engine, p.Project);
+                disable.Execute();
+                Assert.False(idt.Loaded);
+                disable.Undo();
+                Assert.True(idt.Loaded);
+
+                string file = idt.Filename;
+                add.Undo();
+                Assert.Empty(p.Tank.InputData);
+                Assert.False(File.Exists(file));
+                Assert.False(idt.Loaded);
             }
         }
 
