@@ -110,7 +110,9 @@ namespace Program.Tests.Engine
             PluginList.RecycleChecker.Init(project);
             UnitPalette.Instance().Environment = env;
             table.UnitPalette.LoadPalette(settings.ProcessCodes, d => { });
-            table.NewPlantwide();
+            // the project factory already made the plantwide units once the palette was loaded
+            if (!table.Units.ContainsKey(-1))
+                table.NewPlantwide();
             return project;
         }
 

@@ -27,6 +27,7 @@ namespace Program.Tests.Plugins
     {
         public void Dispose()
         {
+            ClosedWindows.DropHandlers();
             UndoManager.Instance.Core = null;
             GlobalSumo.CommandLineArguments.IniOverride = null;
         }

@@ -23,6 +23,7 @@ namespace Program.Tests.Plugins
 
         public void Dispose()
         {
+            ClosedWindows.DropHandlers();
             GlobalSumo.CommandLineArguments.IniOverride = null;
         }
 

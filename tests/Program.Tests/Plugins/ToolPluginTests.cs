@@ -30,6 +30,7 @@ namespace Program.Tests.Plugins
 
         public void Dispose()
         {
+            ClosedWindows.DropHandlers();
             UndoManager.Instance.Core = null;
             GlobalSumo.CommandLineArguments.IniOverride = null;
         }
