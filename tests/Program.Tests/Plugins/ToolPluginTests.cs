@@ -85,9 +85,10 @@ namespace Program.Tests.Plugins
             {
                 plugin.GUILoaded(mainform);
                 plugin.Init(project);
-                mainform.mi_advanced.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "XML Debugger").PerformClick();
+                Assert.Contains(mainform.mi_advanced.DropDownItems.Cast<ToolStripItem>(), i => i.Text == "XML Debugger");
+                // what the menu entry does but Show: a window shown here stays with this thread and stalls later tests' windows
                 var form = Field<XmlDebuggerForm>(plugin, "_form");
-                Assert.True(form.Visible);
+                form.Init(project);
                 Field<ToolStripMenuItem>(form, "mi_loadcurrent").PerformClick();
 
                 var ns = Field<TreeView>(form, "tv_ns").Nodes;
@@ -98,10 +99,10 @@ namespace Program.Tests.Plugins
                 var section = (SumoSection)blocks[0].Nodes[0].Tag;
                 Assert.Equal("setvalues", section.Name);
                 Assert.Equal(3, section.Equations.Count);
-                form.Hide();
             }
             finally
             {
+                plugin.Dispose();
                 mainform.Dispose();
             }
         }
@@ -122,27 +123,29 @@ namespace Program.Tests.Plugins
                 Assert.Equal(InitModelReturnVal.OK, core.InitModel(PluginHost.BuildModel(Path.Combine(PluginHost.Data, "opcmodel.xml"), dir), true));
                 plugin.GUILoaded(mainform);
                 plugin.Init(new BasicProject(new BasicEnvironment { Engine = engine }));
-                mainform.mi_debug.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Open Variable Filter").PerformClick();
+                Assert.Contains(mainform.mi_debug.DropDownItems.Cast<ToolStripItem>(), i => i.Text == "Open Variable Filter");
+                // what showing the form runs first (its Load handler), without a window: see the XML debugger test
                 var form = Field<VariableFilterForm>(plugin, "vff");
+                typeof(VariableFilterForm).GetMethod("VariableFilterForm_Load", Private).Invoke(form, new object[] { form, EventArgs.Empty });
                 Assert.Same(core, form.Core);
                 Field<ComboBox>(form, "cb_operator").SelectedItem = "Starts with";
                 Field<TextBox>(form, "tb_value").Text = "Sumo__Plant__";
-                Field<Button>(form, "bt_add").PerformClick();
+                typeof(VariableFilterForm).GetMethod("bt_add_Click", Private).Invoke(form, new object[] { form, EventArgs.Empty });
                 Field<ComboBox>(form, "cb_operator").SelectedItem = "Ends with";
                 Field<TextBox>(form, "tb_value").Text = "sp";
                 Field<ComboBox>(form, "cb_include").SelectedIndex = 1;
-                Field<Button>(form, "bt_add").PerformClick();
+                typeof(VariableFilterForm).GetMethod("bt_add_Click", Private).Invoke(form, new object[] { form, EventArgs.Empty });
 
                 var filters = Field<ListBox>(form, "lb_filters").Items.Cast<IFilter>().ToList();
                 Assert.Equal(new[] { "Require that Symbol starts with 'Sumo__Plant__'", "Remove where Symbol ends with 'sp'" }, filters.Select(f => f.ToString()));
                 var left = filters.Aggregate(core.Variables, (vars, f) => f.Execute(vars));
                 Assert.Equal(new[] { "Sumo__Plant__mode", "Sumo__Plant__q" }, left.Keys.OrderBy(k => k));
-                form.Close();
-                Assert.False(form.IsDisposed);
             }
             finally
             {
+                plugin.Dispose();
                 mainform.Dispose();
+                core.Stop();
                 core.CSumo_Destroy();
                 core.FreeCore();
             }
