@@ -609,6 +609,9 @@ static void add_core_vars(core_t *c)
         { "Sumo__CompositeSolverSequence_SteadyState", T_STRING, "", "3c2d" },
         { "Sumo__Debug", T_INT, "", "0" },
         { "Sumo__SilentSolvers", T_INT, "", "1" },
+        /* what ProtoEngine reads after loading: this core integrates every model in time */
+        { "Sumo__IntegratedModel", T_INT, "", "1" },
+        { "Sumo__AlgebraicModel", T_INT, "", "0" },
     };
     size_t k;
     char value[64];
@@ -705,7 +708,8 @@ static const char *load_tsv(core_t *c, const char *file, char *opts)
             cell = strsep(&p, "\t");
             if (cell && strcmp(trim(cell), "?") && !parse_num(cell, &d))
                 d = NAN;
-            t->data[t->nrows * (t->ncols + 1) + col] = d;
+            /* the time column is in days, as the program writes its input tables; time runs in ms */
+            t->data[t->nrows * (t->ncols + 1) + col] = col == 0 ? d * MS_PER_DAY : d;
         }
         t->nrows++;
         row++;

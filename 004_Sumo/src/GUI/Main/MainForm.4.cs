@@ -565,6 +565,10 @@ namespace Sumo.GUI.Main {
             if (!handleLicense()) {
                 //User chose not to use the program, close directly.
                 Close();
+                // Under Mono a form closed before the message loop runs does not end Application.Run;
+                // the hidden licence window (its closing is always cancelled) is disposed first so the exit goes through.
+                Application.ExitThread();
+                Application.Exit();
                 return;
             }
             // The test run and opening a project at startup both go through _loadtimer. Its 100 ms
