@@ -38,30 +38,63 @@ namespace Program.Tests.Simulate
         public readonly ConcurrentQueue<string> Codes = new ConcurrentQueue<string>();
         private int _finished;
         public int Finished => _finished;
-        private readonly Thread _ui;
+        private static readonly Lazy<Control> UiThread = new Lazy<Control>(() =>
+        {
+            AppDomain.CurrentDomain.UnhandledException += (s, e) => System.IO.File.AppendAllText("/tmp/simcrash.txt", e.ExceptionObject.ToString() + "\n");
+            Application.ThreadException += (s, e) => System.IO.File.AppendAllText("/tmp/simcrash.txt", "UI: " + e.Exception + "\n");
+            Control marshal = null;
+            var ready = new ManualResetEventSlim();
+            var ui = new Thread(() =>
+            {
+                marshal = new Control();
+                marshal.CreateControl();
+                IntPtr handle = marshal.Handle;
+                ready.Set();
+                Application.Run();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            ready.Wait();
+            return marshal;
+        });
 
-        public SimulateHost(bool build = true)
+        private static readonly Lazy<SimulateHost> Shared = new Lazy<SimulateHost>(() => new SimulateHost());
+
+        /// <summary>
+        /// The one host of the test run (a second project on the same UI thread waits forever in
+        /// WorkingTable.NewPlantwide under Mono), with its counters cleared and the licence gate of
+        /// UndoManager on its core; Dispose takes the gate's core back as the other tests do.
+        /// </summary>
+        public static SimulateHost Begin()
+        {
+            SimulateHost h = Shared.Value;
+            WaitFor(() => !h.Engine.IsRunning && !h.Field<bool>("_coreIsBusy"));
+            Interlocked.Exchange(ref h._finished, 0);
+            while (h.Codes.TryDequeue(out _)) { }
+            while (h.Messages.TryDequeue(out _)) { }
+            UndoManager.Instance.Core = h.Core;
+            return h;
+        }
+
+        private SimulateHost()
         {
             var settings = ModelBuildTests.Settings.Value;
             Assert.True(Core.LoadCore("sumocore.dll"), Core.LastError);
             Engine = new ProtoEngine(settings, Core);
-            var ready = new ManualResetEventSlim();
-            _ui = new Thread(() =>
+            // One UI thread for all hosts: Mono's Windows Forms keeps one message loop per process.
+            UiThread.Value.Invoke(new Action(() =>
             {
                 Window = new Form { Width = 1000, Height = 700 };
                 Panel = new Sumo.GUI.Panels.Simulation.Simulate { Dock = DockStyle.Fill };
                 Window.Controls.Add(Panel);
                 Script = new NoteForm(false);
-                Window.Shown += (s, e) => ready.Set();
-                Application.Run(Window);
-            });
-            _ui.SetApartmentState(ApartmentState.STA);
-            _ui.IsBackground = true;
-            _ui.Start();
-            Assert.True(ready.Wait(30000));
-            TextBroadcaster.BroadcastingMsg.RegisterProject((s, e) => Messages.Enqueue(e.Message));
-            Engine.CoreMessageArrived.RegisterProject((s, e) => Codes.Enqueue(e.Code + " " + e.Message));
-            Engine.SimulationFinished.RegisterProject((s, e) => Interlocked.Increment(ref _finished));
+                Window.Show();
+            }));
+            TextBroadcaster.BroadcastingMsg.RegisterPermanent((s, e) => Messages.Enqueue(e.Message));
+            Engine.CoreMessageArrived.RegisterPermanent((s, e) => Codes.Enqueue(e.Code + " " + e.Message));
+            Engine.SimulationFinished.RegisterPermanent((s, e) => Interlocked.Increment(ref _finished));
+            Dump = () => "finished " + Finished + ": " + string.Join(" | ", Codes) + " || " + string.Join(" | ", Messages.Select(m => m.Message));
             Ui(() =>
             {
                 var env = new BasicEnvironment { Engine = Engine, Simulate = Panel, ScriptForm = Script };
@@ -73,12 +106,11 @@ namespace Program.Tests.Simulate
                 Engine.SystemStateLoaded.RegisterPermanent(Panel.OnEngineSystemStateLoaded);
                 Engine.CallbackStarted.RegisterPermanent(Panel.OnCallbackStarted);
                 Engine.CallbackEnded.RegisterPermanent(Panel.OnCallbackEnded);
+                env.SystemCode.ModelOptions.Init(Project);
                 Panel.Init(Table, Engine);
                 Panel.Project = Project;
                 Tank = Table.AddUnit(UnitPalette.Instance().Units["tank"], false);
             });
-            if (!build)
-                return;
             var slc = new SLCompilerExeWrapper();
             slc.Init();
             var builder = new BackgroundModelBuilder(settings, new TranslatorWrapper(), slc, Engine);
@@ -87,6 +119,7 @@ namespace Program.Tests.Simulate
             builder.OutputFile = Project.ModelDllPath;
             builder.Start(Project, Table);
             WaitFor(() => Finished == 1);
+            Interlocked.Exchange(ref _finished, 0);
             Assert.True(Engine.IsModelLoaded);
             Ui(() => { });
         }
@@ -134,18 +167,15 @@ namespace Program.Tests.Simulate
         {
             for (int i = 0; i < 3000 && !condition(); i++)
                 Thread.Sleep(10);
-            Assert.True(condition());
+            Assert.True(condition(), Dump?.Invoke());
         }
+
+        /// <summary>What a failed wait tells.</summary>
+        public static Func<string> Dump;
 
         public void Dispose()
         {
-            EventHandling.ClearProject();
-            Core.Stop();
-            Core.CSumo_Destroy();
-            Core.FreeCore();
             UndoManager.Instance.Core = null;
-            try { Window.BeginInvoke(new Action(() => Window.Close())); } catch (Exception) { }
-            _ui.Join(10000);
         }
     }
 }
