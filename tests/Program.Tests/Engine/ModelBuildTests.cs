@@ -35,30 +35,9 @@ namespace Program.Tests.Engine
     {
         private const double HourMs = 3600000.0;
 
-        private static string Out => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+        private static string Out => ProgramSetup.Out;
 
-        private static readonly Lazy<MixedSettingsMgr> Settings = new Lazy<MixedSettingsMgr>(() =>
-        {
-            string work = Path.Combine(Path.GetTempPath(), "modelbuild-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(work);
-            using (var k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Zenlania\Sumo21\PATHS"))
-                k.SetValue("INST", Out);
-            using (var k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Zenlania\Sumo21\Core"))
-                k.SetValue("buildPath", Out);
-            string ini = Path.Combine(work, "sumo.ini");
-            File.WriteAllText(ini, "WorkingDirectory = " + work + "\nPlugin_Directory = " + Path.Combine(work, "Plugins") + "\n");
-            GlobalSumo.CommandLineArguments.IniOverride = ini;
-            // Program.Main
-            GlobalSumo.SetGlobalSettings();
-            PluginList.LoadPlugins();
-            foreach (var plugin in PluginList.Plugins)
-                plugin.SetDefaultINI(INIManager.Instance);
-            GlobalSumo.ReloadINI();
-            MixedSettingsMgr settings = GlobalSumo.Settings.ProgramSettings;
-            LanguageSupport.Instance().Init(settings.ProcessCodes);
-            LanguageSupport.Instance().ChangeLanguage(settings.GetDefaultLanguage());
-            return settings;
-        });
+        private static readonly Lazy<MixedSettingsMgr> Settings = ProgramSetup.Settings;
 
         private readonly ConcurrentQueue<SumoMessage> _messages = new ConcurrentQueue<SumoMessage>();
         private readonly SumoCore _core = new SumoCore();
@@ -101,28 +80,8 @@ namespace Program.Tests.Engine
             builder.BuildFinished.RegisterPermanent(engine.OnBuildFinished);
 
             // MainForm.SplashInit, createDefaultProject and MainForm_OldLoad
-            ISystemCode systemcode = new SystemCodeParser().Parse(settings.GetSystemFilePath());
-            SumoConverter.SystemSettings = systemcode.Settings;
-            var env = new BasicEnvironment
-            {
-                PlantWide = new PlantWideCode(),
-                Engine = engine,
-                WorkingTable = new WorkingTable(engine),
-                SystemCode = systemcode,
-                ScriptForm = new NoteForm(),
-                Settings = settings,
-                UnitExpander = new UnitExpander()
-            };
-            BasicProject project = new BasicProjectFactory(env).Create("Unnamed_plant");
-            project.SetPlantWideCodeFile(settings.GetClassTemplateFilePath());
+            BasicProject project = ProgramSetup.NewProject(engine);
             WorkingTable table = project.Plant;
-            table.ModelPalette.Environment = env;
-            table.ModelPalette.LoadPalette(settings.GetModelBaseFolderPath());
-            table.AssignDefaultGlobalModel();
-            PluginList.RecycleChecker.Init(project);
-            UnitPalette.Instance().Environment = env;
-            table.UnitPalette.LoadPalette(settings.ProcessCodes, d => { });
-            table.NewPlantwide();
 
             ProcUnit tank = table.AddUnit(UnitPalette.Instance().Units["tank"], false);
             Assert.Equal("Tank1", tank.Name);
