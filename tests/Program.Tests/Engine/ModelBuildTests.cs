@@ -35,30 +35,9 @@ namespace Program.Tests.Engine
     {
         private const double HourMs = 3600000.0;
 
-        private static string Out => AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+        private static string Out => ProgramSetup.Out;
 
-        internal static readonly Lazy<MixedSettingsMgr> Settings = new Lazy<MixedSettingsMgr>(() =>
-        {
-            string work = Path.Combine(Path.GetTempPath(), "modelbuild-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(work);
-            using (var k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Zenlania\Sumo21\PATHS"))
-                k.SetValue("INST", Out);
-            using (var k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Zenlania\Sumo21\Core"))
-                k.SetValue("buildPath", Out);
-            string ini = Path.Combine(work, "sumo.ini");
-            File.WriteAllText(ini, "WorkingDirectory = " + work + "\nPlugin_Directory = " + Path.Combine(work, "Plugins") + "\n");
-            GlobalSumo.CommandLineArguments.IniOverride = ini;
-            // Program.Main
-            GlobalSumo.SetGlobalSettings();
-            PluginList.LoadPlugins();
-            foreach (var plugin in PluginList.Plugins)
-                plugin.SetDefaultINI(INIManager.Instance);
-            GlobalSumo.ReloadINI();
-            MixedSettingsMgr settings = GlobalSumo.Settings.ProgramSettings;
-            LanguageSupport.Instance().Init(settings.ProcessCodes);
-            LanguageSupport.Instance().ChangeLanguage(settings.GetDefaultLanguage());
-            return settings;
-        });
+        private static readonly Lazy<MixedSettingsMgr> Settings = ProgramSetup.Settings;
 
         private readonly ConcurrentQueue<SumoMessage> _messages = new ConcurrentQueue<SumoMessage>();
         private readonly SumoCore _core = new SumoCore();
@@ -86,36 +65,6 @@ namespace Program.Tests.Engine
             Assert.True(condition());
         }
 
-        /// <summary>
-        /// MainForm.SplashInit, createDefaultProject and MainForm_OldLoad: the default project on
-        /// the shipped process code, in an environment that holds the engine (and any panels).
-        /// </summary>
-        internal static BasicProject NewProject(BasicEnvironment env)
-        {
-            MixedSettingsMgr settings = Settings.Value;
-            ISystemCode systemcode = new SystemCodeParser().Parse(settings.GetSystemFilePath());
-            SumoConverter.SystemSettings = systemcode.Settings;
-            env.PlantWide = new PlantWideCode();
-            env.WorkingTable = new WorkingTable(env.Engine);
-            env.SystemCode = systemcode;
-            env.ScriptForm = env.ScriptForm ?? new NoteForm();
-            env.Settings = settings;
-            env.UnitExpander = new UnitExpander();
-            BasicProject project = new BasicProjectFactory(env).Create("Unnamed_plant");
-            project.SetPlantWideCodeFile(settings.GetClassTemplateFilePath());
-            WorkingTable table = project.Plant;
-            table.ModelPalette.Environment = env;
-            table.ModelPalette.LoadPalette(settings.GetModelBaseFolderPath());
-            table.AssignDefaultGlobalModel();
-            PluginList.RecycleChecker.Init(project);
-            UnitPalette.Instance().Environment = env;
-            table.UnitPalette.LoadPalette(settings.ProcessCodes, d => { });
-            // the project factory already made the plantwide units once the palette was loaded
-            if (!table.Units.ContainsKey(-1))
-                table.NewPlantwide();
-            return project;
-        }
-
         [Fact]
         public void Tank_plant_is_translated_compiled_loaded_run_its_states_saved_and_loaded_and_rebuilt()
         {
@@ -130,7 +79,8 @@ namespace Program.Tests.Engine
             var builder = new BackgroundModelBuilder(settings, new TranslatorWrapper(), slc, engine);
             builder.BuildFinished.RegisterPermanent(engine.OnBuildFinished);
 
-            BasicProject project = NewProject(new BasicEnvironment { Engine = engine });
+            // MainForm.SplashInit, createDefaultProject and MainForm_OldLoad
+            BasicProject project = ProgramSetup.NewProject(engine);
             WorkingTable table = project.Plant;
 
             ProcUnit tank = table.AddUnit(UnitPalette.Instance().Units["tank"], false);

@@ -33,34 +33,12 @@ namespace Program.Tests.Inputs
 
         public InputProject()
         {
-            MixedSettingsMgr settings = ModelBuildTests.Settings.Value;
+            MixedSettingsMgr settings = ProgramSetup.Settings.Value;
             if (SumoSettings.GUISettings.DPIHandler == null)
                 SumoSettings.GUISettings.DPIHandler = new DPIHandler(new System.Windows.Forms.Form());
             Assert.True(Core.LoadCore("sumocore.dll"), Core.LastError);
             Engine = new ProtoEngine(settings, Core);
-            ISystemCode systemcode = new SystemCodeParser().Parse(settings.GetSystemFilePath());
-            SumoConverter.SystemSettings = systemcode.Settings;
-            var env = new BasicEnvironment
-            {
-                PlantWide = new PlantWideCode(),
-                Engine = Engine,
-                WorkingTable = new WorkingTable(Engine),
-                SystemCode = systemcode,
-                ScriptForm = new NoteForm(),
-                Settings = settings,
-                UnitExpander = new UnitExpander()
-            };
-            Project = new BasicProjectFactory(env).Create("Unnamed_plant");
-            Project.SetPlantWideCodeFile(settings.GetClassTemplateFilePath());
-            Plant.ModelPalette.Environment = env;
-            Plant.ModelPalette.LoadPalette(settings.GetModelBaseFolderPath());
-            Plant.AssignDefaultGlobalModel();
-            PluginList.RecycleChecker.Init(Project);
-            UnitPalette.Instance().Environment = env;
-            Plant.UnitPalette.LoadPalette(settings.ProcessCodes, d => { });
-            // the project factory already made the plantwide units once the palette was loaded
-            if (!Plant.Units.ContainsKey(-1))
-                Plant.NewPlantwide();
+            Project = ProgramSetup.NewProject(Engine);
             Tank = Plant.AddUnit(UnitPalette.Instance().Units["tank"], false);
             Directory.CreateDirectory(Project.ProjectDataPath);
             Assert.Equal(InitModelReturnVal.OK, Core.InitModel(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Inputs", "tank.model"), true));

@@ -79,7 +79,7 @@ namespace Program.Tests.Simulate
 
         private SimulateHost()
         {
-            var settings = ModelBuildTests.Settings.Value;
+            var settings = ProgramSetup.Settings.Value;
             Assert.True(Core.LoadCore("sumocore.dll"), Core.LastError);
             Engine = new ProtoEngine(settings, Core);
             // One UI thread for all hosts: Mono's Windows Forms keeps one message loop per process.
@@ -98,7 +98,7 @@ namespace Program.Tests.Simulate
             Ui(() =>
             {
                 var env = new BasicEnvironment { Engine = Engine, Simulate = Panel, ScriptForm = Script };
-                Project = ModelBuildTests.NewProject(env);
+                Project = ProgramSetup.NewProject(Engine, env);
                 // MainForm: the engine events the panel listens to, then Init and Project
                 Engine.BeforeModelLoaded.RegisterPermanent(RunTimeVariablesPool.Instance.OnModelLoaded);
                 Engine.ModelInitialized.RegisterPermanent(Panel.OnModelInitialized);
