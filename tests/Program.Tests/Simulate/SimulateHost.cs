@@ -38,27 +38,6 @@ namespace Program.Tests.Simulate
         public readonly ConcurrentQueue<string> Codes = new ConcurrentQueue<string>();
         private int _finished;
         public int Finished => _finished;
-        private static readonly Lazy<Control> UiThread = new Lazy<Control>(() =>
-        {
-            AppDomain.CurrentDomain.UnhandledException += (s, e) => System.IO.File.AppendAllText("/tmp/simcrash.txt", e.ExceptionObject.ToString() + "\n");
-            Application.ThreadException += (s, e) => System.IO.File.AppendAllText("/tmp/simcrash.txt", "UI: " + e.Exception + "\n");
-            Control marshal = null;
-            var ready = new ManualResetEventSlim();
-            var ui = new Thread(() =>
-            {
-                marshal = new Control();
-                marshal.CreateControl();
-                IntPtr handle = marshal.Handle;
-                ready.Set();
-                Application.Run();
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.IsBackground = true;
-            ui.Start();
-            ready.Wait();
-            return marshal;
-        });
-
         private static readonly Lazy<SimulateHost> Shared = new Lazy<SimulateHost>(() => new SimulateHost());
 
         /// <summary>
@@ -82,15 +61,15 @@ namespace Program.Tests.Simulate
             var settings = ProgramSetup.Settings.Value;
             Assert.True(Core.LoadCore("sumocore.dll"), Core.LastError);
             Engine = new ProtoEngine(settings, Core);
-            // One UI thread for all hosts: Mono's Windows Forms keeps one message loop per process.
-            UiThread.Value.Invoke(new Action(() =>
+            // The panel tests' one UI thread: Mono's Windows Forms keeps one message loop per process.
+            Program.Tests.Panels.Ui.Run(() =>
             {
                 Window = new Form { Width = 1000, Height = 700 };
                 Panel = new Sumo.GUI.Panels.Simulation.Simulate { Dock = DockStyle.Fill };
                 Window.Controls.Add(Panel);
                 Script = new NoteForm(false);
                 Window.Show();
-            }));
+            });
             TextBroadcaster.BroadcastingMsg.RegisterPermanent((s, e) => Messages.Enqueue(e.Message));
             Engine.CoreMessageArrived.RegisterPermanent((s, e) => Codes.Enqueue(e.Code + " " + e.Message));
             Engine.SimulationFinished.RegisterPermanent((s, e) => Interlocked.Increment(ref _finished));
