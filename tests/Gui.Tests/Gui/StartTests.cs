@@ -8,30 +8,25 @@ using Xunit;
 namespace Program.Tests.Gui
 {
     /// <summary>
-    /// Sumo.exe started as a user starts it, after the installer wrote its keys (in a private
-    /// HOME, so Mono's registry and the AppData folders are the test's own).
+    /// Sumo21.exe started as a user starts it from the install folder, after an unattended install
+    /// (in a private HOME, so Mono's registry and the AppData folders are the test's own).
     /// </summary>
     [Collection("Engine")]
     public class StartTests
     {
-        private static string SumoDir => AppDomain.CurrentDomain.BaseDirectory;
-
         [Fact]
         public void StartShowsMainWindowThenLicenceWindowWhoseCloseEndsTheProgram()
         {
-            string home = Path.Combine(Path.GetTempPath(), "sumo-start-" + Guid.NewGuid().ToString("N"));
-            try
+            using (var run = new Installer.InstallerRun())
             {
-                WriteRegistryValue(home, "paths", "INST", SumoDir);
-                WriteRegistryValue(home, "core", "buildPath", SumoDir);
-                WriteRegistryValue(home, "paths", "License", Path.Combine(SumoDir, "demo.dynlic"));
+                run.Run("config", "1|install|ok|tome|" + run.InstallDir + "#;#" + run.WorkDir, "exitonfinish");
 
-                var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(SumoDir, "Sumo.exe") + "\"")
+                var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(run.InstallDir, "Sumo21.exe") + "\"")
                 {
                     UseShellExecute = false,
-                    WorkingDirectory = SumoDir,
+                    WorkingDirectory = run.InstallDir,
                 };
-                psi.EnvironmentVariables["HOME"] = home;
+                psi.EnvironmentVariables["HOME"] = run.Home;
                 psi.EnvironmentVariables["MONO_IOMAP"] = "all";
                 using (Process sumo = Process.Start(psi))
                 {
@@ -43,7 +38,7 @@ namespace Program.Tests.Gui
                         Assert.Contains("SUMO", X11Windows.Titles());
 
                         Assert.True(X11Windows.Close("Sumo licence"));
-                        Assert.True(sumo.WaitForExit(60000), "Sumo.exe still runs after the licence window was closed");
+                        Assert.True(sumo.WaitForExit(60000), "Sumo21.exe still runs after the licence window was closed");
                     }
                     finally
                     {
@@ -51,21 +46,6 @@ namespace Program.Tests.Gui
                     }
                 }
             }
-            finally
-            {
-                if (Directory.Exists(home)) Directory.Delete(home, true);
-            }
-        }
-
-        /// <summary>A value as Mono keeps it for HKCU\SOFTWARE\Zenlania\Sumo21\&lt;key&gt;.</summary>
-        private static void WriteRegistryValue(string home, string key, string name, string value)
-        {
-            string dir = Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "zenlania", "sumo21", key);
-            Directory.CreateDirectory(dir);
-            string file = Path.Combine(dir, "values.xml");
-            string entries = File.Exists(file) ? File.ReadAllText(file).Replace("<values>", "").Replace("</values>", "") : "";
-            entries += string.Format("<value name=\"{0}\" type=\"string\">{1}</value>\n", name, System.Security.SecurityElement.Escape(value));
-            File.WriteAllText(file, "<values>\n" + entries + "</values>\n");
         }
 
         private static bool WaitFor(Func<bool> condition, int seconds)

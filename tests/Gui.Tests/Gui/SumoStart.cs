@@ -13,7 +13,7 @@ using Sumo.Translation;
 namespace Program.Tests.Gui
 {
     /// <summary>
-    /// Test helper: runs Program.Main's start in this process (Sumo.exe, its data and the
+    /// Test helper: runs Program.Main's start in this process (Sumo21.exe, its data and the
     /// stand-ins sit beside the tests) up to the licence check, and lets the tests go on behind it.
     /// The start stops at the check because no licence path is given (-noinstall without its
     /// licence file): the check's registry lookup then throws before any licence call is made.
@@ -35,7 +35,7 @@ namespace Program.Tests.Gui
             GlobalSumo.CommandLineArguments.LicenseOverride = null;
 
             // ... GlobalSumo.SetGlobalSettings: LoadFromCommonSense takes Application.ExecutablePath,
-            // which is the test host here, so the install and build folder is set to Sumo.exe's.
+            // which is the test host here, so the install and build folder is set to Sumo21.exe's.
             var settings = new MixedSettingsMgr();
             Field(settings, "_buildPath").SetValue(settings, Dir);
             Field(settings, "_installationPath").SetValue(settings, Dir);

@@ -19,6 +19,12 @@ namespace Program.Tests.Gui
         [DllImport("libX11.so.6")] private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
         [DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, ref XClientMessageEvent ev);
         [DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+        [DllImport("libX11.so.6")] private static extern IntPtr XSetErrorHandler(IntPtr handler);
+
+        // A window may be destroyed while the tree is walked (the test host's own forms too): its
+        // BadWindow is ignored instead of ending the process the way Xlib's default handler does.
+        private delegate int ErrorHandler(IntPtr display, IntPtr error);
+        private static readonly ErrorHandler IgnoreError = (d, e) => 0;
 
         [StructLayout(LayoutKind.Sequential, Size = 192)] // sizeof(XEvent)
         private struct XClientMessageEvent
@@ -66,8 +72,9 @@ namespace Program.Tests.Gui
         {
             IntPtr d = XOpenDisplay(IntPtr.Zero);
             if (d == IntPtr.Zero) throw new InvalidOperationException("no X display (run under xvfb-run)");
+            IntPtr previous = XSetErrorHandler(Marshal.GetFunctionPointerForDelegate(IgnoreError));
             try { return Walk(d, XDefaultRootWindow(d), visit); }
-            finally { XCloseDisplay(d); }
+            finally { XCloseDisplay(d); XSetErrorHandler(previous); }
         }
 
         private static bool Walk(IntPtr d, IntPtr w, Func<IntPtr, IntPtr, string, bool> visit)

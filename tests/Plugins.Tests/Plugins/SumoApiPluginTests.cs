@@ -35,7 +35,7 @@ namespace Tiny {
         private static void Compile(string dll, string broken)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(dll));
-            var options = new CompilerParameters(new[] { "System.dll", Path.Combine(PluginHost.Out, "Sumo.exe") }, dll);
+            var options = new CompilerParameters(new[] { "System.dll", Path.Combine(PluginHost.Out, "Sumo21.exe") }, dll);
             var result = new CSharpCodeProvider().CompileAssemblyFromSource(options, Source.Replace("%BROKEN%", broken).Replace("Tiny", Path.GetFileNameWithoutExtension(dll)));
             Assert.False(result.Errors.HasErrors, string.Join("\n", result.Errors.Cast<CompilerError>()));
         }

@@ -30,6 +30,16 @@ namespace Program.Tests.Installer
                 Assert.Equal(run.InstallDir, run.RegistryValue(@"SOFTWARE\Zenlania\Sumo21\PATHS", "INST"));
                 Assert.Equal(run.InstallDir, run.RegistryValue(@"SOFTWARE\Zenlania\Sumo21\Core", "buildPath"));
                 Assert.Equal(Path.Combine(run.InstallDir, "uninstall.exe"), run.RegistryValue(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\Sumo21", "UninstallString"));
+
+                // The files that the shortcut, the file types and regasm name are there. Mono has no
+                // start-menu folder: the shortcut lands under the installer's working folder.
+                string exe = Path.Combine(run.InstallDir, "Sumo21.exe");
+                Assert.True(File.Exists(exe));
+                Assert.True(File.Exists(Path.Combine(run.InstallDir, "SMT21.dll")));
+                Assert.Equal("\"" + exe + "\" \"%1\"", run.RegistryValue(@"Software\Classes\Sumo.Project\shell\open\command", ""));
+                Assert.Contains("Exec=\"" + exe + "\"", File.ReadAllLines(Path.Combine(run.Home, "Zenlania", "Sumo21", "Sumo21.lnk")));
+                Assert.True(File.Exists(run.RegistryValue(@"Software\Classes\Sumo.Project\DefaultIcon", "")));
+                Assert.True(File.Exists(run.RegistryValue(@"Software\Classes\Sumo.Project.Mail\DefaultIcon", "")));
             }
         }
 
