@@ -427,9 +427,13 @@ namespace Sumo.Plugins.PRITAVIK
             for (int i = 1; i < cols.Length; i++)
             {
                 int sepindex = cols[i].IndexOf("..");
-                if (sepindex < 0) TextBroadcaster.Broadcast(this, new SumoMessage(SumoMessageCategory.Other,
-                    LanguageSupport.Instance().Translate("@ERROR_DATABASE_INVALIDHEADER", file, cols[0]),
+                if (sepindex < 0)
+                {
+                    TextBroadcaster.Broadcast(this, new SumoMessage(SumoMessageCategory.Other,
+                    LanguageSupport.Instance().Translate("@ERROR_DATABASE_INVALIDHEADER", file, cols[i]),
                     LanguageSupport.Instance().Translate("@ERROR_DATABASE_INVALIDHEADER_SUGGESTION"), BasicErrorTypes.Error));
+                    return;
+                }
                 string shortname = cols[i].Substring(0, sepindex);
                 string longname = cols[i].Substring(sepindex + 2);
                 StaticInputModificationEntry entry = new StaticInputModificationEntry();
