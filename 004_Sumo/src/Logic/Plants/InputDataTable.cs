@@ -136,7 +136,7 @@ namespace Sumo.Logic.Plants
         public void WriteCoreTSV(string datapath)
         {
             Filename = Path.Combine(datapath, SumoFileHandler.SanitizeFileName(UnsanitizedFile) + ".tsv");
-            StreamWriter writer = new StreamWriter(Filename);
+            using StreamWriter writer = new StreamWriter(Filename);
 
             List<InputDataColumn> cols = new List<InputDataColumn>();
 

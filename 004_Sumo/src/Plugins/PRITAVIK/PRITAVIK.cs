@@ -97,10 +97,10 @@ namespace Sumo.Plugins.PRITAVIK {
                 Columns[i].ColumnIndex = i + 1;
                 var col = new Logic.Plants.InputDataColumn();
                 DataTable.Columns.Add(col);
+                col.ParseTSVHeader(DataTable.Project.Plant, null, Columns[i].FullName);
                 // Data columns carry no unit and a factor of 1.0, so Values are written into the
                 // table as given.
                 col.UnitConversion = new Support.Conversion.UnitConverter.Conversion("", "", "", 1.0);
-                col.ParameterSymbol = Columns[i].FullName;
                 
                 // Each column must hold at least Times.Count values; a shorter Values list throws
                 // here, and extra values beyond the time series are ignored.
