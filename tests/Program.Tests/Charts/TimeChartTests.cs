@@ -29,6 +29,9 @@ namespace Program.Tests.Charts
                 chart.Chart.Height = 400;
 
                 Assert.True(ChartProject.Paint(g => chart.Chart.Paint(g, 0, 0)) > 500);
+                // Axes and labels in the background colour: what still inks the picture are the lines.
+                chart.Chart.ForeColor = chart.Chart.BackColor;
+                Assert.True(ChartProject.Paint(g => chart.Chart.Paint(g, 0, 0)) > 500);
 
                 var back = new TimeChartTab(p.Project, 10);
                 back.FromXML(ChartProject.ToXml(sb => tab.ObjectXML(sb, "")));

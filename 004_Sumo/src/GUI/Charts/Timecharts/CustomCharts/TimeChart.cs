@@ -219,6 +219,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
       Oversimplified=false;
       AutoYMax=AutoYMin=true;
       AutoXMin=AutoXMax=AutoMode.Window;
+      AutoXWindow=1; // as a chart read back from a project: a window of 0 shows no point
       // The List is mutable so it might change
       this.Legend=new Legend(() => {
         var result=new List<ILegendRow>(TimeLines.Count);
