@@ -47,7 +47,7 @@ namespace Sumo.GUI.Main {
 
             Rectangle area = screen.WorkingArea;
             Location = new Point(area.Left + (area.Width - width) / 2, area.Top + (area.Height - height) / 2);
-            Shown += LoadingForm_Shown;
+            VisibleChanged += LoadingForm_Shown;
         }
 
         protected override void OnPaint(PaintEventArgs e) {
@@ -74,8 +74,10 @@ namespace Sumo.GUI.Main {
                 _project.LoadingEvent.Unregister(project_LoadingEvent);
                 _project = null;
                 _finished = true;
+                // Not Close(): that is ignored while a message box of the loader thread disables
+                // this window.
                 if (Visible)
-                    Close();
+                    DialogResult = DialogResult.Cancel;
             }
         }
 
@@ -94,8 +96,8 @@ namespace Sumo.GUI.Main {
         }
 
         private void LoadingForm_Shown(object sender, EventArgs e) {
-            if (_finished)
-                Close();
+            if (_finished && Visible)
+                DialogResult = DialogResult.Cancel;
         }
     }
 }

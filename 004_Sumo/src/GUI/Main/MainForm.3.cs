@@ -267,14 +267,9 @@ namespace Sumo.GUI.Main
                 Reinitialize();
                 _currentProject = _projectFactory.Open(path, _currentProject);
 
-                // When the open fails and returns null, _currentProject is left null. The loading
-                // form and DoNotRefresh are not reset on this path.
+                // A failed open (null) ends the way a thrown load does, below.
                 if (_currentProject == null)
-                {
-                    SumoMessageBox.Show("Unable to open file:\n\n" + path, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    _loadingFile = false;
-                    return;
-                }
+                    throw new IOException("Unable to open file: " + path);
                 
                 this.Invoke((MethodInvoker)(() => setProjectNameInTitle(_currentProject.Name)));
 
@@ -569,10 +564,10 @@ namespace Sumo.GUI.Main
                 _loadingFile = false;
 
                 if (SumoSettings.GUISettings.PullExamples)
-                    _currentProject.ErrorManager.ErrorsList.Add(new BasicError(BasicErrorTypes.Error, ex.Message,
+                    _currentProject?.ErrorManager.ErrorsList.Add(new BasicError(BasicErrorTypes.Error, ex.Message,
                                                                                ex.StackTrace, 999999));
 
-                _currentProject.Ev_LoadingEvent("Load aborted", 100);
+                _currentProject?.Ev_LoadingEvent("Load aborted", 100);
                 if (!SumoSettings.GUISettings.PullExamples)
                 {
                     SumoMessageBox.Show("Unable to open project:\n\n" + ex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
