@@ -64,12 +64,12 @@ namespace Sumo.GUI.Main
         }
         private void mi_undo_Click(object sender, EventArgs e)
         {
-            UndoManager.Instance.Undo(null);
+            UndoManager.Instance.Undo();
             this.Refresh();
         }
         private void mi_redo_Click(object sender, EventArgs e)
         {
-            UndoManager.Instance.Redo(null);
+            UndoManager.Instance.Redo();
             this.Refresh();
         }
 
@@ -77,8 +77,8 @@ namespace Sumo.GUI.Main
         {
             // The labels are rebuilt each time the menu opens so they name the action that would
             // be undone or redone next.
-            mi_undo.Text =  LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_UNDO", UndoManager.Instance.GetUndoString(null));
-            mi_redo.Text = LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_REDO", UndoManager.Instance.GetRedoString(null));
+            mi_undo.Text =  LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_UNDO", UndoManager.Instance.GetUndoString());
+            mi_redo.Text = LanguageSupport.Instance().Translate("@TR_GUI_LABEL_MENUITEM_REDO", UndoManager.Instance.GetRedoString());
         }
         private void mi_clearSelection_Click(object sender, EventArgs e)
         {

@@ -627,7 +627,7 @@ namespace Sumo.Logic.Plants
                     markpos++;
                 }
                 var cctype = ControlData.IsControlled();
-                if (cctype != ControlOwnership.NotOwned)
+                if (cctype != ControlOwnership.None)
                 {
                     gr.DrawImage(ImageCache.GetBitmap("ControlMark", cctype == ControlOwnership.Active ? ImageCache.Mark_Manipulated : ImageCache.Mark_Manipulated_disabled, markwidth, markwidth), cx - Width / 2 * zoom + (markpos) * markwidth, cy + Height / 2 * zoom, markwidth, markwidth);
                     markpos++;

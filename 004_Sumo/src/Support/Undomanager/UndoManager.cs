@@ -290,7 +290,7 @@ namespace Sumo.Support.Undomanager
         /// Removes the newest command in that context without undoing it, so its effects stay in
         /// place.
         /// </summary>
-        public void DropUndoCommand(object context = null)
+        public void DropUndoCommand(object context)
         {
             int index = 0;
             foreach (ICommand command in _undostack)

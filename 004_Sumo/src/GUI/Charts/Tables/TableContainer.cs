@@ -780,14 +780,14 @@ namespace Sumo.GUI.Charts.Tables
                     string sv = ProjectXmlHelper.ReadParamString(n2, "value", "");
                     // Cells are matched to columns by title. A cell whose column was not loaded is
                     // ignored, and a missing or non-numeric value becomes NaN and marks the cell
-                    // Unknown.
+                    // NONEXISTING.
                     foreach (ColumnDescriptor cd in row.Cells.Keys)
                     {
                       if (cd.Title == cname)
                       {
                         row.Cells[cd].Value = val;
                         row.Cells[cd].StringValue = sv;
-                        row.Cells[cd].Type = double.IsNaN(val) ? CType_e.Unknown : CType_e.REAL;
+                        row.Cells[cd].Type = double.IsNaN(val) ? CType_e.NONEXISTING : CType_e.REAL;
                         break;
                       }
                     }

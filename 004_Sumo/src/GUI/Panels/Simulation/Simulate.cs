@@ -82,7 +82,7 @@ namespace Sumo.GUI.Panels.Simulation {
 
         public double StopTime {
             get {
-                double val = SumoConverter.ToDouble(tb_stopTime.ThreadSafeText);
+                double val = tb_stopTime.ThreadSafeText.ToDouble();
                 if (double.IsNaN(val) || val < 0)
                     return double.NaN;
                 val *= _toms[cb_stunit.ThreadSafeSelectedIndex];
@@ -102,7 +102,7 @@ namespace Sumo.GUI.Panels.Simulation {
 
         public double DataComm {
             get {
-                double val = SumoConverter.ToDouble(tb_dataComm.ThreadSafeText);
+                double val = tb_dataComm.ThreadSafeText.ToDouble();
                 // Unlike the stop time, the data interval must be strictly positive. Zero or a
                 // negative value gives NaN, and so does anything that works out under 1 ms.
                 if (double.IsNaN(val) || val <= 0)
@@ -1418,7 +1418,7 @@ namespace Sumo.GUI.Panels.Simulation {
                                 // The value is stored for this scenario id only after it passes
                                 // through the converter's value mapping.
                                 if (compat != null)
-                                    ParameterSelection.Parameters[param].SetValue(id, SumoConverter.ToString(compat.GetNewValue(SumoConverter.ToDouble(val))));
+                                    ParameterSelection.Parameters[param].SetValue(id, SumoConverter.ToString(compat.GetNewValue(val.ToDouble())));
                             }
                             catch (Exception ex) {
                                 SumoLogger.LogException(ex);
