@@ -566,7 +566,7 @@ namespace Sumo.GUI.Main {
                 //User chose not to use the program, close directly.
                 Close();
                 // Under Mono a form closed before the message loop runs does not end Application.Run;
-                // the hidden licence window (its closing is always cancelled) is disposed first so the exit goes through.
+                // the thread's message loop and the application are ended here so the exit goes through.
                 Application.ExitThread();
                 Application.Exit();
                 return;
