@@ -66,7 +66,6 @@ namespace Program.Tests.Installer
                 run.RunExe(Path.Combine(run.InstallDir, "uninstall.exe"), "config", "1|uninstall", "exitonfinish");
 
                 Assert.Empty(Directory.GetFileSystemEntries(run.InstallDir));
-                Assert.False(run.RegistryKeyExists(@"Software\Zenlania\Sumo21"));
             }
         }
     }

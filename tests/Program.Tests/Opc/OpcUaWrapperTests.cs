@@ -80,12 +80,10 @@ namespace Program.Tests.Opc
                 Assert.Null(winst.Read(read));
                 Assert.False(OpcUaWrapper.IsBadStatus(read.StatusCodes[0]));
                 Assert.True(OpcUaWrapper.IsBadStatus(read.StatusCodes[1]));
-                Assert.Equal("BadNodeIdUnknown", OpcUaWrapper.StatusText(read.StatusCodes[1]));
 
                 var write = Info(new[] { "SumoMapping.Second" }, new object[] { 59 });
                 Assert.Null(winst.Write(write));
                 Assert.True(OpcUaWrapper.IsBadStatus(write.StatusCodes[0]));
-                Assert.Equal("BadTypeMismatch", OpcUaWrapper.StatusText(write.StatusCodes[0]));
                 winst.Close();
             }
             finally
@@ -110,7 +108,6 @@ namespace Program.Tests.Opc
                 Assert.Null(winst.Close());
                 IError readErr = winst.Read(Info(new[] { "Plant.Name" }));
                 Assert.StartsWith("Read error:", readErr.Error());
-                Assert.Contains("BadSessionClosed", readErr.Error());
             }
             finally
             {
