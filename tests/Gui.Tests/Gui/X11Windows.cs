@@ -19,6 +19,11 @@ namespace Program.Tests.Gui
         [DllImport("libX11.so.6")] private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
         [DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, ref XClientMessageEvent ev);
         [DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+        [DllImport("libX11.so.6")] private static extern IntPtr XSetErrorHandler(IntPtr handler);
+
+        // Other test processes share the display: a window closed during the walk is skipped, not fatal.
+        private delegate int XErrorHandler(IntPtr display, IntPtr error);
+        private static readonly XErrorHandler IgnoreErrors = (d, e) => 0;
 
         [StructLayout(LayoutKind.Sequential, Size = 192)] // sizeof(XEvent)
         private struct XClientMessageEvent
@@ -66,8 +71,9 @@ namespace Program.Tests.Gui
         {
             IntPtr d = XOpenDisplay(IntPtr.Zero);
             if (d == IntPtr.Zero) throw new InvalidOperationException("no X display (run under xvfb-run)");
+            IntPtr handler = XSetErrorHandler(Marshal.GetFunctionPointerForDelegate(IgnoreErrors));
             try { return Walk(d, XDefaultRootWindow(d), visit); }
-            finally { XCloseDisplay(d); }
+            finally { XCloseDisplay(d); XSetErrorHandler(handler); }
         }
 
         private static bool Walk(IntPtr d, IntPtr w, Func<IntPtr, IntPtr, string, bool> visit)

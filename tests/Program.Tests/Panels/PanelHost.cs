@@ -84,7 +84,8 @@ namespace Program.Tests.Panels
             var t = new System.Threading.Thread(() =>
             {
                 form = new System.Windows.Forms.Form { ShowInTaskbar = false, Opacity = 0 };
-                form.Load += (s, e) => { form.Visible = false; ready.Set(); };
+                // under Mono, Invoke runs on the calling thread until the loop has started
+                form.Load += (s, e) => { form.Visible = false; form.BeginInvoke((System.Windows.Forms.MethodInvoker)(() => ready.Set())); };
                 System.Windows.Forms.Application.Run(form);
             });
             t.IsBackground = true;
