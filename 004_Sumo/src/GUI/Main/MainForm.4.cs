@@ -84,8 +84,6 @@ namespace Sumo.GUI.Main {
         /// set.
         /// </summary>
         private bool handleCloseProject(bool createNewOne) {
-            EventHandling.ClearProject();
-
             //If any changes have been made
             if (_currentProject != null && _currentProject.IsProjectModified && !_demo) {
 				DialogResult res2;
@@ -176,6 +174,7 @@ namespace Sumo.GUI.Main {
 				//Make sure the engine doesn't have any models loaded.
 				_engine.UnloadModel();
 			}
+            EventHandling.ClearProject();
 
 			// The plant-wide checker is stopped before the plant and project are cleared so it
 			// never works on a project that is being torn down. It is started again only when a
