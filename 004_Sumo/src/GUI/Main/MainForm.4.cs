@@ -625,6 +625,7 @@ namespace Sumo.GUI.Main {
         }
 
 		private void SetupAutosave() {
+			tm_saveTimer.Start();
 			int auinterval = INIManager.Instance.GetInteger("AutoSave_Interval");
 			bool auon = INIManager.Instance.GetBoolean("AutoSave_On");
 
