@@ -751,7 +751,7 @@ namespace Sumo.GUI.Main
         private void mi_tools_Click(object sender, EventArgs e)
         {
 
-            Process.Start(Path.Combine(_settings.InstallPath, "Process Code", "Tools"));
+            Process.Start(Path.Combine(_settings.InstallPath, "Process code", "Tools"));
 
         }
 
