@@ -251,18 +251,10 @@ namespace Program.Tests.Inputs
             }
         }
 
-        /// <summary>
-        /// The shipped model workbook has no parameter sheet: the global model gets one table with
-        /// one rate, as a model workbook's parameter sheet gives it.
-        /// </summary>
+        /// <summary>The growth rate of the shipped model workbook's parameter table (Kinetics).</summary>
         private static Parameter Rate(InputProject p)
         {
-            ParameterCollection pc = p.Plant.GlobalModel.Parameters;
-            var mu = new Parameter { Key = "mu", Symbol = "mu", Name = "Growth rate", Unit = "1/d", Value = "6", DefaultValue = "6", LowLimit = 0, HighLimit = 100, Decimals = 2 };
-            mu.Table = pc.GetParameterTable("Kinetics");
-            mu.Collection = pc;
-            pc.Add(mu);
-            return mu;
+            return p.Plant.GlobalModel.Parameters.ParameterBySymbol["mu"];
         }
 
         [Fact]
