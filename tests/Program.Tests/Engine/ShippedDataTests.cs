@@ -84,6 +84,9 @@ namespace Program.Tests.Engine
             Assert.Equal(8, _host.Engine.GetCurrentValue("Sumo__Plant__param__Sumo1__mu"));
             new ChangeLocalParameterCommand(_host.Project, tank, mu, 7, null, _host.Engine).Execute();
             WaitForValue("Sumo__Plant__Tank1__param__Sumo1__mu", 7);
+            // without its own value the tank's copy takes the plant's again
+            new RemoveLocalParameterCommand(_host.Project, tank, mu, null, _host.Engine).Execute();
+            WaitForValue("Sumo__Plant__Tank1__param__Sumo1__mu", 8);
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration.Commands
 				// first time this param is locally used
                 // add local parameter entry
 				_pu.CustomParameters[_parentparam] = _parentparam.Clone();
-				_pu.CustomParameters[_parentparam].SumoName = HumanToAsciiConversion.Translate(String.Format("Sumo__Plant__{0}__{1}__param__{2}", _pu.GetFullName(), _project.Plant.GlobalModel.Name, _parentparam.Symbol), "_");
+				_pu.CustomParameters[_parentparam].SumoName = HumanToAsciiConversion.Translate(String.Format("Sumo__Plant__{0}__param__{1}__{2}", _pu.GetFullName(), _project.Plant.GlobalModel.Name, _parentparam.Symbol), "_");
 			}
 			_param = _pu.CustomParameters[_parentparam];
 

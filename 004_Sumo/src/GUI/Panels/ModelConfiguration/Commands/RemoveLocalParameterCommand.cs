@@ -44,7 +44,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration.Commands
 		{
 			// The unit-scoped engine name is rebuilt on every update so that the global value is
 			// sent to this unit's slot.
-			this._param.SumoName = HumanToAsciiConversion.Translate(String.Format("Sumo__Plant__{0}__{1}__param__{2}", _pu.GetFullName(), _project.Plant.GlobalModel.Name, _parentparam.Symbol), "_");
+			this._param.SumoName = HumanToAsciiConversion.Translate(String.Format("Sumo__Plant__{0}__param__{1}__{2}", _pu.GetFullName(), _project.Plant.GlobalModel.Name, _parentparam.Symbol), "_");
 			this._param.Value = value;
 			SumoLogger.LogDebug(LogCategory.CORE_COMMUNICATION, "Set parameter value. Known name: '" + this._param.SumoName + "'");
 			if (this._engine.IsModelLoaded)
