@@ -7,7 +7,6 @@ using Sumo.Plugins;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
 using Sumo.Support.Undomanager;
-using Sumo.Translation;
 using Program.Tests.Inputs;
 using Xunit;
 
@@ -42,13 +41,7 @@ namespace Program.Tests.Engine
         /// <summary>MainForm.Rebuild: the recycle check, translation, compilation and load.</summary>
         private void Build()
         {
-            var slc = new SLCompilerExeWrapper();
-            slc.Init();
-            var builder = new BackgroundModelBuilder(ProgramSetup.Settings.Value, new TranslatorWrapper(), slc, _p.Engine);
-            builder.BuildFinished.RegisterPermanent(_p.Engine.OnBuildFinished);
-            builder.InputFile = _p.Project.ModelXmlPath;
-            builder.OutputFile = _p.Project.ModelDllPath;
-            builder.Start(_p.Project, _p.Plant);
+            ProgramSetup.StartBuild(_p.Engine, _p.Project);
             WaitFinished(1);
             Assert.DoesNotContain(_messages, m => m.MessageType == BasicErrorTypes.Error);
             Assert.True(_p.Engine.IsModelLoaded);

@@ -80,5 +80,25 @@ namespace Program.Tests.Engine
                 table.NewPlantwide();
             return project;
         }
+
+        /// <summary>MainForm.Rebuild: translation and slcompiler in the background, then the engine loads the model.</summary>
+        public static void StartBuild(ProtoEngine engine, BasicProject project)
+        {
+            var slc = new SLCompilerExeWrapper();
+            slc.Init();
+            var builder = new BackgroundModelBuilder(Settings.Value, new TranslatorWrapper(), slc, engine);
+            builder.BuildFinished.RegisterPermanent(engine.OnBuildFinished);
+            builder.InputFile = project.ModelXmlPath;
+            builder.OutputFile = project.ModelDllPath;
+            builder.Start(project, project.Plant);
+        }
+
+        /// <summary>Waits for the core's command thread to give a variable the value.</summary>
+        public static void WaitForValue(ProtoEngine engine, string variable, double value)
+        {
+            for (int i = 0; i < 300 && engine.GetCurrentValue(variable) != value; i++)
+                System.Threading.Thread.Sleep(10);
+            Xunit.Assert.Equal(value, engine.GetCurrentValue(variable));
+        }
     }
 }

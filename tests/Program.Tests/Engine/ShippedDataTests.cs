@@ -13,7 +13,6 @@ using Sumo.Logic.Plants;
 using Sumo.Logic.Projects;
 using Sumo.Support.DataManipulation;
 using Sumo.Support.Logging;
-using Sumo.Translation;
 using Xunit;
 
 namespace Program.Tests.Engine
@@ -27,7 +26,6 @@ namespace Program.Tests.Engine
     public class ShippedDataTests : IDisposable
     {
         private readonly ConcurrentQueue<SumoMessage> _messages = new ConcurrentQueue<SumoMessage>();
-        private readonly BackgroundModelBuilder _builder;
         private PanelHost _host;
         private int _finished;
 
@@ -38,10 +36,6 @@ namespace Program.Tests.Engine
             Assert.NotNull(ProgramSetup.Settings.Value);
             Ui.Run(() => _host = new PanelHost());
             TextBroadcaster.BroadcastingMsg.RegisterProject((s, e) => _messages.Enqueue(e.Message));
-            var slc = new SLCompilerExeWrapper();
-            slc.Init();
-            _builder = new BackgroundModelBuilder(ProgramSetup.Settings.Value, new TranslatorWrapper(), slc, _host.Engine);
-            _builder.BuildFinished.RegisterPermanent(_host.Engine.OnBuildFinished);
             _host.Engine.SimulationFinished.RegisterProject((s, e) => Interlocked.Increment(ref _finished));
         }
 
@@ -51,21 +45,14 @@ namespace Program.Tests.Engine
         private void Build()
         {
             int finished = _finished;
-            _builder.InputFile = _host.Project.ModelXmlPath;
-            _builder.OutputFile = _host.Project.ModelDllPath;
-            _builder.Start(_host.Project, _host.Plant);
+            ProgramSetup.StartBuild(_host.Engine, _host.Project);
             for (int i = 0; i < 3000 && _finished == finished && _messages.IsEmpty; i++)
                 Thread.Sleep(10);
             Assert.Empty(_messages);
             Assert.True(_host.Engine.IsModelLoaded);
         }
 
-        private void WaitForValue(string variable, double value)
-        {
-            for (int i = 0; i < 300 && _host.Engine.GetCurrentValue(variable) != value; i++)
-                Thread.Sleep(10);
-            Assert.Equal(value, _host.Engine.GetCurrentValue(variable));
-        }
+        private void WaitForValue(string variable, double value) => ProgramSetup.WaitForValue(_host.Engine, variable, value);
 
         [Fact]
         public void Sumo1_parameter_changed_for_the_plant_and_for_one_tank_reaches_the_core()

@@ -47,12 +47,7 @@ namespace Program.Tests.Inputs
         }
 
         /// <summary>Waits for the core's command thread to give a variable the value.</summary>
-        public void WaitForValue(string variable, double value)
-        {
-            for (int i = 0; i < 300 && Engine.GetCurrentValue(variable) != value; i++)
-                System.Threading.Thread.Sleep(10);
-            Assert.Equal(value, Engine.GetCurrentValue(variable));
-        }
+        public void WaitForValue(string variable, double value) => ProgramSetup.WaitForValue(Engine, variable, value);
 
         public void Dispose()
         {

@@ -90,13 +90,7 @@ namespace Program.Tests.Simulate
                 Panel.Project = Project;
                 Tank = Table.AddUnit(UnitPalette.Instance().Units["tank"], false);
             });
-            var slc = new SLCompilerExeWrapper();
-            slc.Init();
-            var builder = new BackgroundModelBuilder(settings, new TranslatorWrapper(), slc, Engine);
-            builder.BuildFinished.RegisterPermanent(Engine.OnBuildFinished);
-            builder.InputFile = Project.ModelXmlPath;
-            builder.OutputFile = Project.ModelDllPath;
-            builder.Start(Project, Table);
+            ProgramSetup.StartBuild(Engine, Project);
             WaitFor(() => Finished == 1);
             Interlocked.Exchange(ref _finished, 0);
             Assert.True(Engine.IsModelLoaded);
