@@ -680,7 +680,7 @@ namespace ModelCodeSorter
 
             // Only blocks with SorterSettings are sorted. DataComm and Dynamic are empty by this
             // point, so their equations are sorted once, together with Integrated's.
-            foreach (var key in code.ModelCodeCont)
+            foreach (var key in code.ModelCodeCont.ToList())
             {
                 if (SorterSettings.Get(key.Key) == null) continue;
 
