@@ -114,10 +114,10 @@ namespace ProcessCodeLexer
 					{
 						if (!propertyName.StartsWith(ColumnName.Expression)) continue;
 						string newExp = expCode.GetProperty(propertyName);
-						// The marker is stripped, and the result is always written to the
-						// Expression column, whatever the name of the source property was.
+						// The marker is stripped, and the result is written back to the
+						// property it was read from.
 						newExp = newExp.Replace("¤", "");
-						expCode.SetProperty(ColumnName.Expression, newExp);
+						expCode.SetProperty(propertyName, newExp);
 					}
 				}
 				preprocessor.ExecuteOn(expansions, ColumnName.Symbol, ColumnName.Expression, ColumnName.Default);
