@@ -25,7 +25,15 @@ namespace ProcessCodeLexer
             // consumed.
             foreach (var fnIdentified in colExpansion.columnFunctionsIdentified)
             {
-                ruleFunctions.Remove(fnIdentified);
+                for (int i = ruleFunctions.Count - 1; i >= 0; i--)
+                {
+                    var entry = ruleFunctions[i];
+                    var paren = entry.IndexOf('(');
+                    if ((paren < 0 ? entry : entry.Substring(0, paren)).Trim() == fnIdentified)
+                    {
+                        ruleFunctions.RemoveAt(i);
+                    }
+                }
             }
 
             return product;
