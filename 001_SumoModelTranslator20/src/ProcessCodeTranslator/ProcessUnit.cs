@@ -413,7 +413,7 @@ namespace ProcessCodeTranslator
                         var funcname = rfc.FunctionNames.First();
                         // A rule part with no arguments is treated like "Plant".
                         var args = rfc.Args.Any() ? rfc.Args.First() : "";
-                        args = args == "Plant" ? "" : args + "__";
+                        args = args == "Plant" || args == "" ? "" : args + "__";
                         var name = string.Format("Sumo__Plant__{0}{1}", args, preprocessor.Replace(cline.GetProperty("Symbol")));
                         if (funcname == "SumTo")
                         {
@@ -602,8 +602,8 @@ namespace ProcessCodeTranslator
                 // Invalid lists of the unit's model rows.
                 var validModels = unitModels.SelectMany(um => {return GetValidModelNames(um);}, (um, name) => name);
                 var invalidModels = unitModels.SelectMany(um => { return GetInvalidModelNames(um); }, (um, name) => name);
-                if (validModels.Any() && !validModels.Contains(source) ||
-                    invalidModels.Any() && invalidModels.Contains(source))
+                if (validModels.Any() && !validModels.Contains(model.Name) ||
+                    invalidModels.Any() && invalidModels.Contains(model.Name))
                 {
                     var ex = new GUIFriendlyException(Messages.ModelInvalid, "@ERROR_SMT_MODELINVALID", ExceptionSource.ProcessCode);
                     ex.Data.Add(ExDataKey.Model, model.Name);
