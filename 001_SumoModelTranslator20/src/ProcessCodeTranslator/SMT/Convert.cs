@@ -88,7 +88,7 @@ namespace ProcessCodeTranslator.SMT
                     }
                 }
                 // The root is rebuilt in if, else-if, else order; if no else sub-block was seen,
-                // first_else is null and a null entry is added last.
+                // first_else is null and no else entry is added.
                 partials_.ModelCodes.Clear();
                 partials_.ModelCodes.Add(first);
 
@@ -97,7 +97,10 @@ namespace ProcessCodeTranslator.SMT
                     partials_.ModelCodes.Add(mcb);
                 }
 
-                partials_.ModelCodes.Add(first_else);
+                if (first_else != null)
+                {
+                    partials_.ModelCodes.Add(first_else);
+                }
             }
 
 
