@@ -74,7 +74,7 @@ namespace ProcessCodeTranslator.SMT
         {
 
             // do not create FOR loop statement, if not necessary
-            if (string.IsNullOrEmpty(LoopExpressions.First().To))
+            if (string.IsNullOrEmpty(LoopExpressions.FirstOrDefault()?.To))
             {
                 var mc = modelCode as ModelCode;
                 if (mc != null) //zero index correction
