@@ -192,7 +192,7 @@ namespace ProcessCodeTranslator.SMT
 
                 var lhs = new LeftHandSide(symbol, surrounder, rule.Parts.ToList(), parent,
                     codeLine.GetVariableRole(codeBlockName), codeLine.GetProperty("Unit")){TypedId ={ArrayDistribution = arrayDistributionConfig}};
-                var sumoSymbol = codeRow.GetProperty("$sumoSymbol");
+                var sumoSymbol = codeLine.GetProperty("$sumoSymbol");
                 lhs.TypedId.SumoSymbol = sumoSymbol;
                 var ll = codeLine.GetProperty("Low limit");
                 var hl = codeLine.GetProperty("High limit");
