@@ -117,11 +117,11 @@ namespace ProcessCodeTranslator
       }
 
       // lastPathInfo.Namespace already carries the full parent chain of the resolved unit, so the
-      // names collected in the loop come in front of it.
+      // names collected in the loop are not put in front of it again.
       nameSpace.Add(lastPathInfo.Namespace);
       // The result always ends in "__", so the symbol can be appended directly. For example,
-      // ["P1"] plus "P1__P2" gives "P1__P1__P2__".
-      return ToPathInfo(string.Join("__", nameSpace) + "__", lastPathInfo.PipeName);
+      // ["P1"] plus "P1__P2" gives "P1__P2__".
+      return ToPathInfo(lastPathInfo.Namespace + "__", lastPathInfo.PipeName);
     }
 
     /// <summary>
