@@ -101,8 +101,8 @@ namespace SumoModelTranslator20 {
                 Assignments = { GroupInfo = this.Assignments.GroupInfo },
                 CodeLocation = this.CodeLocation,
             };
-            // The check reads the clone's location, but the new location is assigned to this
-            // instance, not the clone, which keeps the reference copied above.
+            // The check reads the clone's location, and the new location is assigned to the
+            // clone only, so this instance keeps its own.
             if (clone.CodeLocation != null && clone.CodeLocation.Block == "Equilibrium" && clone.CodeLocation.Section == "1") {
                 string substr = this.GetNamespace().TrimEnd('.');
                 // Keeps only the last namespace part: "Plant.Tank1." gives "Tank1"; a namespace
@@ -110,7 +110,7 @@ namespace SumoModelTranslator20 {
                 if (substr.LastIndexOf('.') > 0) {
                     substr = substr.Remove(0, substr.LastIndexOf('.') + 1);
                 }
-                this.CodeLocation = new CodeLocation("Equilibrium", substr);
+                clone.CodeLocation = new CodeLocation("Equilibrium", substr);
             }
             clone.Assignments.AddRange(Assignments.Select(a => a.Clone()));
             foreach (SimpleAssignment assignment in clone.Assignments) {
