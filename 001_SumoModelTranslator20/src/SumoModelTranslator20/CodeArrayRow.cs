@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 using SumoModelTranslator20.Interfaces;
 
@@ -42,9 +43,9 @@ namespace SumoModelTranslator20 {
                 {
                     expressionIndexer = new string(child.Remove(child.IndexOf("(")).Trim().ToArray());
 
-                    string[] expressionInterval = child.Substring(child.IndexOf("("), child.Length - child.IndexOf("("))
+                    string[] expressionInterval = Regex.Split(child.Substring(child.IndexOf("("), child.Length - child.IndexOf("("))
                                                               .Replace("(", string.Empty).Replace(")", string.Empty)
-                                                              .Trim().Replace("to", ";").Split(';');
+                                                              .Trim(), "(?<![A-Za-z_])to(?![A-Za-z_])");
                     expressionFrom = expressionInterval[0].Trim();
                     expressionTo = expressionInterval[1].Trim();
                 }
