@@ -213,15 +213,16 @@ namespace SumoModelTranslator20
                 string attrRole = GetAttriburte(modelAttr);
                 if (attrRole.StartsWith("Non-"))
                 {
-                    // This replaces on the whole rule string, not on the attribute part alone, so
-                    // the key that is looked up still contains the model part.
-                    attrRole = modelAttr.Replace("Non-", Empty);
+                    // This replaces on the attribute part alone, so the key that is looked up
+                    // holds no model part.
+                    attrRole = attrRole.Replace("Non-", Empty);
                 }
                 if (attrProvider.ModelIds.Any())
                 {
-                    // If the model is not among ModelIds, IndexOf returns -1 and the index into
-                    // ModelNames throws.
+                    // If the model is not among ModelIds, IndexOf returns -1 and the rule is
+                    // skipped.
                     int idx = attrProvider.ModelIds.IndexOf(GetModel(modelAttr));
+                    if (idx < 0) continue;
                     string modelName = attrProvider.ModelNames[idx];
                     if (attrProvider.ModelSpecificAttributes[modelName].Keys.Contains(attrRole))
                     {
@@ -483,6 +484,7 @@ namespace SumoModelTranslator20
                         if (depth == 0)
                         {
                             i--;
+                            while (i >= 0 && OkChar(s[i])) i--;
                             return i;
                         }
                     }
@@ -653,14 +655,13 @@ namespace SumoModelTranslator20
             if (namespaceString.EndsWith("equPAR"))
             {
 
-                // TrimEnd with a character array strips any trailing run of the characters
-                // e,q,u,P,A,R, not only the whole "equPAR" suffix, so an identifier that ends in
-                // those letters also loses them.
-                namespaceString = namespaceString.TrimEnd("equPAR".ToArray());
+                // Only the whole "equPAR" suffix is removed, so an identifier that ends in any of
+                // those letters keeps them.
+                namespaceString = RemoveFromEnd(namespaceString, "equPAR");
             }
 
             string equString = StringToCPP(namespaceString);
-            equString = equString.TrimEnd("equPAR".ToArray());
+            equString = RemoveFromEnd(equString, "equPAR");
             equString = equString.TrimEnd("_".ToArray());
             int indexOfContainerUnit = equString.LastIndexOf(containerPU);
 
