@@ -55,6 +55,7 @@ namespace SumoModelTranslator20
             // Every equation of this matrix goes into one equilibrium section, named from the
             // namespace and the containing unit's C++ name.
             string eqnName = Common.GetEquilibriumSection(GetNamespace(), GetContainerProcessUnit().CPPName);
+            bool alkalinityErrorAdded = false;
 
             foreach (EMRow row in Rows)
             {
@@ -101,12 +102,14 @@ namespace SumoModelTranslator20
                     // define SALK error to be adjusted by slack
                     if (GetContainerProcessUnit().Parameters.ContainsParameter("SALK") &&
                         GetContainerProcessUnit().Parameters.ContainsParameter("pH") &&
-                        NamespaceInsertionString.Equals(string.Empty))
+                        NamespaceInsertionString.Equals(string.Empty) &&
+                        !alkalinityErrorAdded)
                     {                        
                         // The SALK assignment is renamed to SALK_calc, and alkalinityerror then
                         // holds the difference from the SALK value.
                         codeContainer.ChangeLHSSymbol("Equilibrium", eqnName, "SALK", "SALK_calc");
                         codeContainer.Add("Equilibrium", eqnName, new ModelCode(new LeftHandSide("alkalinityerror", null, null, this, VariableRole.SystemState, string.Empty), "SALK - SALK_calc", new CodeLocation("Equilibrium", eqnName), this));
+                        alkalinityErrorAdded = true;
                     }
                 }
             }
