@@ -250,8 +250,8 @@ namespace SumoModelTranslator20
 
         private string GetSymbolForMatch()
         {
-            // Returns the symbol up to "(", or an empty string when it has none.
-            return Symbol.Substring(0, Math.Max(0, Symbol.IndexOf("(", StringComparison.Ordinal)));
+            // Returns the parsed function name, without any leading return type.
+            return FunctionName ?? "";
         }
 
         public string ApplyNamespaceToConstants(Match match)
