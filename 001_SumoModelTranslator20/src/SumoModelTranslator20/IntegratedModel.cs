@@ -1064,10 +1064,18 @@ namespace SumoModelTranslator20
             .SelectMany(block => block.Value)
             .SelectMany(section => section.Value)
             .Where(modelCode => !(modelCode is CppCode) && modelCode.GetLHSIdentifiers().Count == 1 &&
-            modelCode.GetLHSIdentifiers().Count == modelCode.GetRHSIdentifiers().Count && modelCode.GetLHSIdentifiers().First().Symbol == modelCode.GetRHSIdentifiers().First().Symbol)
+            modelCode.GetLHSIdentifiers().Count == modelCode.GetRHSIdentifiers().Count && modelCode.GetLHSIdentifiers().First().Symbol == modelCode.GetRHSIdentifiers().First().Symbol &&
+            IsSelfAssignmentText(modelCode))
             .Select(modelCode => modelCode)
              .ToList()
              .ForEach(modelCode => ModelCodeContainer.ModelCodeCont[modelCode.CodeLocation.Block][modelCode.CodeLocation.Section].Remove(modelCode));
+        }
+
+        private static bool IsSelfAssignmentText(ISortableModelCode modelCode)
+        {
+            // Compares the two sides without ToCPPString, which marks a surrounded code's loop as
+            // written.
+            return modelCode is ModelCode mc && Regex.Replace(mc.RightHandSide.CPPRightHandSide ?? "", @"\s+", "") == mc.CPPLeftHandSide;
         }
 
         private void IncludePlantWideCode()
