@@ -35,6 +35,7 @@ namespace SumoModelTranslator20
             if (loopExpression != null)
             {
                 string indexExpression = "(" + loopExpression.Indexer + "+1)";
+                int last = 0;
                 foreach (Match match in TokensWithoutOpenBracket.Matches(source))
                 {
                     if (match.Value == loopExpression.Indexer)
@@ -54,14 +55,17 @@ namespace SumoModelTranslator20
                             if (source[j] == '[')
                                 break;
                         }
-                        // newSource is rebuilt from the full source for every qualifying match and
-                        // then concatenated, and only one character after the match is skipped, so
-                        // this holds only for single-character indexers that occur once.
+                        // newSource is built from the text between qualifying matches, with each
+                        // qualifying occurrence of the indexer replaced by the index expression.
                         if (found || j < 0)
-                            newSource += source.Substring(0, match.Index) + indexExpression + 
-                                (match.Index == source.Length - 1 ? "" : source.Substring(match.Index + 1, source.Length - match.Index - 1));
+                        {
+                            newSource += source.Substring(last, match.Index - last) + indexExpression;
+                            last = match.Index + match.Length;
+                        }
                     }
                 }
+                if (newSource.Length > 0)
+                    newSource += source.Substring(last);
             }
             
             if (!String.IsNullOrEmpty(newSource))
