@@ -326,11 +326,12 @@ namespace SumoModelTranslator20
                     modified = true;
                     string value = reverseAliasCatalog[identifier.CPPVariableName];
 
-                    // Follows alias chains to their end, stopping at a self-mapped entry; a longer
-                    // cycle would loop forever.
+                    // Follows alias chains to their end, stopping at a self-mapped entry or at an
+                    // entry already visited.
+                    HashSet<string> visited = new HashSet<string> { identifier.CPPVariableName };
                     while (reverseAliasCatalog.ContainsKey(value))
                     {
-                        if (value == reverseAliasCatalog[value])
+                        if (value == reverseAliasCatalog[value] || !visited.Add(value))
                         {
                             break;
                         }
@@ -342,7 +343,7 @@ namespace SumoModelTranslator20
 
                     // The lookahead stops a replacement at word boundaries, so "Sa" does not match
                     // inside "Sab".
-                    rhsString = Regex.Replace(rhsString, identifier.CPPVariableName + @"(?=(\W|$))", value);
+                    rhsString = Regex.Replace(rhsString, @"(?<!\w)" + identifier.CPPVariableName + @"(?=(\W|$))", value);
                 }
             }
 
