@@ -272,7 +272,7 @@ namespace SumoModelTranslator20
 
             Connection connection = parentPU.Connections.GetConnection(pu.Name + ".." + portName, portName);
             if (connection == null)
-                return parentPU.GetNamespace() + pu.CPPName + portName + "..";
+                return parentPU.GetNamespace() + pu.CPPName + ".." + portName + "..";
             return FindInFromConnections(parentPU, connection.CPPName);
         }
 
