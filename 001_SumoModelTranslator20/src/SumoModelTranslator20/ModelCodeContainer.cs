@@ -208,6 +208,10 @@ namespace SumoModelTranslator20
                 {
                     foreach (ISortableModelCode item in source.ModelCodeCont[key][key2])
                     {
+                        if (item is EquilibriumCall)
+                        {
+                            continue;
+                        }
                         Add(key, key2, item);
                     }
                 }
