@@ -82,7 +82,7 @@ namespace SumoModelTranslator20
             NRBlock nrb = new NRBlock() { Parent = this.Parent, NREntries = { GroupInfo = this.NREntries.GroupInfo }, CodeLocation = this.CodeLocation };
             // An "Equilibrium" location with section "1" is changed to use the last namespace
             // segment as its section, so a namespace "A.B.C." becomes section "C". The new
-            // location is set on this block, while the clone keeps the earlier one.
+            // location is set on the clone, while this block keeps the earlier one.
             if (nrb.CodeLocation.Block.Equals("Equilibrium") && nrb.CodeLocation.Section.Equals("1"))
             {
                 string namespaceString = GetNamespace().TrimEnd('.');
@@ -90,7 +90,7 @@ namespace SumoModelTranslator20
                 {
                     namespaceString = namespaceString.Remove(0, namespaceString.LastIndexOf('.') + 1);
                 }
-                this.CodeLocation = new CodeLocation("Equilibrium", namespaceString);
+                nrb.CodeLocation = new CodeLocation("Equilibrium", namespaceString);
             }
             foreach (var nrEntry in this.NREntries)
                 nrb.NREntries.Add(nrEntry.Clone() as NREntry);
@@ -268,6 +268,8 @@ namespace SumoModelTranslator20
                         return;
                     codeContainer.AddToSolverConfiguration(CodeLocation.Block, lhs, mc, Target);
                 }
+                if (CodeLocation == null)
+                    return;
 
                 foreach (var port in pUnit.Ports)
                 {
@@ -566,11 +568,11 @@ namespace SumoModelTranslator20
         #region ICloneable Members
         /// <summary>
         /// The clone gets a copy of the Rules list, so changes to the clone's rules leave the
-        /// original alone. The constructor runs again on the already converted symbol and target.
+        /// original alone. The already converted symbol and target are copied as they are.
         /// </summary>
         public object Clone()
         {
-            NREntry nrEntry = new NREntry(Symbol, Target, InitialValue) { Parent = this.Parent, Name = Name, Minimum = Minimum, Maximum = Maximum, Unit = Unit, Decimals = Decimals };
+            NREntry nrEntry = new NREntry(Symbol, Target, InitialValue) { Parent = this.Parent, Name = Name, Minimum = Minimum, Maximum = Maximum, Unit = Unit, Decimals = Decimals, Symbol = Symbol, Target = Target };
             nrEntry.Rules.AddRange(Rules);
             nrEntry.Comment = Comment;
             return nrEntry;
