@@ -326,13 +326,13 @@ namespace SumoModelTranslator20
         }
 
         /// <summary>
-        /// Takes the text between "sum(" and the first ")", so "sum(a+b)" gives "a+b". TrimStart
-        /// removes any leading characters from the set s,u,m,( and not the exact prefix.
+        /// Takes the text between "sum(" and the first ")", so "sum(a+b)" gives "a+b". Only the
+        /// prefix up to and including the first "(" is removed.
         /// </summary>
         private string GetSumValue()
         {
             string sumRule = Rules.FirstOrDefault(s => s.StartsWith("sum"));
-            sumRule = sumRule.TrimStart("sum(".ToArray());
+            sumRule = sumRule.Substring(sumRule.IndexOf("(") + 1);
             sumRule = sumRule.Substring(0, sumRule.IndexOf(")"));
             return sumRule;
         }
