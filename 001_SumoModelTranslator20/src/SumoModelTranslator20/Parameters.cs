@@ -55,15 +55,13 @@ namespace SumoModelTranslator20
         {
             var model = Parent as Model;
             IDictionary<string, bool> inheritParAttributes = null;
-            bool isProcessUnitReactive = false;
             var processUnit = model.GetContainerProcessUnit();
+            bool isProcessUnitReactive = processUnit.Reactive();
 
             if (processUnit.ModelSpecificAttributes.ContainsKey(model.Name))
             {
                 inheritParAttributes = processUnit.ModelSpecificAttributes[model.Name];
-                // Reactivity is only read when the unit has attributes for this model, so without
-                // them every list is treated as not inherited.
-                isProcessUnitReactive = processUnit.Reactive();
+                // Without attributes for this model, every list is treated as not inherited.
             }
             if(!isProcessUnitReactive && !(processUnit.Parent is IntegratedModel))
             {
