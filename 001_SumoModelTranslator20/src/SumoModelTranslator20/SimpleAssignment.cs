@@ -453,10 +453,10 @@ namespace SumoModelTranslator20 {
         public IList<String> ArrayDimensionVariables {
             get {
                 IList<String> fullArrayDimensionVariables = new List<string>();
-                if (_arrayDimensionVariables.Count > 0 && !_arrayDimensionVariables[0].Contains(Common.StringToCPP(GetNamespace()))) {
-                    for (var k = 0; k < _arrayDimensionVariables.Count; k++) {
-                        fullArrayDimensionVariables.Add(Common.StringToCPP(((CodeContainer)Parent.Parent).GetNamespace())+_arrayDimensionVariables[k]);
-                    }
+                string prefix = Common.StringToCPP(((CodeContainer)Parent.Parent).GetNamespace());
+                bool prefixed = _arrayDimensionVariables.Count > 0 && !string.IsNullOrEmpty(prefix) && _arrayDimensionVariables[0].Contains(prefix);
+                for (var k = 0; k < _arrayDimensionVariables.Count; k++) {
+                    fullArrayDimensionVariables.Add(prefixed ? _arrayDimensionVariables[k] : prefix + _arrayDimensionVariables[k]);
                 }
                 return fullArrayDimensionVariables;
             }
