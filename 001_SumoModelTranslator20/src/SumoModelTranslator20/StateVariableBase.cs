@@ -124,9 +124,9 @@ namespace SumoModelTranslator20
                 //If array dimension already contains a namespace representation "<PU name>_", don't add again.
                 string nameSpace = Common.StringToCPP(GetNamespace());
                 // An empty first dimension also counts as containing the namespace when the
-                // namespace is empty, and then no dimensions are returned.
+                // namespace is empty, and then the dimensions are returned as they are.
                 if (firstDimension.Contains(nameSpace))
-                    return new List<string>();
+                    return new List<string>(arrayDimensionVariables);
 
                 return arrayDimensionVariables.Select(dimVar => nameSpace + dimVar).ToList();
 
