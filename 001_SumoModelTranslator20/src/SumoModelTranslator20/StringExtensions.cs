@@ -74,8 +74,8 @@ namespace SumoModelTranslator20
         /// <returns>Array of string index range.</returns>
         public static Tuple<string, string> ToArrayIndexRange(this string source)
         {
-            // Every "to" is replaced, including one that is part of an identifier.
-            source = source.Replace("to", ",");
+            // A "to" is replaced only when it is not part of an identifier.
+            source = Regex.Replace(source, "(?<![A-Za-z_])to(?![A-Za-z_])", ",");
             var rawIndexParts = source.Split(",()".ToCharArray())
                 .Where(p => !string.IsNullOrWhiteSpace(p))
                 .Reverse()
@@ -128,15 +128,13 @@ namespace SumoModelTranslator20
             foreach (var rule in rules)
             {
                 string newRule = rule;
-                // Only the first placeholder found in each rule is restored, so a rule holding two
-                // parameter lists keeps its second placeholder.
+                // Every placeholder found in each rule is restored.
                 foreach (var m in rulesMatchers)
                 {
                     string orig = string.Format("({0})", m.Key);
-                    if (rule.Contains(orig))
+                    if (newRule.Contains(orig))
                     {
-                        newRule = rule.Replace(orig, string.Format("({0})", m.Value));
-                        break;
+                        newRule = newRule.Replace(orig, string.Format("({0})", m.Value));
                     }
                 }
                 newRules.Add(newRule);
