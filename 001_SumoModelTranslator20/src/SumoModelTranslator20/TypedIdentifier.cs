@@ -27,15 +27,15 @@ namespace SumoModelTranslator20
                 SetTypeInfo();
             }
             // Array handling runs after the rule check, so a symbol with brackets is marked ARRAY
-            // even when rules is null; in that case the lambda below dereferences rules and throws
-            // before the array-rule check can report anything useful.
+            // even when rules is null; in that case the check below reads the empty Rules list
+            // and reports the missing array rule.
             if (Symbol.Contains('[') && ModelCodeBase.SimpleArrayPattern.IsMatch(Symbol))
             {
                 ValueType = ValueType.ARRAY;
 
                 // An array needs either a numeric indexer in the symbol or at least one array rule
                 // naming its dimension; without one of them the size can't be resolved later.
-                if (!ModelCodeBase.ArrayNumberIndexerPattern.IsMatch(Symbol) && !rules.Any(r => ModelCodeBase.ArrayRulePattern.IsMatch(r)))
+                if (!ModelCodeBase.ArrayNumberIndexerPattern.IsMatch(Symbol) && !Rules.Any(r => ModelCodeBase.ArrayRulePattern.IsMatch(r)))
                 {
                     var processUnit = parent?.GetContainerProcessUnit();
                     throw new GUIFriendlyException($"Missing array rule in identifier", "@ERROR_SMT_MISSINGARRAYRULE", ExceptionSource.ProcessCode)
