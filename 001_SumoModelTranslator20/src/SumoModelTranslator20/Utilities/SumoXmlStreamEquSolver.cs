@@ -21,7 +21,7 @@ namespace SumoModelTranslator20.Utilities
             this.section = section;
 
             // Leaves solverConfig null when the section has no entry, so StreamInput then writes
-            // no inputs, while StreamOutput reads solverConfig without a null check.
+            // no inputs and StreamOutput writes no outputs.
             codeContainer.SolverConfig["Equilibrium"].TryGetValue(section, out solverConfig);
         }
 
@@ -64,6 +64,9 @@ namespace SumoModelTranslator20.Utilities
             // Throws if the section key is missing from the equilibrium code container.
             var equSection = codeContainer.ModelCodeCont["Equilibrium"][section];
             var outputsLhId = equSection.Select(mcc => mcc.GetLHSIdentifiers().FirstOrDefault()).Where(lhid => lhid != null).ToList();
+
+            if (solverConfig == null)
+                return;
 
             // Each target is matched first by C++ variable name, then by C++ symbol, so a
             // variable-name match wins when both could match.
