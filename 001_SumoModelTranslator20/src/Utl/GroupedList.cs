@@ -81,14 +81,13 @@ namespace Utl
 
 		public void Clear()
 		{
-			// The dictionary itself is set to null rather than emptied, so the instance is done
-			// after this.
+			// The dictionary itself is emptied, so the instance stays usable after this.
 			foreach (var key in listGroups.Keys.ToList())
 			{
 				listGroups[key] = null;
 			}
 
-			listGroups = null;
+			listGroups.Clear();
 		}
 	}
 }
