@@ -96,11 +96,11 @@ namespace Utl
 					argDict[input.ToString()] = arg;
 					continue;
 				}
-				// An option takes the next argument as its value unless that argument starts with
-				// '-'. So a file name placed right after a flag such as -nosort becomes the flag's
-				// value.
+				// An option that takes a value (-trace, -addpath) takes the next argument as its
+				// value unless that argument starts with '-'. Other flags take no value.
 				var nextArg = input < args.Length - 1 ? args[input + 1] : "";
-				if (!string.IsNullOrEmpty(nextArg) && nextArg[0] != SmtCommandLine.OptionMarker)
+				if ((arg == SmtCommandLine.TraceLevel || arg == SmtCommandLine.AddPath)
+					&& !string.IsNullOrEmpty(nextArg) && nextArg[0] != SmtCommandLine.OptionMarker)
 				{
 					// A repeated option keeps its last value.
 					argDict[arg] = nextArg;
