@@ -111,7 +111,11 @@ namespace Install
 			}
 
 			info.Verb = "runas";
-			System.Diagnostics.Process.Start(info);
+			try {
+				System.Diagnostics.Process.Start(info);
+			} catch (System.ComponentModel.Win32Exception) {
+				// The elevation prompt was declined; this instance closes as it would after a restart.
+			}
 			Close();
 		}
 
