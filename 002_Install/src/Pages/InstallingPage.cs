@@ -277,7 +277,7 @@ namespace Install.Pages
 					// The working directory is process-wide and is set only around regasm, then
 					// put back.
 					Directory.SetCurrentDirectory(PathPage.Instance.InstallPath);
-					Process reg = Process.Start(new ProcessStartInfo() { Arguments = String.Format("\"{0}\" /tlb: \"{1}\" /codebase", Path.Combine(PathPage.Instance.InstallPath, "SMT21.dll"), Path.Combine(PathPage.Instance.InstallPath, "SMT21.tlb")), FileName = Path.Combine(dotnetDir, "regasm.exe"), CreateNoWindow = true, UseShellExecute = false });
+					Process reg = Process.Start(new ProcessStartInfo() { Arguments = String.Format("\"{0}\" /tlb:\"{1}\" /codebase", Path.Combine(PathPage.Instance.InstallPath, "SMT21.dll"), Path.Combine(PathPage.Instance.InstallPath, "SMT21.tlb")), FileName = Path.Combine(dotnetDir, "regasm.exe"), CreateNoWindow = true, UseShellExecute = false });
 					// The worker waits for regasm to finish so registration completes before the
 					// install reports done.
 					reg.WaitForExit();
