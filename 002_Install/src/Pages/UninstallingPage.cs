@@ -218,7 +218,7 @@ namespace Install.Pages
 
    DirectoryInfo d = new DirectoryInfo(PathPage.Instance.InstallPath);
 
-   FileInfo[] slog = d.GetFiles("sumocore*.log");
+   FileInfo[] slog = d.Exists ? d.GetFiles("sumocore*.log") : new FileInfo[0];
 
    foreach (FileInfo fi in slog)
     DeleteFile(fi);
