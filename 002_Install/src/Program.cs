@@ -47,7 +47,11 @@ namespace Install
 			}
 
 			ResourceManager rm = new ResourceManager("Install.Properties.Resources", Assembly.GetExecutingAssembly());
-			return Assembly.Load((byte[])rm.GetObject(dllName));
+			byte[] bytes = (byte[])rm.GetObject(dllName);
+			if (bytes == null) {
+				return null;
+			}
+			return Assembly.Load(bytes);
 		}
 	}
 }
