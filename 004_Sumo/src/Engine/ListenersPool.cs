@@ -41,10 +41,17 @@ namespace Sumo.Engine
         /// <param name="name">Variable Name</param>
         public void RemoveListener(string name)
         {
-            // An unknown name is ignored. This only changes the collection; listeners already
-            // registered with RunTimeVariablesPool stay connected.
+            // An unknown name is ignored. Listeners already registered with RunTimeVariablesPool
+            // are disconnected before they leave the collection.
             if (listeners.ContainsKey(name))
             {
+                if (IsRegistered)
+                {
+                    foreach (var p in listeners[name])
+                    {
+                        RunTimeVariablesPool.Instance.UnlistenToVariable(name, p);
+                    }
+                }
                 listeners.Remove(name);
             }
         }
