@@ -195,7 +195,7 @@ namespace Sumo.Engine
             {
                 // During a throttle window, only variables with at least one always-listener are
                 // updated.
-                if (!wasdelaying || (_listeners[lv].AlwaysCounter > 0))
+                if (_listeners.ContainsKey(lv) && (!wasdelaying || (_listeners[lv].AlwaysCounter > 0)))
                     NotifyVariable(lv, time, wasdelaying);
             }
             // The first call after a window closes starts a new window and records whether this
