@@ -90,7 +90,7 @@ namespace Sumo.Engine
 			if (_alreadyCheckedSize)
 				return _sizeChanged;
 
-			int csize = Sizes[0];
+			int csize = OldSizes[0];
 			OldSizes[0] = csize;
 			_sizeChanged = GetCurrentSize(0) != csize;
 			_alreadyCheckedSize = true;
