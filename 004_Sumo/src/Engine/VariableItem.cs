@@ -130,7 +130,7 @@ namespace Sumo.Engine
 						"__", sb, Symbol);
 					break;
 				case VariableType.Model:
-					FullName = string.Format("{0}{1}{2}{3}", "Sumo__Plant__", HumanToAsciiConversion.Translate(OwnerModel.Name,
+					FullName = string.Format("{0}{1}{2}{3}{4}", "Sumo__Plant__", sb, HumanToAsciiConversion.Translate(OwnerModel.Name,
 						"_"), "__", Symbol);
 					break;
 				case VariableType.Connector:
@@ -223,6 +223,7 @@ namespace Sumo.Engine
 			VariableItem ret = new VariableItem();
 			bool success = true;
 			ret.Table = table;
+			ret._owningTable = table;
 			ret.FullName = fullPath;
 			ret.PreferredDecimals = decimals;
 			ret.Context = context;
@@ -301,10 +302,11 @@ namespace Sumo.Engine
 							}
 						}
 
-						// This overwrites any model found for an earlier part. A part that matches
-						// no model resets OwnerModel to null before it is added to ExtraNamespace.
-						ret.OwnerModel = ModelPalette.Instance().GetModel(sols[i]);
-						if (ret.OwnerModel != null) {
+						// A model found here replaces any model found for an earlier part. A part
+						// that matches no model leaves OwnerModel as it was.
+						Model mdl = ModelPalette.Instance().GetModel(sols[i]);
+						if (mdl != null) {
+							ret.OwnerModel = mdl;
 							switch (ret.Type) {
 								case VariableType.Unit:
 									ret.Type = VariableType.UnitModel;
@@ -319,8 +321,8 @@ namespace Sumo.Engine
 							continue;
 						}
 
-						// This is always true here, because the non-null case continued above, so
-						// the else branch never runs.
+						// A part after a model would not rebuild in the same order, so the item is
+						// flagged as not parsed.
 						if (ret.OwnerModel == null)
 							ret.ExtraNamespace.Add(sols[i]);
 						else
