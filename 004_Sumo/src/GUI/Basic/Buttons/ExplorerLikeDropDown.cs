@@ -60,6 +60,7 @@ namespace Sumo.GUI.Basic.Buttons
 
             pn.Controls.Add(b);
             b.Dock = DockStyle.Top;
+            b.BringToFront();
             b.BackColor = System.Drawing.SystemColors.Control;
             b.Height = ItemHeight;
 
