@@ -68,7 +68,8 @@ namespace Sumo.GUI.Basic.CategoryViewers
 
         private void CategoryViewer_Paint(object sender, PaintEventArgs e)
         {
-            this.Font = new Font(this.Font, FontStyle.Bold);
+            if (!this.Font.Bold)
+                this.Font = new Font(this.Font, FontStyle.Bold);
             float YPos = -ScrollUp;
             float XPos = 0;
             float XInit = XPos;
