@@ -193,7 +193,7 @@ namespace Sumo.GUI.Basic.CategoryViewers
         {
             if (o == null) { return true; }
             var arg = LookForObject(o);
-            if (!MultipleSelected.Contains(arg) && Selected != arg)
+            if (arg != null && !MultipleSelected.Contains(arg) && Selected != arg)
             {
                 if (Selected != null || MultipleSelected.Count > 0)
                 {
