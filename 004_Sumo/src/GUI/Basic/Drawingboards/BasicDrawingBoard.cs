@@ -2731,7 +2731,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                         Warning.Invoke(this, new StringEventArgs(LanguageSupport.Instance().Translate("@ERROR_DRAWINGBOARD_INVALIDNAME_" + resp.ToString().ToUpperInvariant(), tb_rolling.GetText(1))));
                     }
                 }
-                else if (unit.Name != tb_rolling.Texts[0])
+                if (unit.Name != tb_rolling.Texts[0])
                 {
                     ChangeUnitName(unit, tb_rolling.Texts[0]);
                 }
@@ -3319,7 +3319,7 @@ namespace Sumo.GUI.Basic.Drawingboards
             {
                 foreach (var pu in _table.Units.Values)
                 {
-                    if (UnitPalette.Instance().IsPipeUnit(pu))
+                    if (!UnitPalette.Instance().IsPipeUnit(pu))
                     {
                         cb_search.Items.Add(pu.VisibleName);
                     }
