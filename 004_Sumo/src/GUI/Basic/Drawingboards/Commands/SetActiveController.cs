@@ -57,6 +57,7 @@ namespace Sumo.GUI.Basic.Drawingboards.Commands
             {
                 old.Key.SetActive(old.Value);
             }
+            _project.Environment.InputConstants.stv_parameters.Reconstruct();
         }
 
         public override void Redo()
