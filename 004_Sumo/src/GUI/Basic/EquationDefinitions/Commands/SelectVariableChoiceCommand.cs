@@ -63,10 +63,10 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Commands
     public override void Undo()
     {
       _guip.ComboBox.SelectedIndex = _guip.Choices.SelectedIndex = _oldindex1;
-      // The range check uses the new index, so the old secondary value is written onto the newly
-      // chosen entry.
-      if (_index1 >= 0 && _index1 < _guip.Choices.Choices.Count)
-        _guip.ComboBox2.SelectedIndex = _guip.Choices.Choices[_index1].SecondaryIndex = _oldindex2;
+      // The range check uses the old index, so the old secondary value is written back onto the
+      // previously chosen entry.
+      if (_oldindex1 >= 0 && _oldindex1 < _guip.Choices.Choices.Count)
+        _guip.ComboBox2.SelectedIndex = _guip.Choices.Choices[_oldindex1].SecondaryIndex = _oldindex2;
       _guip.TextBox.Text = _guip.Choices.CustomChoice = _oldcustom;
       _guip.Choices.Action(_oldActionString);
     }
