@@ -892,10 +892,11 @@ namespace Sumo.GUI.Basic.EquationDefinitions
         /// <summary>
         /// The undo events are unregistered even when disposing is false, because the UndoManager
         /// instance would otherwise keep this control alive and keep calling it. The
-        /// UnitBeingDeleted handler registered in the constructor is not removed here.
+        /// UnitBeingDeleted handler registered in the constructor is removed here as well.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            _project.Plant.UnitBeingDeleted.Unregister(this.Plant_UnitBeingDeleted);
             UndoManager.Instance.Undone.Unregister(this.Instance_Executed);
             UndoManager.Instance.Redone.Unregister(this.Instance_Executed);
             UndoManager.Instance.Executed.Unregister(this.Instance_Executed);
