@@ -147,7 +147,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             if (tab.Scheme == RegName)
             {
                 var eq = tab.RootElement as EqCalc;
-                if (eq.Controller != null)
+                if (eq.Controller != null && eq.Controller.Target != null && eq.Controller.Target.Unit != null)
                 {
                     UndoManager.Instance.Execute(new RemoveUnitCommand(tab.Project, tab.Project.Plant, eq.Controller.Target.Unit));
                 }
@@ -171,7 +171,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                     if (tab.Chart.Scheme == RegName)
                     {
                         var eq = tab.Chart.RootElement as EqCalc;
-                        if (eq.Controller != null)
+                        if (eq.Controller != null && eq.Controller.Target != null && eq.Controller.Target.Unit != null)
                         {
                             tab.Title = eq.Controller.Target.Unit.VisibleName;
                             didchange = true;
@@ -185,7 +185,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                 if (cmd.Tab.Chart.Scheme == RegName)
                 {
                     var eq = cmd.Tab.Chart.RootElement as EqCalc;
-                    if (eq.Controller != null)
+                    if (eq.Controller != null && eq.Controller.Target != null && eq.Controller.Target.Unit != null)
                     {
                         eq.Controller.Target.Unit.Label = cmd.Tab.Title;
                         didchange = true;
