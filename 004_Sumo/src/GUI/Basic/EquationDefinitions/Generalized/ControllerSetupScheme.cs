@@ -67,7 +67,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                          root.MV.SetParameters(s);
                      }, project, delegate()
                      {
-                         MV_TargetChanged(root.MV, root.MV.Target);
+                         MV_TargetChanged(root.MV, null);
                      }));
             
             // TargetChanged of a child 
