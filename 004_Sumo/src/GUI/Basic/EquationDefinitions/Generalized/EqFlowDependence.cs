@@ -133,7 +133,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             if (index == 0)
                 return Calculated.GetParameter(0);
             else
-                return Base.GetParameter(1);
+                return Base.GetParameter(0);
         }
 
         public bool WillAcceptDrop(object o)
