@@ -245,7 +245,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             // The hit rectangle is only current after a paint. GetLeafElementAtPosition finds
             // nothing before the first one.
             _rect = new RectangleF(left, cy - pu.Height * 0.5f, pu.Width, pu.Height);
-            if (!String.IsNullOrEmpty(_connector))
+            if (!String.IsNullOrEmpty(_connector) && pu.GetConnector(_connector) != null)
             {
                 // The port circle radius is 10 pixels scaled by DPI and centred on the connector's
                 // on-screen position.
