@@ -83,7 +83,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                     pinfo.PlantwideCode.Add(PCTSourceCodeExtension.CreateSumoIfBlock("if",
                         guardString, loc, guardName));
 
-                    pinfo.PlantwideCode.Add(PCTSourceCodeExtension.CreateSumoCode(controllerName, guardString, equ, loc,
+                    pinfo.PlantwideCode.Add(PCTSourceCodeExtension.CreateSumoCode(HumanToAsciiConversion.Translate("Sumo__Plant__" + controllerName, "_"), guardString, equ, loc,
                         mU, null, "Partial if block"));
 
                     pinfo.PlantwideCode.Add(PCTSourceCodeExtension.CreateSumoIfBlock("else", guardString, loc, null));
