@@ -61,7 +61,7 @@ namespace Sumo.GUI.Basic.InputFields
                 foreach(var file in files)
                 {
                     string fn = Path.GetFileName(file);
-                    RichTextBox.Text += string.Format("(file:///Attachments/{0})\n", HttpUtility.UrlEncode(fn));
+                    RichTextBox.AppendText(string.Format("(file:///Attachments/{0})\n", HttpUtility.UrlEncode(fn)));
                     if(!SumoFileHandler.DirectoryExists(attachmentDir))
                     {
                         Directory.CreateDirectory(attachmentDir);
@@ -178,6 +178,11 @@ namespace Sumo.GUI.Basic.InputFields
 
         private void bt_bold_Click(object sender, EventArgs e)
         {
+            if (RichTextBox.SelectionFont == null)
+            {
+                return;
+            }
+
             // XOR flips only the bold bit and keeps the other styles, so Bold|Italic gives Italic.
             var nfs = RichTextBox.SelectionFont.Style ^ FontStyle.Bold;
             RichTextBox.SelectionFont = new Font(RichTextBox.SelectionFont, nfs);
@@ -186,6 +191,11 @@ namespace Sumo.GUI.Basic.InputFields
 
         private void bt_italic_Click(object sender, EventArgs e)
         {
+            if (RichTextBox.SelectionFont == null)
+            {
+                return;
+            }
+
             var nfs = RichTextBox.SelectionFont.Style ^ FontStyle.Italic;
             RichTextBox.SelectionFont = new Font(RichTextBox.SelectionFont, nfs);
             RichTextBox.Focus();
@@ -193,6 +203,11 @@ namespace Sumo.GUI.Basic.InputFields
 
         private void bt_underlined_Click(object sender, EventArgs e)
         {
+            if (RichTextBox.SelectionFont == null)
+            {
+                return;
+            }
+
             var nfs = RichTextBox.SelectionFont.Style ^ FontStyle.Underline;
             RichTextBox.SelectionFont = new Font(RichTextBox.SelectionFont, nfs);
             RichTextBox.Focus();
