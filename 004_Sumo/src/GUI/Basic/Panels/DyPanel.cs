@@ -45,7 +45,7 @@ namespace Sumo.GUI.Basic.Panels
                     this.sc_bottom.Panel2MinSize = vbar.Width;
                     // The bottom strip is as tall as vbar is wide. Its right panel is fixed at
                     // that width, leaving a corner square under the vertical bar.
-                    this.sc_bottom.SplitterDistance = sc_bottom.Width - vbar.Width;
+                    this.sc_bottom.SplitterDistance = sc_bottom.Width - vbar.Width - sc_bottom.SplitterWidth;
                     this.sc_bottom.Height = vbar.Width;
                 }
                 else
