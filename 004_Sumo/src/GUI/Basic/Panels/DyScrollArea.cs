@@ -194,7 +194,7 @@ namespace Sumo.GUI.Basic.Panels
             int width = AutoVertical || vbar.Visible ? vbar.Left : Width;
             // Height available to children excludes the horizontal strip when that strip applies.
             int height = AutoHorizontal || sc_bottom.Visible ? Height - sc_bottom.Height : Height;
-            height -= this.Padding.Top-this.Padding.Bottom;
+            height -= this.Padding.Top + this.Padding.Bottom;
 
             if (AutoVertical)
             {
