@@ -84,7 +84,8 @@ namespace Sumo.GUI.Basic.Panels
                         int m = this.Height - spc;
 
                         r.Control.Top = m > top ? m : top; 
-                        spc -= heig + LayoutPaddingBetween;
+                        if (r.Control.Visible)
+                            spc -= heig + LayoutPaddingBetween;
                     }
 
                     r.Control.Left = LayoutPaddingLeft + (int) (r.IndentFromLeft*Constants.DPI.DPIScale);
