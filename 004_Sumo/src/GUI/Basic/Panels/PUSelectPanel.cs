@@ -77,13 +77,25 @@ namespace Sumo.GUI.Basic.Panels
 
         public void Clear()
         {
-            // Only controls tracked in _info are disposed here. Controls.Clear also removes
-            // bt_help, which manual mode adds back.
+            // Controls tracked in _info and the untracked title and header labels are disposed
+            // here. Controls.Clear also removes bt_help, which manual mode adds back.
             foreach (Control c in _info.Keys)
             {
                 c.Dispose();
             }
+            List<Control> untracked = new List<Control>();
+            foreach (Control c in Controls)
+            {
+                if (c is Label && !_info.ContainsKey(c))
+                {
+                    untracked.Add(c);
+                }
+            }
             Controls.Clear();
+            foreach (Control c in untracked)
+            {
+                c.Dispose();
+            }
             // Resetting the scroll offsets makes the next layout start from the top again.
             AutoVerticalVal = 0;
             AutoHorizontalVal = 0;
