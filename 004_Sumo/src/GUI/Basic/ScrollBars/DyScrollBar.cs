@@ -320,6 +320,7 @@ namespace Sumo.GUI.Basic.ScrollBars
                 {
                     // Gives one step immediately on click. _delay then holds off the repeat for
                     // five ticks.
+                    _delay = 0;
                     tm_scroller_Tick(sender, e); // should scroll to at least one point
                     _delay = 5;
                 }
