@@ -47,10 +47,10 @@ namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors
 
         public override SetEvent SetStringValue(ArrayRow parameter, IFormatter format, IUnitConverter conv, string value)
         {
-            // Choosing system default stores an empty unit string, not the "!!SystemDefault!!"
+            // Choosing system default stores the "!!SystemDefault!!"
             // marker the other columns compare against.
             if (value == LanguageSupport.Instance().Translate("@TR_UNITCONVERSION_SYSTEMDEFAULT"))
-                parameter.CurrentUnit = "";
+                parameter.CurrentUnit = "!!SystemDefault!!";
             else
                 foreach (var s in conv.GetAvailableConversions(parameter.NativeUnit))
                     if (LanguageSupport.Instance().TranslateEntryWithDefault(s, s) == value)
