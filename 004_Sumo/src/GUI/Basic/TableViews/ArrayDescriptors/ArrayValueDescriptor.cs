@@ -83,7 +83,7 @@ namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors
                 string unit = parameter.CurrentUnit;
                 if (unit == "!!SystemDefault!!")
                     unit = conv.GetCurrentUnitForInCodeUnit(parameter.NativeUnit);
-                parsed = conv.ToNative(parsed, parameter.CurrentUnit, parameter.NativeUnit);
+                parsed = conv.ToNative(parsed, unit, parameter.NativeUnit);
 
                 parameter.Value = parsed;
 
