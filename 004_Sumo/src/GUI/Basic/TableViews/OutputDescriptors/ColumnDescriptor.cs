@@ -109,7 +109,7 @@ namespace Sumo.GUI.Basic.TableViews.OutputDescriptors {
                 // Sorts in the displayed unit; if the conversion fails the row sorts as 0.
                 return (System.IComparable)conv.FromNative(parameter.Cells[this].Value, parameter.CurrentUnit, parameter.NativeUnit);
             } catch (System.Exception) {
-                return 0;
+                return 0.0;
             }
         }
 
