@@ -155,9 +155,9 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors {
             return string.IsNullOrWhiteSpace(reader.Text());
         }
         private static string Text(this TextReader reader) {
-            // Peek returns -1 at the end, which ConvertFromUtf32 rejects, so callers check IsEof
+            // Peek returns -1 at the end, which is not a character, so callers check IsEof
             // first.
-            return Char.ConvertFromUtf32(reader.Peek());
+            return ((char)reader.Peek()).ToString();
         }
 
         private static bool IsEof(this TextReader reader) {
