@@ -50,7 +50,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors {
                 // Sorts by the converted default; if the conversion fails the row sorts as 0.
                 return (IComparable)conv.FromNative(parameter.Default, parameter.CurrentUnit, parameter.NativeUnit);
             } catch (System.Exception) {
-                return 0;
+                return 0.0;
             }
         }
     }
