@@ -224,7 +224,7 @@ namespace Sumo.GUI.Basic.TableViews.ParameterDescriptors
             }
             catch (Exception)
             {
-                return (IComparable)0;
+                return (IComparable)0.0;
             }
         }
 
