@@ -318,7 +318,9 @@ namespace Sumo.GUI.Basic.TableViews
                 // Reset works on the data source order and on grid rows 0..n, so it assumes grid
                 // row i still shows DataSource[i].
                 ParameterDescriptor.Reset(MainForm.CurrentProject.Engine.Core, row);
+                _filling = true;
                 FillRowData(dgv.Rows[rowcount], row, rowcount);
+                _filling = false;
                 rowcount++;
             }
 
@@ -640,8 +642,8 @@ namespace Sumo.GUI.Basic.TableViews
         private void dgv_CellMouseEnter(object sender, DataGridViewCellEventArgs e)
         {
             // The hidden column 0 is not excluded here, so ColumnIndex 0 indexes _columns with -1.
-            // This check also stops before the last descriptor column.
-            if (e.ColumnIndex >= _columns.Count - 1)
+            // This check stops after the last descriptor column.
+            if (e.ColumnIndex > _columns.Count)
             {
                 return;
             }
