@@ -135,6 +135,8 @@ namespace Sumo.GUI.Basic.VariableTrees
             // The tree is cleared before the null check, so a null core or variable set leaves the
             // panel empty.
             tv_vars.Nodes.Clear();
+            _searchResults = null;
+            _filterIndex = -1;
             _variableroot.Children.Clear();
             _variableroot.Leafs = 0;
             if (core == null || core.Variables == null)
@@ -243,7 +245,7 @@ namespace Sumo.GUI.Basic.VariableTrees
             var node = e.Node;
             // The tooltip is shown once per node and is not shown again until the pointer leaves
             // the tree or reaches another node.
-            if (tn_lastshown != node)
+            if (tn_lastshown != node && node.Tag != null)
             {
                 var v = (IVariableNode)node.Tag;
                 string txt = v.FullName;
@@ -286,8 +288,8 @@ namespace Sumo.GUI.Basic.VariableTrees
         {
             if (e.Button == MouseButtons.Right)
             {
-                var v = (IVariableNodeGUI)e.Node.Tag;
-                if (v.Variable == null)
+                var v = e.Node.Tag as IVariableNodeGUI;
+                if (v != null && v.Variable == null)
                 {
                     // The context menu is offered only for namespaces.
                     tv_vars.SelectedNode = null;
