@@ -483,6 +483,7 @@ namespace Sumo.GUI.Basic.VariableTrees
             }
             this.tv_search.Nodes.Clear();
             this.tv_fullraw.Nodes.Clear();
+            this.tv_searchraw.Nodes.Clear();
             for (int ln = 0; ln < _NumTrees; ln++) {
                 this._trees[ln] = null;
             }
