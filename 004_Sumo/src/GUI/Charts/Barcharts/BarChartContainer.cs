@@ -304,9 +304,9 @@ namespace Sumo.GUI.Charts.Barcharts
         {
             _modifyLock.Protect(() =>
             {
-                // Dictionary.Add throws if the name is already present. Insert places the row back
+                // Dictionary.Add throws if the symbol is already present. Insert places the row back
                 // at position id, so the id must lie within 0..Chart.Rows.Count.
-                Rows.Add(row.Name, row);
+                Rows.Add(row.UnifiedName, row);
                 Chart.Rows.Insert(id, row);
             });
         }
@@ -1041,6 +1041,10 @@ namespace Sumo.GUI.Charts.Barcharts
             {
                 MsUp_DragColumn(e);
                 return;
+            }
+            if (_state == BarChartState_e.ColumnSelected)
+            {
+                _state = BarChartState_e.None;
             }
         }
         #endregion
