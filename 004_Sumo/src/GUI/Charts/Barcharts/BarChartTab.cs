@@ -237,8 +237,11 @@ namespace Sumo.GUI.Charts.Barcharts
                         }
 
                     }
-                    // This line runs for every row. A row with a null Reference would throw here.
-                    row.Name = row.Reference.Symbol;
+                    // Rows without a reference keep their current name.
+                    if (row.Reference != null)
+                    {
+                        row.Name = row.Reference.Symbol;
+                    }
                 }
                 if (this.InvokeRequired)
                 {
@@ -336,10 +339,10 @@ namespace Sumo.GUI.Charts.Barcharts
 
                 void AddPendingColumns(VariableItem reference, int lastIndex)
                 {
-                    // The loop starts at the larger of the highest index already seen and the old
-                    // size, so no existing index is added twice. Example: pendingIndex 2 with
-                    // range [3, 5) adds indices 3 and 4.
-                    for (int i = Math.Max(lastIndex, requestedColumns[reference].Key); i < requestedColumns[reference].Value; i++)
+                    // The loop starts at the larger of the index after the highest one already seen
+                    // and the old size, so no existing index is added twice. Example: pendingIndex 2
+                    // with range [3, 5) adds indices 3 and 4.
+                    for (int i = Math.Max(lastIndex + 1, requestedColumns[reference].Key); i < requestedColumns[reference].Value; i++)
                     {
                         Chart.AddColumn(reference.ComputeColumnName(i), reference, i);
                     }
@@ -412,11 +415,11 @@ namespace Sumo.GUI.Charts.Barcharts
                     {
                         if (column.ArrayIndex >= 0 && requestedColumns.ContainsKey(column.Reference))
                         {
+                            // pendingIndex starts over for each new reference and only grows
+                            // within that reference's run.
+                            pendingIndex = pending == column.Reference ? Math.Max(pendingIndex, column.ArrayIndex) : column.ArrayIndex;
                             pending = column.Reference;
                             pendingName = column.Reference.ComputeColumnName(-1);
-                            // pendingIndex is never reset between references, so it only grows
-                            // across the pass.
-                            pendingIndex = Math.Max(pendingIndex, column.ArrayIndex);
                         }
 
                         // Keeps only indices still inside the largest current size among the row
