@@ -247,7 +247,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
             if (Min < 0 && Max >= 0)
             {
                 PointF w = _ldp.RealWorldCoord(0, 0);
-                thos_undefy = w.Y;
+                thos_undefy = w.Y - Y0;
                 negative = true;
             }
 
@@ -301,7 +301,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                 double dwycur = dwy * (int)(Min / dwy);
                 while (dwycur <= Max)
                 {
-                    float wy = _ldp.RealWorldCoord(0, (float)dwycur).Y;
+                    float wy = _ldp.RealWorldCoord(0, (float)dwycur).Y - Y0;
                     gr.DrawLine(_pn, Offset.X - Offset.Y * 0.25f, wy, size.X, wy);
                     string str = dwycur.ToString(_yFormat);
                     stestF = gr.MeasureString(str, _font);
@@ -319,7 +319,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                 {
 
                     gr.DrawLine(_pn, Offset.X - Offset.Y * 0.25F, size.Y - yg0 * i, size.X, size.Y - yg0 * i);
-                    string str = (dwy * i).ToString(_yFormat);
+                    string str = (Min + dwy * i).ToString(_yFormat);
                     stestF = gr.MeasureString(str, _font);
                     gr.DrawString(str, _font, _br, Offset.X - stestF.Width, size.Y - yg0 * i - stestF.Height / 2f);
                 }
@@ -365,7 +365,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                     if (r.Visible)
                     {
                        
-                        float height = (float)((r.UnitConversion == null ? r.Cells[c] : r.UnitConversion.ConvertFromNative(r.Cells[c])) * ys);
+                        float height = (float)(((r.UnitConversion == null ? r.Cells[c] : r.UnitConversion.ConvertFromNative(r.Cells[c])) - (negative ? 0 : Min)) * ys);
                         _br.Color = r.Color;
                         if (negative)
                         {
