@@ -228,8 +228,9 @@ namespace Sumo.GUI.Charts.Piecharts.CustomCharts
                 }
             }
             // A single slice is never pushed out.
-            if (Data.Count == 1)
-                Data[0].S_PushX = Data[0].S_PushY = 0;
+            foreach (PieData d in Data)
+                if (d.Visible && d.Value > 0 && d.S_val == sum)
+                    d.S_PushX = d.S_PushY = 0;
             ents.Clear();
             foreach (PieData d in Data)
             {
