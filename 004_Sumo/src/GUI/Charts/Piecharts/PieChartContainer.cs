@@ -142,6 +142,7 @@ namespace Sumo.GUI.Charts.Piecharts
         /// have an entry here.
         /// </summary>
         Dictionary<PieData, IVariablesListener> _simul = new Dictionary<PieData, IVariablesListener>();
+        Dictionary<PieData, IVariablesListener> _addedSeries = new Dictionary<PieData, IVariablesListener>();
 
         List<PieData> _selected = new List<PieData>();
 
@@ -358,6 +359,7 @@ namespace Sumo.GUI.Charts.Piecharts
         public void Clear()
         {
             Chart.Data.Clear();
+            _measuredSeries.Clear();
         }
 
 
@@ -477,6 +479,10 @@ namespace Sumo.GUI.Charts.Piecharts
 
                     }
                 }
+                else if (_addedSeries.ContainsKey(p))
+                {
+                    _simulatedListeners.AddListener(p.Name, _addedSeries[p]);
+                }
             }
             _simulatedListeners.RegisterListeners();
         }
@@ -499,7 +505,8 @@ namespace Sumo.GUI.Charts.Piecharts
         /// </summary>
         public void AddSerie(PieData serie)
         {
-            _simulatedListeners.AddListener(serie.Name, new PieDataListener(this, serie));
+            _addedSeries[serie] = new PieDataListener(this, serie);
+            _simulatedListeners.AddListener(serie.Name, _addedSeries[serie]);
             addSerieToChart(serie);
         }
         public void StartUpdate()
