@@ -178,14 +178,15 @@ namespace Sumo.GUI.Charts.Tables.CustomCharts
             cellsendx = NameWidth;
             nx = x;
 
-            // Stores each column's screen span for other code to use. Every column is given
-            // ColumnIndex 0 here, because cix is not advanced in this loop.
+            // Stores each column's screen span for other code to use. Each column is given
+            // its position in Columns as ColumnIndex.
             foreach (ColumnDescriptor coli in this.Columns)
             {
                 coli.ColumnIndex = cix;
                 coli.StartX = nx;
                 coli.EndX = nx + coli.ColumnWidth;
                 nx += coli.ColumnWidth;
+                cix++;
             }
 
             cellsendx = nx;
