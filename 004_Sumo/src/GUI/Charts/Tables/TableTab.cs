@@ -349,6 +349,7 @@ namespace Sumo.GUI.Charts.Tables
                             }
                             requestedColumns.Remove(array);
                             array = null;
+                            used = 0;
                         }
                     }
                     if (column.Reference == null)
@@ -401,6 +402,7 @@ namespace Sumo.GUI.Charts.Tables
             UndoManager.Instance.Undone.Unregister(Instance_Executed);
             UndoManager.Instance.Redone.Unregister(Instance_Executed);
             UndoManager.Instance.Executed.Unregister(Instance_Executed);
+            _table.UnitBeingDeleted.Unregister(UnitDeleted);
             base.Dispose(disposing);
         }
     }
