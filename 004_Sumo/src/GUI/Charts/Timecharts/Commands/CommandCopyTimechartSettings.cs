@@ -29,8 +29,8 @@ namespace Sumo.GUI.Charts.Timecharts.Commands
         }
 
         /// <summary>
-        /// Series styles are matched by position, not by name. The source needs at least as many
-        /// lines as the target.
+        /// Series styles are matched by position, not by name. Target lines beyond the source's
+        /// line count keep their current style.
         /// </summary>
         protected void ApplySettings(CustomCharts.TimeChart tc)
         {
@@ -64,7 +64,7 @@ namespace Sumo.GUI.Charts.Timecharts.Commands
 
             _chart.XAxleConversion = tc.XAxleConversion.Clone();
 
-            for (int i = 0; i < _chart.TimeLines.Count; i++)
+            for (int i = 0; i < _chart.TimeLines.Count && i < tc.TimeLines.Count; i++)
             {
                 _chart.TimeLines[i].Color = tc.TimeLines[i].Color;
                 _chart.TimeLines[i].Line = tc.TimeLines[i].Line;
