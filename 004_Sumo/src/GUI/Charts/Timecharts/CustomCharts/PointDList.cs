@@ -87,6 +87,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
             if (p.Y > _yMax) _yMax = p.Y;
             if (p.X > _xMax) _xMax = p.X;
             if (p.Y < _yMin) _yMin = p.Y;
+            if (p.X < _xMin) _xMin = p.X;
             this.SumY += p.Y;
             // MonotonGrowing turns false once any X is smaller than the X before it, and only
             // Clear resets it.
