@@ -257,10 +257,10 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
       result.MaxX=MaxX;
       result.MaxY=MaxY;
       result.MinX=MinX;
-      result.MaxX=MaxX;
+      result.MinY=MinY;
       result._biggest=_biggest;
-      // XAxleConversion must be non-null here.
-      result.XAxleConversion=XAxleConversion.Clone();
+      // A missing XAxleConversion stays missing in the clone.
+      result.XAxleConversion=XAxleConversion?.Clone();
       result.TimeLines.Clear();
       result.HackFixXMaxAuto=HackFixXMaxAuto;
       result.AlterFunction=this.AlterFunction;
@@ -333,7 +333,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
         double temDist=(X-p.X)*(X-p.X)+(Y-p.Y)*(Y-p.Y);
         if(temDist<dist) {
           dist=temDist;
-          mp=node.value;
+          mp=new PointD(X,Y);
         }
       }
       if(mp.X>=topleft.X && mp.X<=botright.X && mp.Y<=topleft.Y
@@ -410,15 +410,15 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
         er.Append(")");
         er.Append("\n  Max: ");
         er.Append(_yFormat.Format(tl.MaxY()));
-        er.Append(
+        er.Append(tl.UnitConversion==null ? "" :
             Constants.UnitConversion.RemoveUnknown(tl.UnitConversion.UnitName));
         er.Append("\n  Avg: ");
         er.Append(_yFormat.Format(tl.Avg()));
-        er.Append(
+        er.Append(tl.UnitConversion==null ? "" :
             Constants.UnitConversion.RemoveUnknown(tl.UnitConversion.UnitName));
         er.Append("\n  Min: ");
         er.Append(_yFormat.Format(tl.MinY()));
-        er.Append(
+        er.Append(tl.UnitConversion==null ? "" :
             Constants.UnitConversion.RemoveUnknown(tl.UnitConversion.UnitName));
         er.Append("\n");
         if(!tl.HighLighted) {
@@ -575,7 +575,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
           // Only divisors of the configured split count are accepted, so the reduced ticks still
           // fall on the original tick values.
           for(;i>=1;--i)if(pSpc.X%i==0) break;
-          if(i<1) { pSpc.X=1; return; }//too many points return...
+          if(i<1) i=1;//too many points, one space only
           pSpc.X=i;
           scale=(rightlower.X-leftupper.X)/pSpc.X;
         }
@@ -600,7 +600,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
           // find proper divider
           int i=(int)((rightlower.Y-leftupper.Y*2)/XStringHeight)-1;
           for(;i>=1;--i)if(pSpc.Y%i==0) break;
-          if(i<1) { pSpc.Y=1; return; }//too many points return...
+          if(i<1) i=1;//too many points, one space only
           pSpc.Y=i;
           scale=(rightlower.Y-leftupper.Y*2)/pSpc.Y;
         }
@@ -646,7 +646,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
       double sY=(rightlower.Y-2*leftupper.Y)/(maxY-minY);
       // The clip keeps lines from spilling into the label area left of the y axle and below the
       // plot.
-      gr.Clip=new Region(new RectangleF(
+      gr.SetClip(new RectangleF(
         leftupper.X,0,
         rightlower.X-leftupper.X,rightlower.Y));
       foreach(TimeLine tl in TimeLines) {
@@ -658,6 +658,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
             (int)_height,
             XAxleConversion);
       }
+      gr.Dispose();
       // The new bitmap becomes the cache for the next fast paint, and the previous one is disposed
       // to release its GDI handle.
       if(_bmp!=null) _bmp.Dispose();
@@ -823,8 +824,8 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
           if(s%50==0) { tlX+="\n"; tlY+="\n"; }
         }
         // Substring(1) drops the leading comma added before the first value.
-        sb.Append("tl_x = c("+tlX.Substring(1)+")\n");
-        sb.Append("tl_y = c("+tlY.Substring(1)+")\n");
+        sb.Append("tl_x = c("+(tlX.Length>0 ? tlX.Substring(1) : "")+")\n");
+        sb.Append("tl_y = c("+(tlY.Length>0 ? tlY.Substring(1) : "")+")\n");
         sb.Append("#Display\n");
         sb.Append("par(col=tl_col)\n");
         sb.Append("lines(tl_x,tl_y,type=\""+tlT+"\""+extra+")\n");
