@@ -236,6 +236,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
             // unset too.
             try
             {
+                if (X < 0 || X >= width) return false;
                 var bitoffset = X + Y * width;
                 int superoffset = bitoffset / 8;
                 if (superoffset < 0 || superoffset >= matrix.Length) return false;
@@ -251,6 +252,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
         {
             try
             {
+                if (X < 0 || X >= width) return;
                 var bitoffset = X + Y * width;
                 int superoffset = bitoffset / 8;
                 if (superoffset < 0 || superoffset >= matrix.Length) return;
