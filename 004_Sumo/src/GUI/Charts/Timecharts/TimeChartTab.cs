@@ -341,6 +341,7 @@ namespace Sumo.GUI.Charts.Timecharts
             UndoManager.Instance.Undone.Unregister(this.Instance_Executed);
             UndoManager.Instance.Redone.Unregister(this.Instance_Executed);
             UndoManager.Instance.Executed.Unregister(this.Instance_Executed);
+            _project.Plant.UnitBeingDeleted.Unregister(this.UnitDeleted);
             base.Dispose(disposing);
         }
 
