@@ -46,10 +46,14 @@ namespace Sumo.GUI.Charts.Timecharts {
 			// again without their points.
 			ret.SumoNameXAxle = SumoNameXAxle;
 
-			//Only works with simulated series!
+			//Simulated series are recreated from their reference, measured series are cloned.
 			foreach (TimeLine tl in _chart.TimeLines) {
-				// A measured line has a null Reference, so it cannot be recreated this way.
-				ret.AddSimulatedParameter(tl.Reference, tl.ArrayIndex);
+				// A measured line has a null Reference, so it is cloned with its points.
+				if (tl.Reference != null) {
+					ret.AddSimulatedParameter(tl.Reference, tl.ArrayIndex);
+				} else {
+					ret.AddMeasuredLine(tl.Clone(ret._chart));
+				}
 			}
 			return ret;
 		}
