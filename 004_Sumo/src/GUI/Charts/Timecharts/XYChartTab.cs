@@ -294,8 +294,9 @@ namespace Sumo.GUI.Charts.Timecharts
 
         protected override void Dispose(bool disposing)
         {   
-            // Removes the three handlers registered in Init, so the undo manager stops calling
-            // into a disposed tab.
+            // Removes the three handlers registered in Init and the unit-delete handler, so the
+            // undo manager and plant stop calling into a disposed tab.
+            _project.Plant.UnitBeingDeleted.Unregister(new EventHandler<ProcUnitArgs>(UnitDeleted));
             UndoManager.Instance.Undone.Unregister(new EventHandler<UndoableCommandEventArgs>(Instance_Executed));
             UndoManager.Instance.Redone.Unregister(new EventHandler<UndoableCommandEventArgs>(Instance_Executed));
             UndoManager.Instance.Executed.Unregister(new EventHandler<UndoableCommandEventArgs>(Instance_Executed));
@@ -315,6 +316,7 @@ namespace Sumo.GUI.Charts.Timecharts
 
         public XYChartTab(BasicProject project, String name, XYChart chart, double stoptime) : base(project)
         {
+            project.Plant.UnitBeingDeleted.RegisterProject(new EventHandler<ProcUnitArgs>(UnitDeleted));
             if (chart != null)
             {
                 Init(name, chart);                
