@@ -95,8 +95,10 @@ namespace Sumo.GUI.Main
 
         private void AdvancedCoreWindow_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing only hides the window, so it keeps its core subscriptions and log and can be
-            // shown again.
+            // Application exit and system shutdown close the window. Any other close only hides it,
+            // so it keeps its core subscriptions and log and can be shown again.
+            if (e.CloseReason == CloseReason.ApplicationExitCall || e.CloseReason == CloseReason.WindowsShutDown)
+                return;
             e.Cancel = true;
             Hide();
         }
