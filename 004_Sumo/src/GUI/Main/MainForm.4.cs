@@ -98,12 +98,11 @@ namespace Sumo.GUI.Main {
                             return false;
                         }
                         if (res == DialogResult.Yes) {
-                            //Save the project and return the save result.
+                            //Save the project and stop if saving failed
                             try {
-                                // When the user picks Yes, the project is saved and the method
-                                // returns here without tearing the project down. A true result
-                                // only means the save worked.
-                                return save(true, false);
+                                if (!save(true, false)) {
+                                    return false;
+                                }
                             } catch (Exception e) {
                                 SumoMessageBox.Show("Unable to save project:\n\n" + e.Message, @"Error",
 								MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -130,9 +129,11 @@ namespace Sumo.GUI.Main {
                         res2 = SumoMessageBox.Show(LanguageSupport.Instance().Translate(prekey), LanguageSupport.Instance().Translate("@TR_GUI_QUIT_TITLE"),
                             MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                         if (DialogResult.Yes == res2) {
-                            //Save the project and return with the result
+                            //Save the project and stop if saving failed
                             try {
-                                return save(true, false);
+                                if (!save(true, false)) {
+                                    return false;
+                                }
                             } catch (Exception e) {
                                 SumoMessageBox.Show("Unable to save project:\n\n" + e.Message, @"Error",
 								MessageBoxButtons.OK, MessageBoxIcon.Error);
