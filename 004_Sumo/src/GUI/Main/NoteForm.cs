@@ -94,6 +94,14 @@ namespace Sumo.GUI.Main {
         /// <param name="rtf">Whether or not to treat the text as plain text of rich text
         /// format.</param>
         public void SetText(string text, bool rtf) {
+            // Moves to the UI thread first, so the lock is never held while waiting on it.
+            if(this.InvokeRequired) {
+                this.Invoke((MethodInvoker) (() => {
+                    SetText(text, rtf);
+                }));
+                return;
+            }
+
             this._lock.Protect(() => {
                 this._loadingRtf = rtf;
 
@@ -130,7 +138,7 @@ namespace Sumo.GUI.Main {
 
                 // SaveFile uses the control, so it runs on the UI thread. The plain branch gets
                 // there through GetText.
-                if(rtf) {
+                if(rtf && this._loaded) {
                     if(this.InvokeRequired)
                         this.Invoke((MethodInvoker) (() => {
                             this.rtb.SaveFile(path);
