@@ -114,6 +114,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
             tb_cyclestart.Text = SumoConverter.ToString(((double)InputData.CycleStartMs / Constants.UnitConversion.HOURS_TO_MS));
             tb_cycletime.Text = SumoConverter.ToString(((double)InputData.CycleTimeMs / Constants.UnitConversion.HOURS_TO_MS));
             cb_cycle.Checked = InputData.Cycle;
+            cb_interpolation.SelectedIndex = (int)InputData.Interpolation;
             _applying = false;
         }
         /// <summary>
