@@ -212,9 +212,10 @@ namespace Sumo.GUI.Panels.InputConfiguration
         {
             if (pn != null && pn_right.Contains(pn))
             {
-                // Only the event handlers are detached; the board remains in pn_right.
+                // The event handlers are detached and the board is removed from pn_right.
                 pn.PlantView.SelectionChanged.Unregister(Table_SelectionChanged);
                 pn.MouseClick -= pn_MouseClick;
+                pn_right.Controls.Remove(pn);
             }
         }
 
