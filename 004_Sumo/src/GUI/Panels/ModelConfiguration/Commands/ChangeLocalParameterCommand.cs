@@ -100,7 +100,7 @@ namespace Sumo.GUI.Panels.ModelConfiguration.Commands
 		}
 		public override void Undo()
 		{
-			_param.Value = _oldval;
+			_param.Value = _oldval ?? _parentparam.Value;
 			if (_parent != null && _parent is SumoFinalTableView && _param.View != null)
 			{
 				this._param.View.Value = (_oldval == null) ? (SumoConverter.ToDouble(_param.DefaultValue)) : (SumoConverter.ToDouble(_oldval));
