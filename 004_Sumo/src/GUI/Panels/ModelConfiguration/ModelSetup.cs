@@ -184,10 +184,12 @@ namespace Sumo.GUI.Panels.ModelConfiguration
       if (drawingBoard == null)
         return;
 
-      // The first board stays connected; a different board passed later only gets its scroll bars
-      // rebound.
-      if (pn == null)
+      // A different board passed later replaces the current one.
+      if (pn != drawingBoard)
+      {
+        DisconnectBDBFromPanel();
         pn = drawingBoard;
+      }
 
       // This runs before the Contains check, so the scroll bars are rebound even when the board is
       // already added.
