@@ -242,8 +242,17 @@ namespace Sumo.GUI.Panels.OutputConfiguration
 			// ignore the argument.
 			if (pn == null) pn = drawingBoard;
 
-			// If already contain just skip
-			if (pn_right.Contains(pn)) return;
+			// If already contained, only attach the handlers again
+			if (pn_right.Contains(pn))
+			{
+				pn.MouseDown -= new MouseEventHandler(pn_MouseDown);
+				pn.DragEnter -= pn_DragEnter;
+				pn.DragDrop -= pn_DragDrop;
+				pn.MouseDown += new MouseEventHandler(pn_MouseDown);
+				pn.DragEnter += pn_DragEnter;
+				pn.DragDrop += pn_DragDrop;
+				return;
+			}
 
 			pn.AllowBasicUnitSelect = false;
 			pn.WarnEmptyPorts = false;
