@@ -188,16 +188,13 @@ namespace Sumo.GUI.Panels.PlantConfiguration.Commands
 
             _newprocunit.ModelBased = _oldprocunit.ModelBased;
 
-            // Writing under the old identifier replaces the old unit in the table, so anything
-            // that looks up the unit by identifier afterwards finds the new one.
-            _table.Units[_newprocunit.Identifier] = _newprocunit;
             _newprocunit.ShowName = this._oldprocunit.ShowName;
             _newprocunit.Parent = _table;
             _newprocunit.ControlData = this._oldprocunit.ControlData;
 
             // All connectors are checked before any pipe is moved, so an incompatible model leaves
             // the pipes on the old unit. The identity, location and attributes above are already
-            // copied by then, and the new unit already sits in the table.
+            // copied by then, and the old unit still sits in the table.
             foreach (Connector connector in this._oldprocunit.Connectors)
             {
                 Connector list = this._newprocunit.GetConnector(connector.OriginalName);
@@ -207,6 +204,10 @@ namespace Sumo.GUI.Panels.PlantConfiguration.Commands
                     return;
                 }
             }
+
+            // Writing under the old identifier replaces the old unit in the table, so anything
+            // that looks up the unit by identifier afterwards finds the new one.
+            _table.Units[_newprocunit.Identifier] = _newprocunit;
 
             foreach (Connector connector1 in this._oldprocunit.Connectors)
             {
@@ -362,7 +363,7 @@ namespace Sumo.GUI.Panels.PlantConfiguration.Commands
             // The old entries are looked up by symbol in the unit's attribute groups, because
             // those groups hold their own entry objects.
             foreach (KeyValuePair<string, AttributeGroup> kvp in _pu.ModelBased.GUIGroups)
-                _pu.Attributes.AttributeGroups[kvp.Key].Selected = _pu.Attributes.AttributeGroups[kvp.Key].Values[_oldselected[kvp.Key].Symbol];
+                _pu.Attributes.AttributeGroups[kvp.Key].Selected = _oldselected[kvp.Key] == null ? null : _pu.Attributes.AttributeGroups[kvp.Key].Values[_oldselected[kvp.Key].Symbol];
         }
 
         public override void Redo()
