@@ -230,6 +230,10 @@ namespace Sumo.GUI.Panels.PlantConfiguration
                 Cursor.Hide();
 
                 _unitDraggedOntoTheBoard = CreateUnit(new Point(e.X, e.Y));
+                if (_unitDraggedOntoTheBoard == null)
+                {
+                    UndoManager.Instance.FinishGroupCommandExecution();
+                }
                 pn.Focus();
             }
         }
