@@ -1419,6 +1419,8 @@ namespace Sumo.GUI.Panels.Simulation {
                                 // through the converter's value mapping.
                                 if (compat != null)
                                     ParameterSelection.Parameters[param].SetValue(id, SumoConverter.ToString(compat.GetNewValue(val.ToDouble())));
+                                else
+                                    ParameterSelection.Parameters[param].SetValue(id, val);
                             }
                             catch (Exception ex) {
                                 SumoLogger.LogException(ex);
@@ -1638,6 +1640,10 @@ namespace Sumo.GUI.Panels.Simulation {
         }
 
         internal void bt_steadystatestart_Click(object sender, EventArgs e) {
+            if (double.IsNaN(StopTime) || double.IsNaN(DataComm)) {
+                SumoMessageBox.Show(LanguageSupport.Instance().Translate("@ERROR_SIMULATE_INVALIDTIMES"), LanguageSupport.Instance().Translate("@ERROR_GUI_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             // _coreIsBusy is still false at this point, so the same check inside
             // bt_startsteady_Click also passes.
             if (CheckIfIsCoreBusy())
