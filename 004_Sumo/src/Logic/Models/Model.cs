@@ -145,7 +145,7 @@ namespace Sumo.Logic.Models {
 
         public void ObjectXML(IStringBuilder sbuilder, string tab) {
             // Loading first makes Parameters non-null for a proxied model; if loading fails,
-            // Parameters may still be null and the call below throws.
+            // Parameters may still be null and is then not written.
             ModelPalette.Instance().EnsureLoad(this);
             sbuilder.Append(tab);
             ProjectXmlHelper.StartXmlTag(sbuilder, "model");
@@ -154,7 +154,9 @@ namespace Sumo.Logic.Models {
             // file changed since.
             ProjectXmlHelper.AddXmlParam(sbuilder, "md5check", MD5Check);
             sbuilder.Append(">\n");
-            Parameters.ObjectXml(sbuilder, tab + "  ");
+            if (Parameters != null) {
+                Parameters.ObjectXml(sbuilder, tab + "  ");
+            }
             sbuilder.Append(tab);
             ProjectXmlHelper.CloseXmlTag(sbuilder, "model");
             SavedFlag = true;
