@@ -160,12 +160,14 @@ namespace Sumo.Logic.Plants
                     _pn.EndCap = System.Drawing.Drawing2D.LineCap.ArrowAnchor;
                     // The first segment is lengthened by 2*zoom along its direction, so the black
                     // outline arrow reaches past the white inner arrow. Example: a segment (0,0)
-                    // to (10,0) at zoom 1 ends at (12,0). A zero-length segment gives mag 0 and a
-                    // NaN end point.
+                    // to (10,0) at zoom 1 ends at (12,0). A zero-length segment is left as it is.
                     PointF p = new PointF(v.X - pr.Key.X, v.Y - pr.Key.Y);
                     float mag = (float)Math.Sqrt(p.X * p.X + p.Y * p.Y);
-                    p.X *= (2 * _zoom) / mag;
-                    p.Y *= (2 * _zoom) / mag;
+                    if (mag > 0)
+                    {
+                        p.X *= (2 * _zoom) / mag;
+                        p.Y *= (2 * _zoom) / mag;
+                    }
                     v.X += p.X;
                     v.Y += p.Y;
                 }
