@@ -160,17 +160,16 @@ namespace Sumo.Logic.Plants {
         }
       }
       // Compared by reference, so only the exact plantwide unit object reaches the plantwide
-      // lookup. The key test uses the full header but the lookup uses the parsed parameter, so the
-      // two must match for this branch to succeed.
+      // lookup. The key test and the lookup both use the parsed parameter.
       if (hostParam == null && (object)nameSpace == (object)WTable.Plantwide) {
         WTable.Project.Environment.UnitExpander.UpdatePlantwideParameters(WTable);
-        if (WTable.Plantwide.Parameters.ParameterBySymbol.ContainsKey(header)) {
+        if (WTable.Plantwide.Parameters.ParameterBySymbol.ContainsKey(param)) {
           hostParam = WTable.Plantwide.Parameters.ParameterBySymbol[param];
           OwnerUnit = -1;
           OwnerModel = null;
           SymbolCompatibilty = new Sumo.Plugins.PUConverter.SymbolCompatibilty(param, param, "", "");
-          ParameterSymbol = WTable.Plantwide.Parameters.ParameterBySymbol[header].Symbol;
-          UnitConversion = new UnitConverter.Conversion(WTable.Plantwide.Parameters.ParameterBySymbol[header].Unit, WTable.Plantwide.Parameters.ParameterBySymbol[header].Unit, "", 1);
+          ParameterSymbol = WTable.Plantwide.Parameters.ParameterBySymbol[param].Symbol;
+          UnitConversion = new UnitConverter.Conversion(WTable.Plantwide.Parameters.ParameterBySymbol[param].Unit, WTable.Plantwide.Parameters.ParameterBySymbol[param].Unit, "", 1);
         }
       }
 
