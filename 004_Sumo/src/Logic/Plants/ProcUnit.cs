@@ -1125,17 +1125,15 @@ namespace Sumo.Logic.Plants
                     if (kvp.Value.Rule_Array.Count > 0)
                         kvp.Value.CreateArrayValues(true);
                 
-                // A unit that is valid for the model is always treated as auto-chosen, whatever
-                // the XML said.
-                if (IsValidForModel)
+                // A unit that is valid for the model is treated as auto-chosen when the XML does
+                // not record the choice.
+                if (IsValidForModel && node.Attributes["autochosen"] == null)
                     AutoChosenPU = true;
                 if (AutoChosenPU)
                 {
                     Dictionary<string, Attribute<string>> attrs = new Dictionary<string, Attribute<string>>();
                     // If the model would now choose a different prototype and the unit is not
-                    // valid, the automatic choice is dropped and a warning is issued. Since
-                    // IsValidForModel forces AutoChosenPU to true above, this branch can only
-                    // differ when the unit is not valid.
+                    // valid, the automatic choice is dropped and a warning is issued.
                     string orig = ModelBased.ChoosePrototype(_parent, out attrs).Shared.CompName;
                     
                     if (Shared.CompName != orig && !IsValidForModel)
