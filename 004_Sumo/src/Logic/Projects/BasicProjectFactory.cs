@@ -168,7 +168,7 @@ namespace Sumo.Logic.Projects
                 if (!filepath.EndsWith(".sumo") && savetype == SaveType.Normal)
                 {
                     int index = filepath.LastIndexOf('.');
-                    if (index >= 0)
+                    if (index > filepath.LastIndexOfAny(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }))
                         filepath = filepath.Substring(0, index);
                     filepath += ".sumo";
                 }
