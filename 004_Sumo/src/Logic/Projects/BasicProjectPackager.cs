@@ -248,10 +248,12 @@ namespace Sumo.Logic.Projects
                 }
                 if (SumoFileHandler.Exists(entryname))
                 {
-                    // Image.FromStream needs its stream for the image's lifetime in GDI+. Closing
-                    // it here can make later use of the image fail.
+                    // Image.FromStream needs its stream for the image's lifetime in GDI+. The
+                    // image is copied into a Bitmap so the stream can be closed here.
                     FileStream fs = new FileStream(entryname, FileMode.Open);
-                    Image img = Image.FromStream(fs);
+                    Image img;
+                    using (Image src = Image.FromStream(fs))
+                        img = new Bitmap(src);
                     fs.Close();
                     try
                     {
