@@ -1293,7 +1293,10 @@ internal class ReportProject : IDisposable
             }
         }
         // The "Model Options:" caption goes only in the label cell of the first row.
-        table.Rows[0].Cells[col_label] = "Model Options:";
+        if (table.Rows.Count > 0)
+        {
+            table.Rows[0].Cells[col_label] = "Model Options:";
+        }
 
         Sheet sheet = ReportMaker.CreateSheet(GetTabNameForString("Project Overview"));
         ReportMaker.AddDataToSheet(sheet, 1, "project", info);
