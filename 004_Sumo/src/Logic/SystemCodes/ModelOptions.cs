@@ -325,7 +325,7 @@ namespace Sumo.Logic.SystemCodes {
                     if (row.ConditionFulfilled()) {
                         row.Enabled = true;
                         row.Label.ForeColor = SumoSettings.ModelOptionColors.Col_Normal;
-                        if (!hasDefault) {
+                        if (!hasDefault && (defaultrow == null || row.Rule_Default)) {
                             defaultrow = row;
                             if (row.Rule_Default) {
                                 hasDefault = true;
