@@ -486,9 +486,9 @@ namespace Sumo.Plugins.OpcUa
                 line.Append(",");
                 line.Append(vm.IsArray);
                 line.Append(",");
-                line.Append(vm.Scaling);
+                line.Append(vm.Scaling.ToString(CultureInfo.InvariantCulture));
                 line.Append(",");
-                line.Append(vm.Offset);
+                line.Append(vm.Offset.ToString(CultureInfo.InvariantCulture));
                 line.Append(",");
                 // Commas are removed from the stored comment as well, so the mapping in memory
                 // matches what was written.
@@ -746,25 +746,25 @@ namespace Sumo.Plugins.OpcUa
                 switch (valueText)
                 {
                     case "double[]": return double_array_to_string();
-                    case "double": return ((double)val / vm.Scaling - vm.Offset).ToString();
+                    case "double": return ((double)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "single[]": return float_array_to_string();
-                    case "single": return ((float)val / vm.Scaling - vm.Offset).ToString();
+                    case "single": return ((float)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "sbyte[]": return sbyte_array_to_string();
-                    case "sbyte": return ((sbyte)val / vm.Scaling - vm.Offset).ToString();
+                    case "sbyte": return ((sbyte)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "byte[]": return byte_array_to_string();
-                    case "byte": return ((byte)val / vm.Scaling - vm.Offset).ToString();
+                    case "byte": return ((byte)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "int16[]": return short_array_to_string();
-                    case "int16": return ((short)val / vm.Scaling - vm.Offset).ToString();
+                    case "int16": return ((short)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "uint16[]": return ushort_array_to_string();
-                    case "uint16": return ((ushort)val / vm.Scaling - vm.Offset).ToString();
+                    case "uint16": return ((ushort)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "int32[]": return int_array_to_string();
-                    case "int32": return ((int)val / vm.Scaling - vm.Offset).ToString();
+                    case "int32": return ((int)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "uint32[]": return uint_array_to_string();
-                    case "uint32": return ((uint)val / vm.Scaling - vm.Offset).ToString();
+                    case "uint32": return ((uint)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "int64[]": return long_array_to_string();
-                    case "int64": return ((long)val / vm.Scaling - vm.Offset).ToString();
+                    case "int64": return ((long)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "uint64[]": return ulong_array_to_string();
-                    case "uint64": return ((ulong)val / vm.Scaling - vm.Offset).ToString();
+                    case "uint64": return ((ulong)val / vm.Scaling - vm.Offset).ToString(CultureInfo.InvariantCulture);
                     case "boolean[]": return string.Join(" ", ((bool[])val).Select(tb => tb ? "1" : "0"));
                     case "boolean": return (bool)val ? "1" : "0";
                     case "string[]": return string.Join(" ", (string[])val);
@@ -1180,7 +1180,7 @@ namespace Sumo.Plugins.OpcUa
 
         /// <summary>
         /// Element-wise counterpart for arrays, with the same rounding and overflow rules per
-        /// element. DOUBLE returns the given array as it is.
+        /// element. DOUBLE converts each element to double.
         /// </summary>
         private static object convert_to_type<T>(T[] tvalues, VariableMapping vm)
         {
@@ -1188,7 +1188,12 @@ namespace Sumo.Plugins.OpcUa
             {
                 case DataType.DOUBLE:
                     {
-                        return tvalues;
+                        double[] arr = new double[tvalues.Length];
+                        for (int i = 0; i < arr.Length; i++)
+                        {
+                            arr[i] = Convert.ToDouble(tvalues[i]);
+                        }
+                        return arr;
                     }
                 case DataType.FLOAT:
                     {
