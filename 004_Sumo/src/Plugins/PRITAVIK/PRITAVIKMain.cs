@@ -664,6 +664,7 @@ namespace Sumo.Plugins.PRITAVIK
                             LanguageSupport.Instance().Translate("@ERROR_DATABASE_INVALIDHEADER_VARIABLE",
                             file, cols[i], corename),
                             LanguageSupport.Instance().Translate("@ERROR_DATABASE_INVALIDHEADER_VARIABLE_SUGGESTION"), BasicErrorTypes.Error));
+                        continue;
                     }
                     entry.CoreName = corename;
                     loadedstaticentries[i] = entry;
@@ -696,6 +697,7 @@ namespace Sumo.Plugins.PRITAVIK
                             continue;
                         }
                         StaticOutputEntry entry = loadedstaticentries[i];
+                        if (entry == null) continue;
                         // The same variable and index already loaded from another column or file
                         // is skipped, so the first value wins.
                         if (_outputentries[entry.CoreName].ContainsKey(entry.ArrayIndex))
@@ -735,6 +737,7 @@ namespace Sumo.Plugins.PRITAVIK
                         // and reused for the rows after it.
                         if (entry == null)
                         {
+                            if (loadedstaticentries[i] == null) continue;
                             entry = loadeddynamicentries[i] = new DynamicOutputEntry();
                             loadeddynamicentries[i].ArrayIndex = loadedstaticentries[i].ArrayIndex;
                             loadeddynamicentries[i].CoreName = loadedstaticentries[i].CoreName;
@@ -1038,6 +1041,10 @@ namespace Sumo.Plugins.PRITAVIK
                 line.Key.Chart.Chart.Fast = false;
             }
             _linesaddedtocharts.Clear();
+            _columnsaddedtotables.Clear();
+            _columnsaddedtobarcharts.Clear();
+            _modifiedtables.Clear();
+            _modifiedbarcharts.Clear();
             _dynamicoutputentries.Clear();
             _project.Environment.InputConstants.ForceRefreshTable();
             _project.Environment.InputSetup.ForceRefreshTable();
