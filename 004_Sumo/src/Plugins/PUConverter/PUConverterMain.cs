@@ -348,12 +348,12 @@ namespace Sumo.Plugins.PUConverter
                     if (Rule.Contains("Add"))
                     {
                         Factor.Add(value);
+                        Factor.Add(1);
                     }
                     else
                     {
                         // Non-Add rules store {0, value}, so the new value is value × old. An Add
-                        // rule stores only {value}, so the result is that constant and the old
-                        // value is not used.
+                        // rule stores {value, 1}, so the result is value + old.
                         Factor.Add(0);
                         Factor.Add(value);
                     }
@@ -400,6 +400,7 @@ namespace Sumo.Plugins.PUConverter
                     if (Rule.Contains("Add"))
                     {
                         Factor.Add(val);
+                        Factor.Add(1);
                     }
                     else
                     {
