@@ -116,7 +116,7 @@ namespace Sumo.Plugins.PlantSplitter
                             sw.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", fromSymbol, toSymbol, visibleName, name, code.GetProperty("Rule").ToSafeString(), code.GetProperty("$originalName").ToSafeString());
                         }
 
-                        if (!String.IsNullOrEmpty(unit) && unit.Contains("unit"))
+                        if (!String.IsNullOrEmpty(unit) && unit.Contains("unit") && procUnit != null)
                         {
                             // The "MVunit" and "CVunit" tokens are replaced with the matched
                             // unit's own MV and CV unit strings. The result is stored back on the
@@ -575,10 +575,9 @@ namespace Sumo.Plugins.PlantSplitter
                     // Parameter Name
                     foreach (Connector c in myUnit.Connectors)
                     {
-                        if (c.CType == ConIO.Outp)
+                        if (c.CType == ConIO.Outp && c.Pipes.Count > 0)
                         {
-                            // Every output connector of a split unit needs at least one pipe,
-                            // because only Pipes[0] is read.
+                            // Unpiped output connectors are skipped; only Pipes[0] is read.
                             ProcUnit secondPU = c.Pipes[0].OtherConnector(c).Owner;
                             // Downstream units whose name contains "sludge" or "effluent" are
                             // skipped, and the test ignores case.
