@@ -24,11 +24,15 @@ namespace Sumo.Plugins.VariableFilter
         }
 
         /// <summary>
-        /// Closing only hides the form, so the single instance owned by VariableFilterMain keeps
+        /// Closing by the user only hides the form, so the single instance owned by VariableFilterMain keeps
         /// its filter list and can be shown again. The plugin disposes it.
         /// </summary>
         private void VariableFilterForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             this.Hide();
             e.Cancel = true;
         }
