@@ -51,9 +51,17 @@ namespace Sumo.SumoExport
                 {
                     foreach (var file in subdir.GetFiles("*.dll"))
                     {
-                        // Loading sits outside the try, so a DLL that fails to load throws out of
-                        // LoadPlugins.
-                        Assembly load = Assembly.LoadFile(file.FullName);
+                        // A DLL that fails to load is logged and skipped.
+                        Assembly load;
+                        try
+                        {
+                            load = Assembly.LoadFile(file.FullName);
+                        }
+                        catch (Exception e)
+                        {
+                            Support.Logging.SumoLogger.LogException(e);
+                            continue;
+                        }
 
                         LoadedSumoPlugin meta = new LoadedSumoPlugin(file.FullName);
                         try
