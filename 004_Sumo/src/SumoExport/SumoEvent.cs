@@ -77,9 +77,9 @@ namespace Sumo.SumoExport
         internal void Raise(T parameter)
         {
             var docrash = new HashSet<ILoadableSumoPlugin>();
-            foreach (var kvp in _handlers)
+            foreach (var kvp in _handlers.ToList())
             {
-                foreach (var action in kvp.Value)
+                foreach (var action in kvp.Value.ToList())
                 {
                     try
                     {
@@ -94,7 +94,7 @@ namespace Sumo.SumoExport
                         }
                         catch (Exception c)
                         {
-                            Sumo.Support.Logging.SumoLogger.LogError(LogCategory.PLUGIN, "Force remove Event subscription due to double-exception: " + _api.Plugins[kvp.Key].FullPath);
+                            Sumo.Support.Logging.SumoLogger.LogError(LogCategory.PLUGIN, "Force remove Event subscription due to double-exception: " + PluginPath(kvp.Key));
                             Sumo.Support.Logging.SumoLogger.LogException(c);
                             docrash.Add(kvp.Key);
                             break;
@@ -105,8 +105,13 @@ namespace Sumo.SumoExport
             foreach (var plugin in docrash)
             {
                 _handlers.Remove(plugin);
-                Sumo.Support.Logging.SumoMessageBox.Show(Support.Conversion.LanguageSupport.Instance().Translate("@ERROR_PLUGIN_EVENT_FORCEREMOVE", _api.Plugins[plugin].FullPath));
+                Sumo.Support.Logging.SumoMessageBox.Show(Support.Conversion.LanguageSupport.Instance().Translate("@ERROR_PLUGIN_EVENT_FORCEREMOVE", PluginPath(plugin)));
             }
+        }
+
+        private string PluginPath(ILoadableSumoPlugin plugin)
+        {
+            return _api.Plugins.ContainsKey(plugin) ? _api.Plugins[plugin].FullPath : plugin.ToString();
         }
     }
 }
