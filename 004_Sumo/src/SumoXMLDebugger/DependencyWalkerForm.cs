@@ -326,14 +326,15 @@ namespace SumoXMLDebugger
 
         /// <summary>
         /// Runs before the node's own state flips, so !Checked is the new state. Setting each child
-        /// raises this handler again, so the whole subtree follows the parent.
+        /// that differs raises this handler again, so the subtree follows the parent.
         /// </summary>
         private void tv_blocks_BeforeCheck(object sender, TreeViewCancelEventArgs e)
         {
             bool isChecked = !e.Node.Checked;
             foreach (TreeNode node in e.Node.Nodes)
             {
-                node.Checked = isChecked;
+                if (node.Checked != isChecked)
+                    node.Checked = isChecked;
             }
         }
 
