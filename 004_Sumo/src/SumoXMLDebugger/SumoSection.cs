@@ -96,7 +96,7 @@ namespace SumoXMLDebugger
                 }
                 else
                 // Is there a }?
-                if( lines[i] == "}")
+                if( lines[i].Trim() == "}")
                 {
                     return i;
                 }
@@ -157,8 +157,8 @@ namespace SumoXMLDebugger
 
         /// <summary>
         /// For each assigned variable, its dependency records are scanned. The first record in this
-        /// section ends the scan: it warns if that line comes later, or if the value comes from the
-        /// caller's section before the call line. Records from other sections are gathered into
+        /// section ends the scan: it warns if that line comes later. A record from the caller's
+        /// section after the call line also warns. Records from other sections are gathered into
         /// KnownSections, without duplicates.
         /// </summary>
         public void Check()
@@ -187,16 +187,15 @@ namespace SumoXMLDebugger
                                 Errors.Add( SumoWarning( dependent.FullName + " (line " + eq.LineInSection + ") depends on " + dependson.DependsOn.FullName +" (line " + dependson.Equation.LineInSection + ") ", this)   );
                                 break;
                             }
-                            if (Caller != null && dependson.Equation.Section == Caller.Section && dependson.Equation.LineInSection < Caller.LineInSection)
-                            {
-                                Errors.Add(SumoWarning(dependent.FullName + " (line " + eq.LineInSection + ") depends on " + dependson.DependsOn.FullName + " (" + Caller.Section.Block.Name +"/" + Caller.Section.Name + " line " + dependson.Equation.LineInSection + ") which is not yet calculated in the caller section", this));
-                                break;
-                            }
 
                             break;
 
                         } else
                         {
+                            if (Caller != null && dependson.Equation.Section == Caller.Section && dependson.Equation.LineInSection > Caller.LineInSection)
+                            {
+                                Errors.Add(SumoWarning(dependent.FullName + " (line " + eq.LineInSection + ") depends on " + dependson.DependsOn.FullName + " (" + Caller.Section.Block.Name +"/" + Caller.Section.Name + " line " + dependson.Equation.LineInSection + ") which is not yet calculated in the caller section", this));
+                            }
                             if (!tmp.Contains(dependson.Equation.Section) && !KnownSections.Contains(dependson.Equation.Section) )
                                 tmp.Add(dependson.Equation.Section);
 
