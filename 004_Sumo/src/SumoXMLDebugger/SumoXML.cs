@@ -530,6 +530,9 @@ namespace SumoXMLDebugger
             _variables.Clear();
             _namespaces.Clear();
             _sections.Clear();
+            _countByType.Clear();
+            VarStatByRole.Clear();
+            _xmlVarCount = 0;
 
 
 
