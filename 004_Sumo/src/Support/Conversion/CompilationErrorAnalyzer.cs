@@ -142,9 +142,8 @@ namespace Sumo.Support.Conversion
 
             foreach (var kvp in dic)
             {
-                // If several log lines report the same line number, only the first of them is
-                // filled. The remaining errors are never reached, because the counter moves on to
-                // the next source line.
+                // If several log lines report the same line number, each of them is filled from
+                // that same source line.
                 int errornr = 0; int num = 1; //lines start at 1: in a proper file the first line is 1, regardless of the fact that in a StreamReader it's index 0
                 var re = new StreamReader(kvp.Key);
                 while ((l = re.ReadLine()) != null)
@@ -188,6 +187,18 @@ namespace Sumo.Support.Conversion
 
                         rv.Add(kvp.Value[errornr]);
                         errornr++;
+                        while (errornr < kvp.Value.Count && kvp.Value[errornr].Line == num)
+                        {
+                            var prev = kvp.Value[errornr - 1];
+                            kvp.Value[errornr].CPPEquation = prev.CPPEquation;
+                            kvp.Value[errornr].Equation = prev.Equation;
+                            foreach (var vt in prev.VariableTypes)
+                            {
+                                kvp.Value[errornr].VariableTypes[vt.Key] = vt.Value;
+                            }
+                            rv.Add(kvp.Value[errornr]);
+                            errornr++;
+                        }
                         // Reading stops once every error for this file is filled. Errors with
                         // lines past the end of file are never added to the result.
                         if (errornr >= kvp.Value.Count)
