@@ -378,9 +378,9 @@ namespace Sumo.Support.Conversion
 			{
 				msg = "@" + msg;
 			}
-			// Throws if the current language has no table, for example before any language is
-			// chosen.
-			if (_dict[_language].ContainsKey(msg))
+			// The default is kept if the current language has no table, for example before any
+			// language is chosen.
+			if (_dict.ContainsKey(_language) && _dict[_language].ContainsKey(msg))
 			{
 				result = _dict[_language][msg];
 			}
