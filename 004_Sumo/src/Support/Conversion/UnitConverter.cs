@@ -206,6 +206,9 @@ namespace Sumo.Support.Conversion
 			if (!_byunit.ContainsKey(nativeunit))
 			{
 				_byunit[nativeunit] = new Dictionary<string, Conversion>() { };
+			}
+			if (!_bysystem.ContainsKey(nativeunit))
+			{
 				_bysystem[nativeunit] = new Dictionary<string, Conversion>() { };
 			}
 			// Adding the same unit again is allowed only with the same factor.
