@@ -177,7 +177,7 @@ namespace Sumo.Support.DataManipulation
             public static Regex RegexFor(string str)
             {
                 if (!_matches.ContainsKey(str)) {
-                    _matches[str] = new Regex(str.Replace(".", "\\.") + "([\\[\\s\\._,].*|$)");
+                    _matches[str] = new Regex(Regex.Escape(str) + "([\\[\\s\\._,].*|$)");
                 }
                 return _matches[str];
             }
