@@ -114,10 +114,10 @@ namespace Sumo.Support.DataManipulation
             // initializer instead of yielding a placeholder.
             try
             {
-                using (var ms = new System.IO.MemoryStream(resource))
+                var ms = new System.IO.MemoryStream(resource);
                 {
                     // validateImageData is false, which skips the full validation pass; the stream
-                    // is disposed on return, so the image must not rely on re-reading it.
+                    // stays open for the life of the image, which may re-read it.
                     return Image.FromStream(ms, false, false);
                 }                
             }
