@@ -75,6 +75,11 @@ namespace Sumo.Support.DataManipulation
                                                 uint uFlags);
 
         [DllImport("user32.dll")]
+        private static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter,
+                                                int X, int Y, int cx, int cy,
+                                                uint uFlags);
+
+        [DllImport("user32.dll")]
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
         /// <summary>
@@ -84,8 +89,8 @@ namespace Sumo.Support.DataManipulation
         public static void ShowInactiveTopmost(Form frm)
         {
             ShowWindow(frm.Handle, SW_SHOWNOACTIVATE);
-            // The handle is narrowed to int to fit this SetWindowPos signature.
-            SetWindowPos(frm.Handle.ToInt32(), HWND_TOPMOST,
+            // Handles are passed at full pointer width.
+            SetWindowPos(frm.Handle, new IntPtr(HWND_TOPMOST),
                          frm.Left, frm.Top, frm.Width, frm.Height,
                          SWP_NOACTIVATE);
         }
@@ -98,8 +103,8 @@ namespace Sumo.Support.DataManipulation
         /// Rich edit messages sit above WM_USER; the TM_ constants below are flags combined for
         /// EM_SETTEXTMODE.
         /// </summary>
-        public const int EM_SETTEXTMODE = WM_USER + 73;
-        public const int EM_GETTEXTMODE = WM_USER + 74;
+        public const int EM_SETTEXTMODE = WM_USER + 89;
+        public const int EM_GETTEXTMODE = WM_USER + 90;
 
         public const int TM_PLAINTEXT = 1;
         public const int TM_RICHTEXT = 2;
