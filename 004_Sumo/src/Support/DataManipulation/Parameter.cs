@@ -623,7 +623,7 @@ namespace Sumo.Support.DataManipulation
         #region private members
 
         private string _name;
-        private string _unit;
+        private string _unit = "";
         private string _rule;
 
         #endregion private members
