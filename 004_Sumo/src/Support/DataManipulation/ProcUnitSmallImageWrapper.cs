@@ -37,8 +37,8 @@ namespace Sumo.Support.DataManipulation
             }
             else
             {
-                // The multiplier is based on the width in both branches.
-                float width_multiply = _size / _pu.Width;
+                // The multiplier is based on the longer side in both branches.
+                float width_multiply = _size / _pu.Height;
                 float width = _size * _pu.Width / _pu.Height;
                 _pu.PaintRec(gr, x + _size / 2, y + _size / 2, width, _size, width_multiply, options);
             }
