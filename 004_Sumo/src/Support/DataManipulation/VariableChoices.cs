@@ -198,7 +198,10 @@ namespace Sumo.Support.DataManipulation
                             }
                         }
 
-                        break;
+                        if (found)
+                        {
+                            break;
+                        }
                     }
                 }
             }
