@@ -197,9 +197,10 @@ namespace Sumo.Support.Initialization
         /// </summary>
         public void SaveINI(string filename)
         {
-            // Requires a '/' or '\' in the name; a bare file name makes LastIndexOf return -1 and
-            // Substring throw.
-            Directory.CreateDirectory(filename.Substring(0, filename.Replace("\\", "/").LastIndexOf('/')));
+            // The directory part is created when the name has one; a bare file name is written
+            // to the current directory.
+            int dirEnd = filename.Replace("\\", "/").LastIndexOf('/');
+            if (dirEnd > 0) { Directory.CreateDirectory(filename.Substring(0, dirEnd)); }
 
             // The file is overwritten, and it is not closed if a write throws.
             StreamWriter fwriter = new StreamWriter(filename);
