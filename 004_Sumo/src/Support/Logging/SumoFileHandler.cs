@@ -109,13 +109,18 @@ namespace Sumo.Support.Logging
         }
 
         /// <summary>
-        /// Loads through a stream that is closed on return; the returned image still depends on
-        /// that stream, as GDI+ images built from streams usually need it kept open.
+        /// Loads the file into a memory stream that stays open with the returned image, as GDI+
+        /// images built from streams usually need it kept open.
         /// </summary>
         public static Image ImageFromFile(string path)
         {
             using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
-                return Image.FromStream(fs);
+            {
+                var ms = new MemoryStream();
+                fs.CopyTo(ms);
+                ms.Position = 0;
+                return Image.FromStream(ms);
+            }
         }
 
         public static bool IgnoreFile(FileInfo f)
