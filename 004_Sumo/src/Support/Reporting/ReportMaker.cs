@@ -60,7 +60,7 @@ namespace Sumo.Support.Reporting
             }
             catch (Exception) { // file is in use
                 // When the plain name cannot be created, tries "name(1).xlsx", "name(2).xlsx" and
-                // so on; this loops until a create succeeds, with no upper bound.
+                // so on; this loops while the candidate file exists and is in use, and rethrows otherwise.
                 bool good = false;
                 int version = 0;
                 while (!good)
@@ -71,7 +71,7 @@ namespace Sumo.Support.Reporting
                         realname = String.Format("{0}({1}).xlsx", filepath, version);
                         SpreadsheetDocument = SpreadsheetDocument.Create(realname, SpreadsheetDocumentType.Workbook);
                         good = true;
-                    } catch (Exception) { }
+                    } catch (Exception) { if (!File.Exists(realname)) throw; }
                 }
             }
             FileName = realname;
@@ -120,8 +120,11 @@ namespace Sumo.Support.Reporting
 
 
             //Get the ImagePart that contains the image to be added to the spreadsheet.  
-            DrawingsPart dp = worksheetpart.AddNewPart<DrawingsPart>();
-            ImagePart ip = dp.AddImagePart(ImagePartType.Png, worksheetpart.GetIdOfPart(dp));
+            DrawingsPart dp = worksheetpart.DrawingsPart;
+            bool newdrawing = dp == null;
+            if (newdrawing)
+                dp = worksheetpart.AddNewPart<DrawingsPart>();
+            ImagePart ip = dp.AddImagePart(ImagePartType.Png);
             using (System.IO.FileStream fs = new System.IO.FileStream(image.FileName, System.IO.FileMode.Open))
             {
                 ip.FeedData(fs);
@@ -207,16 +210,17 @@ namespace Sumo.Support.Reporting
             ocm.Append(picture1);
             ocm.Append(new ClientData());
 
-            var wsDrawing = new WorksheetDrawing();
+            var wsDrawing = newdrawing ? new WorksheetDrawing() : dp.WorksheetDrawing;
             wsDrawing.Append(ocm);
 
             DocumentFormat.OpenXml.Spreadsheet.Drawing drawing = new DocumentFormat.OpenXml.Spreadsheet.Drawing();
-            drawing.Id = dp.GetIdOfPart(ip);
+            drawing.Id = worksheetpart.GetIdOfPart(dp);
 
             // Writes the drawing XML into the drawings part before the worksheet references it.
             wsDrawing.Save(dp);
 
-            worksheetpart.Worksheet.Append(drawing);
+            if (newdrawing)
+                worksheetpart.Worksheet.Append(drawing);
         }
 
         /// <summary>
