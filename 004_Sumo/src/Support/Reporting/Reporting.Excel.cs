@@ -20,8 +20,8 @@ namespace Sumo.Support.Reporting
         }
 
         /// <summary>
-        /// Clones a template row and writes one data row into it. Every cell whose reference starts
-        /// with a field's column letters takes that field's value. A null value becomes an empty
+        /// Clones a template row and writes one data row into it. Every cell whose column letters
+        /// equal a field's column takes that field's value. A null value becomes an empty
         /// string. Text matching IsNumber is typed Number, and anything else is typed String.
         /// </summary>
         private DocumentFormat.OpenXml.Spreadsheet.Row CreateRow(DocumentFormat.OpenXml.Spreadsheet.Row rowTemplate, FillingRow trow, SheetFillingInfo info, List<Field> fields)
@@ -31,7 +31,7 @@ namespace Sumo.Support.Reporting
             foreach (DocumentFormat.OpenXml.Spreadsheet.Cell c in clo.Elements<DocumentFormat.OpenXml.Spreadsheet.Cell>())
             {
 
-                foreach (Field f in fields.Where(fil => c.CellReference.ToString().StartsWith(fil.Column)))
+                foreach (Field f in fields.Where(fil => new string(c.CellReference.Value.ToCharArray().Where(p => !char.IsDigit(p)).ToArray()) == fil.Column))
                 {
                     string value = trow.Cells[f.TCol];
                     if (value == null) value = "";
@@ -55,7 +55,7 @@ namespace Sumo.Support.Reporting
         /// Accepts an optional sign, digits with an optional decimal point, and an optional
         /// exponent, for example -12.5 or 3E+4.
         /// </summary>
-        private static readonly Regex IsNumber = new Regex(@"^[-+]?[0-9]*\.?[0-9]*([Ee][-+]?[0-9]+)?$", RegexOptions.Compiled);
+        private static readonly Regex IsNumber = new Regex(@"^[-+]?([0-9]+\.?[0-9]*|\.[0-9]+)([Ee][-+]?[0-9]+)?$", RegexOptions.Compiled);
 
         enum FillingRule
         {
