@@ -11,7 +11,8 @@ namespace Sumo.Support.Undomanager
         private static UndoManager _instance = new UndoManager();
 
         /// <summary>
-        /// _undostack contains the list of executed commands that can all be undone.
+        /// _undostack contains the list of executed commands that can all be undone, except a
+        /// non-undoable command, which stays at the bottom as a record of the change.
         /// </summary>
         private List<ICommand> _undostack = new List<ICommand>();
 
@@ -182,8 +183,9 @@ namespace Sumo.Support.Undomanager
                 index++;
             }
 
-            // When nothing matches, index equals Count and nothing happens.
-            if (_undostack.Count > index)
+            // When nothing matches, index equals Count and nothing happens. A non-undoable command
+            // stays in the history, where the project's modified checks find it, but is never undone.
+            if (_undostack.Count > index && _undostack[index].Undoable())
             {
                 ICommand command = _undostack[index];
 
@@ -259,7 +261,7 @@ namespace Sumo.Support.Undomanager
                 index++;
             }
 
-            if (_undostack.Count > index)
+            if (_undostack.Count > index && _undostack[index].Undoable())
             {
                 return _undostack[index].Message();
             }
