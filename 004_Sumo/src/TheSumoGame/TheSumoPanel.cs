@@ -243,10 +243,10 @@ namespace Sumo.TheSumoGame
                 float la = opponent.Velocity.Length;
                 Vector2D rotp = new Vector2D(
                     (float)(-player.Velocity.X * Math.Cos(angle) + player.Velocity.Y * Math.Sin(angle)),
-                    (float)(player.Velocity.X * Math.Sin(angle) - player.Velocity.Y * Math.Cos(angle)));
+                    (float)(player.Velocity.X * Math.Sin(angle) + player.Velocity.Y * Math.Cos(angle)));
                 Vector2D roto = new Vector2D(
                     (float)(-opponent.Velocity.X * Math.Cos(angle) + opponent.Velocity.Y * Math.Sin(angle)),
-                    (float)(opponent.Velocity.X * Math.Sin(angle) - opponent.Velocity.Y * Math.Cos(angle)));
+                    (float)(opponent.Velocity.X * Math.Sin(angle) + opponent.Velocity.Y * Math.Cos(angle)));
                 // The along-axis velocity components are swapped and extrapush drives the figures
                 // apart. Example at angle 0: player vx becomes opponent vx - 2, opponent vx
                 // becomes player vx + 2, and vy is kept.
@@ -258,10 +258,10 @@ namespace Sumo.TheSumoGame
 
                 player.Velocity = new Vector2D(
                     -(float)(rotp.X * Math.Cos(-angle) + rotp.Y * Math.Sin(-angle)),
-                    -(float)(rotp.X * Math.Sin(-angle) + rotp.Y * Math.Cos(-angle)));
+                    -(float)(rotp.X * Math.Sin(-angle) - rotp.Y * Math.Cos(-angle)));
                 opponent.Velocity = new Vector2D(
                     -(float)(roto.X * Math.Cos(-angle) + roto.Y * Math.Sin(-angle)),
-                    -(float)(roto.X * Math.Sin(-angle) + roto.Y * Math.Cos(-angle)));
+                    -(float)(roto.X * Math.Sin(-angle) - roto.Y * Math.Cos(-angle)));
             }
 
             if (gameresult == 0)
