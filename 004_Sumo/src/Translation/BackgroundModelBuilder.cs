@@ -161,12 +161,10 @@ namespace Sumo.Translation
 		/// <param name="table">The Table object containing the data of the plant</param>
 		public void Start(BasicProject project, WorkingTable table)
 		{
-			_project = project;
 			_slcompiler.SetSourcePath(project.ProjectDataPath);
-			_table = table;
 
 			// Spawn the translation in a thread
-			_buildThread = new Thread(new ThreadStart(this.Build));
+			_buildThread = new Thread(new ThreadStart(() => this.Build(project, table)));
 			// With the invariant culture, number and text formatting in the build does not depend
 			// on the user's locale.
 			_buildThread.CurrentCulture = _buildThread.CurrentUICulture = CultureInfo.InvariantCulture;
@@ -227,15 +225,34 @@ namespace Sumo.Translation
 		/// </summary>
 		public void Build()
 		{
-			if (this._project != null)
+			this.Build(null, null);
+		}
+
+		/// <summary>
+		/// Builds the simulator file for the given project and table, or with the current
+		/// building state when no project is given.
+		/// </summary>
+		/// <param name="project">Project to build, or null</param>
+		/// <param name="table">The Table object containing the data of the plant</param>
+		private void Build(BasicProject project, WorkingTable table)
+		{
+			BasicProject registered = project ?? this._project;
+			if (registered != null)
 			{
-				this._project.PlantModified.RegisterPermanent(OnPlantModified);
+				registered.PlantModified.RegisterPermanent(OnPlantModified);
 			}
 
 			// The lock serialises builds, so a second Start waits until the running build
 			// finishes.
 			this._buildLock.Protect(() =>
 			{
+				if (project != null)
+				{
+					this._project = project;
+					this._slcompiler.SetSourcePath(project.ProjectDataPath);
+					this._table = table;
+				}
+
 				this.SetBuildingInProgress(true);
 
 				// Any earlier abort is cleared, so each build starts uncancelled.
