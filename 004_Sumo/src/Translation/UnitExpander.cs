@@ -302,10 +302,14 @@ namespace Sumo.Translation
         public IEnumerable<SumoCode> GetCodesFromSystemcode(WorkingTable table, string sheet)
         {
             var id = new ExpanderCacheID(table, null, "true");
-            // This runs outside the translator lock, and afterwards the preprocessor is reset to
+            // This runs under the translator lock, and afterwards the preprocessor is reset to
             // the default one.
-            var result = _translator.GetSystemCodeExpanded(sheet, "MODEL", table.GlobalModel.Name, id.Attributes, id.Handlings);
-            _translator.SetPreprocessor(new DefaultPreProcessor());
+            var result = _translatorLock.Protect(() =>
+            {
+                var r = _translator.GetSystemCodeExpanded(sheet, "MODEL", table.GlobalModel.Name, id.Attributes, id.Handlings);
+                _translator.SetPreprocessor(new DefaultPreProcessor());
+                return r;
+            });
             return result;
         }
 
@@ -792,7 +796,7 @@ namespace Sumo.Translation
                     // expand array...
                     para.CreateArrayValues(para.DefaultValue != para.Value);
                     var total = para.ArrayFixedElements + para.ArrayExpandFromBack;
-                    var header = para.Dimensionating.Count > 0 ? result.ParameterBySymbol[para.Dimensionating[0]] : null;
+                    var header = result.ParameterBySymbol.ContainsKey(para.Rule_Array[0]) ? result.ParameterBySymbol[para.Rule_Array[0]] : null;
                     if (para.ArrayDefaults.Count < total)
                         TextBroadcaster.Broadcast(blameName, new SumoMessage(SumoMessageCategory.Initialization, $"{para.Symbol} has {total} fixed elements, but it's default size is {para.ArrayDefaults.Count} in {blameName}", "-", Sumo.Logic.Projects.BasicErrorTypes.Warning));
                     else if (header != null)
