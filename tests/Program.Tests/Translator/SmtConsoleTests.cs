@@ -50,5 +50,21 @@ namespace Program.Tests.Translator
             Assert.Contains("Sumo__Plant1__M", names);
             Assert.Contains("Sumo__Constant__pi", names);
         }
+
+        [Fact]
+        public void Smt_resolves_a_path_through_two_units_and_a_model_named_in_code()
+        {
+            TranslatorData.SetSumoRegistryValue("PATHS", "INST", AppDomain.CurrentDomain.BaseDirectory, keepExisting: true);
+
+            // Plant1 (outer.xlsx, model M = mix, Valid "mix") holds B1 (middle.xlsx), which holds
+            // T1 (basin.xlsx).
+            var outFile = Path.Combine(TranslatorData.NewTempDir(), "nested.xml");
+            var run = RunSmt(Path.Combine(TranslatorData.Root, "Plant instances", "nested.xlsx"), outFile);
+            Assert.True(run.ExitCode == 0 && File.Exists(outFile), run.Output);
+
+            var xml = File.ReadAllText(outFile);
+            Assert.Contains("Sumo__Plant1__z = 2*Sumo__Plant1__B1__T1__A;", xml);
+            Assert.Contains("Sumo__Plant1__r = Sumo__Plant1__mix__k*Sumo__Plant1__z;", xml);
+        }
     }
 }

@@ -6,8 +6,10 @@ namespace Program.Tests.Translator
 {
     /// <summary>
     /// The hand-made process-code tree under Data/Translator: "Plant instances" (plant.xlsx with
-    /// class tank, badclass.xlsx with an unknown class), "Process units" (tank.xlsx; basin.xlsx
-    /// with a Model row M), "Model base" (mix.xlsm) and "System files" (systemcode.xlsx).
+    /// class tank, badclass.xlsx with an unknown class, nested.xlsx with class outer and model M =
+    /// mix), "Process units" (tank.xlsx; basin.xlsx with a Model row M; outer.xlsx holding unit B1
+    /// of middle.xlsx, which holds T1 of basin.xlsx), "Model base" (mix.xlsm) and "System files"
+    /// (systemcode.xlsx).
     /// </summary>
     internal static class TranslatorData
     {
