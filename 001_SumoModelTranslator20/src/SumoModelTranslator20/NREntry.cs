@@ -222,12 +222,11 @@ namespace SumoModelTranslator20
             string nameSpace = GetNamespace();
             if (nameSpace.EndsWith("equPAR"))
             {
-                // TrimEnd with a character array removes any trailing characters from the set
-                // {e,q,u,P,A,R}, not the whole suffix as a word.
-                nameSpace = nameSpace.TrimEnd("equPAR".ToArray());
+                // Only the whole "equPAR" suffix is removed, as in Common.GetEquilibriumSection.
+                nameSpace = Common.RemoveFromEnd(nameSpace, "equPAR");
             }
             string lhs = Common.StringToCPP(nameSpace);
-            lhs = lhs.TrimEnd("equPAR".ToArray());
+            lhs = Common.RemoveFromEnd(lhs, "equPAR");
             lhs = lhs.TrimEnd("_".ToArray());
             // Keeps only the part of the name from the unit's C++ name onward, and then only what
             // follows its last "__".
