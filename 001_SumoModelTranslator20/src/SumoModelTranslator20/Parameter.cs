@@ -167,7 +167,7 @@ namespace SumoModelTranslator20
         public IList<string> ArrayDimensionVariables
         {
             // Dimension names get the C++ namespace prefix only when the first one does not
-            // already contain it; when it does, an empty list is returned.
+            // already contain it; when it does, they are returned as they are.
             get
             {
                 IList<string> dimList = new List<string>();
@@ -177,6 +177,10 @@ namespace SumoModelTranslator20
                     {
                         dimList.Add(Common.StringToCPP(GetNamespace()) + _arrayDimensionVariables[i]);
                     }
+                }
+                else
+                {
+                    dimList = new List<string>(_arrayDimensionVariables);
                 }
                 return dimList;
             }
