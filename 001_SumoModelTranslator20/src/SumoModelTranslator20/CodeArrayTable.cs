@@ -102,14 +102,18 @@ namespace SumoModelTranslator20 {
             get
             {
                 IList<string> arrayDims = new List<string>();
-                // Dimensions already holding the C++ namespace prefix give an empty list, so the
-                // prefix is never added twice.
+                // Dimensions already holding the C++ namespace prefix are returned as they are, so
+                // the prefix is never added twice.
                 if (_arrayDimensionVariables.Count > 0 && _arrayDimensionVariables[0].Contains(StringToCPP(GetNamespace())) == false)
                 {
                     for (int i = 0; i < _arrayDimensionVariables.Count; i++)
                     {
                         arrayDims.Add(StringToCPP(GetNamespace()) + _arrayDimensionVariables[i]);
                     }
+                }
+                else
+                {
+                    arrayDims = new List<string>(_arrayDimensionVariables);
                 }
                 return arrayDims;
             }
