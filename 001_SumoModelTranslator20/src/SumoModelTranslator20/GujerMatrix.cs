@@ -248,13 +248,17 @@ namespace SumoModelTranslator20
             {
                 IList<string> arrayDims = new List<string>();
                 // Prefixes each dimension with the C++ namespace unless the first entry already
-                // contains it, and returns an empty list in that case as well.
+                // contains it; in that case the dimensions are returned as they are.
                 if (_arrayDimensionVariables.Count > 0 && !_arrayDimensionVariables[0].Contains(Common.StringToCPP(GetNamespace())))
                 {
                     foreach (var dimVar in _arrayDimensionVariables)
                     {
                         arrayDims.Add(Common.StringToCPP(GetNamespace()) + dimVar);
                     }
+                }
+                else
+                {
+                    arrayDims = new List<string>(_arrayDimensionVariables);
                 }
                 return arrayDims;
             }
