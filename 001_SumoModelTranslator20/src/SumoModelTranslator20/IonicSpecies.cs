@@ -58,8 +58,8 @@ namespace SumoModelTranslator20 {
     public ValueType ValueType { get; private set; }
 
     /// <summary>
-    /// Returns the dimension variables prefixed with the C++ namespace, or an empty list when there
-    /// are none or when the first one already contains that namespace.
+    /// Returns the dimension variables prefixed with the C++ namespace, or as they are when the
+    /// first one already contains that namespace.
     /// </summary>
     public IList<string> ArrayDimensionVariables
     {
@@ -73,6 +73,10 @@ namespace SumoModelTranslator20 {
           {
             retVal.Add(Common.StringToCPP(GetNamespace()) + _arrayDimensionVariables[i]);
           }
+        }
+        else
+        {
+          retVal = new List<string>(_arrayDimensionVariables);
         }
         return retVal;
       }
