@@ -66,5 +66,16 @@ namespace Program.Tests.Translator
             Assert.Contains("Sumo__Plant1__z = 2*Sumo__Plant1__B1__T1__A;", xml);
             Assert.Contains("Sumo__Plant1__r = Sumo__Plant1__mix__k*Sumo__Plant1__z;", xml);
         }
+
+        [Fact]
+        public void Smt_writes_the_output_file_given_after_a_flag()
+        {
+            TranslatorData.SetSumoRegistryValue("PATHS", "INST", AppDomain.CurrentDomain.BaseDirectory, keepExisting: true);
+
+            var outFile = Path.Combine(TranslatorData.NewTempDir(), "plant.xml");
+            var run = RunSmt(TranslatorData.Plant, "-nosort", outFile);
+            Assert.True(run.ExitCode == 0, run.Output);
+            Assert.True(File.Exists(outFile), run.Output);
+        }
     }
 }

@@ -47,6 +47,17 @@ namespace Program.Tests.Translator
         }
 
         [Fact]
+        public void A_power_of_a_function_call_keeps_the_function_name_inside_pow()
+        {
+            var code = new SumoCode();
+            code.SetProperty("Expression", "exp(x)^2");
+
+            new PreProcessor(new Dictionary<string, string>()).ExecuteOn(code, "Expression");
+
+            Assert.Equal("pow(exp(x),2)", code.GetProperty("Expression"));
+        }
+
+        [Fact]
         public void Missing_process_code_gives_the_codes_errors()
         {
             // A plant file with no grandparent folder has no process-code root.
