@@ -199,7 +199,7 @@ namespace Install.Pages
      {
       CreateNoWindow = true,
       UseShellExecute = false,
-      Arguments = string.Format("\"{0}\" /tlb: \"{1}\" /u", Path.Combine(PathPage.Instance.InstallPath, "SMT21.dll"), Path.Combine(PathPage.Instance.InstallPath, "SMT21.tlb")), 
+      Arguments = string.Format("\"{0}\" /tlb:\"{1}\" /u", Path.Combine(PathPage.Instance.InstallPath, "SMT21.dll"), Path.Combine(PathPage.Instance.InstallPath, "SMT21.tlb")), 
       FileName = Path.Combine(runtimeDirectory, "regasm.exe")
      }).WaitForExit();
      Directory.SetCurrentDirectory(wd);
