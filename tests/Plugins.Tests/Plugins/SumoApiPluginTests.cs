@@ -64,5 +64,37 @@ namespace Tiny {
             env.API.Events.GUILoaded.Raise(SumoVoid.Instance);
             Assert.Equal(1, counter.GetField("Loaded").GetValue(null));
         }
+
+        [Fact]
+        public void LoadPlugins_skips_a_native_dll_beside_a_plugin()
+        {
+            string dir = PluginHost.NewDir("plugins");
+            string plugins = Path.Combine(dir, "Plugins");
+            Compile(Path.Combine(plugins, "native", "TinyNative.dll"), "");
+            File.Copy(Path.Combine(PluginHost.Out, "sumocore.dll"), Path.Combine(plugins, "native", "sumocore.dll"));
+            PluginHost.Start(dir, "WorkingDirectory=" + dir, "Plugin_Directory=" + plugins);
+
+            var env = new BasicEnvironment();
+
+            Assert.Equal(new[] { "TinyNative.Counter" }, env.API.Plugins.Keys.Select(p => p.GetType().FullName));
+        }
+
+        [Fact]
+        public void A_handler_that_unsubscribes_itself_while_raised_leaves_the_others_running()
+        {
+            string dir = PluginHost.NewDir("plugins");
+            string plugins = Path.Combine(dir, "Plugins");
+            Compile(Path.Combine(plugins, "once", "TinyOnce.dll"),
+                "public class Once : ILoadableSumoPlugin { public static int Ran; SumoAPI _api; public void Initialize(SumoAPI api) { _api = api; api.Events.GUILoaded.Subscribe(this, Handle); } void Handle(SumoVoid v) { Ran++; _api.Events.GUILoaded.Unsubscribe(this, Handle); } public void UnhandledException(Exception ex) { } }");
+            PluginHost.Start(dir, "WorkingDirectory=" + dir, "Plugin_Directory=" + plugins);
+            var env = new BasicEnvironment();
+
+            env.API.Events.GUILoaded.Raise(SumoVoid.Instance);
+            env.API.Events.GUILoaded.Raise(SumoVoid.Instance);
+
+            var types = env.API.Plugins.Keys.Select(p => p.GetType()).ToList();
+            Assert.Equal(1, types.Single(t => t.Name == "Once").GetField("Ran").GetValue(null));
+            Assert.Equal(2, types.Single(t => t.Name == "Counter").GetField("Loaded").GetValue(null));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Sumo.Engine;
 using Sumo.GUI.Charts.Timecharts;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
 using Xunit;
@@ -41,6 +42,22 @@ namespace Program.Tests.Charts
                 Assert.Equal(7, c2.SplitY);
                 Assert.False(c2.AutoYMax);
                 Assert.Equal(25, c2.MaxY);
+            }
+        }
+
+        [Fact]
+        public void TimeChart_KeepsAPlantWideModelParameterThroughProjectXmlAndRebuild()
+        {
+            using (var p = new Inputs.InputProject())
+            {
+                var tab = new TimeChartTab(p.Project, 10);
+                tab.Chart.AddSimulatedParameter(VariableItem.Create(p.Engine, p.Plant, "Sumo__Plant__param__Sumo1__mu"), -1);
+
+                var back = new TimeChartTab(p.Project, 10);
+                back.FromXML(ChartProject.ToXml(sb => tab.ObjectXML(sb, "")));
+                // after a build the main window refreshes the lines from the engine
+                back.UpdateFromEngine(p.Engine);
+                Assert.Equal(new[] { "Sumo__Plant__param__Sumo1__mu" }, back.Chart.Chart.TimeLines.Select(t => t.Name).ToArray());
             }
         }
 
