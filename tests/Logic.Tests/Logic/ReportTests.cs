@@ -79,5 +79,36 @@ namespace Program.Tests.Logic
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void TwoImagesOnOneSheetShareOneDrawing()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "sumoreport_" + Guid.NewGuid().ToString("N") + ".xlsx");
+            string png = Path.Combine(Path.GetTempPath(), "sumoreport_" + Guid.NewGuid().ToString("N") + ".png");
+            using (var bm = new System.Drawing.Bitmap(4, 4))
+                bm.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            var report = new ReportProject(Template);
+            report.Begin(file);
+            Sheet sheet = report.ReportMaker.CreateSheet("Charts");
+            report.ReportMaker.AddImageToSheet(sheet, 0, 0, new FillingImage(png, "first", "first"));
+            report.ReportMaker.AddImageToSheet(sheet, 10, 0, new FillingImage(png, "second", "second"));
+            report.Close();
+            report.Dispose();
+
+            try
+            {
+                using (var doc = SpreadsheetDocument.Open(file, false))
+                {
+                    var part = (WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>().First().Id);
+                    Assert.Single(part.Worksheet.Elements<Drawing>());
+                    Assert.Equal(2, part.DrawingsPart.WorksheetDrawing.ChildElements.Count);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+                File.Delete(png);
+            }
+        }
     }
 }

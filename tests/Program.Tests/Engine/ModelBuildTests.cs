@@ -179,5 +179,30 @@ namespace Program.Tests.Engine
             Assert.Equal(SumoMessageCategory.CoreMessages, error.Category);
             Assert.Equal("Sumo can't load the built model file", error.Message);
         }
+
+        [Fact]
+        public void Compiler_errors_on_one_source_line_are_all_reported()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "sumobuild_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string cpp = Path.Combine(dir, "model.cpp");
+                File.WriteAllLines(cpp, new[] { "int a;", "a = b + c;", "int d;", "d = e;" });
+                File.WriteAllText(Path.Combine(dir, "variables.var"), "");
+                File.WriteAllLines(Path.Combine(dir, "Log_1.txt"), new[] {
+                    cpp + ":2: error: 'b' was not declared", cpp + ":2: error: 'c' was not declared",
+                    cpp + ":4: error: 'e' was not declared" });
+
+                var errors = CompilationErrorToHuman.CheckDirectory(dir);
+
+                Assert.Equal(new[] { 2, 2, 4 }, errors.ConvertAll(e => e.Line));
+                Assert.Equal("a = b + c;", errors[1].Equation);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -128,5 +128,15 @@ namespace Program.Tests.Inputs
                 Assert.True(t1.Loaded);
             }
         }
+
+        [Fact]
+        public void Time_in_days_takes_the_unit_that_the_system_code_gives_it()
+        {
+            var conv = new UnitConverter();
+            conv.Add("d", "SI", "h", 24);
+            conv.CurrentUnitSystem = "SI";
+            Assert.Equal("h", conv.GetCurrentUnitForInCodeUnit("d"));
+            Assert.Equal(24.0, conv.FromNative(1, "!!SystemDefault!!", "d"));
+        }
     }
 }

@@ -117,5 +117,23 @@ namespace Program.Tests.Panels
             Assert.Empty(_panel.GetEquationPages());
             Assert.Equal(errors + 1, _host.Project.ErrorManager.ErrorsList.Count);
         });
+
+        [Fact]
+        public void Saved_choice_is_found_in_a_later_group_of_the_same_name()
+        {
+            var vc = new Sumo.Support.DataManipulation.VariableChoices("Variable", false, s => { }, null, () => { });
+            var first = new Sumo.Support.DataManipulation.VariableChoice("Flow", "Flow");
+            first.SecondaryChoices.Add(new Sumo.Support.DataManipulation.VariableChoice("Q", "Q"));
+            var second = new Sumo.Support.DataManipulation.VariableChoice("Flow", "Flow");
+            second.SecondaryChoices.Add(new Sumo.Support.DataManipulation.VariableChoice("QW", "QW"));
+            vc.Choices.AddRange(new[] { first, new Sumo.Support.DataManipulation.VariableChoice("C", "C"), second });
+            var doc = new XmlDocument();
+            doc.LoadXml("<variablechoices name=\"Variable\" index1=\"Flow\" index2=\"QW\"/>");
+
+            vc.FromXml(doc.DocumentElement);
+
+            Assert.Equal(2, vc.SelectedIndex);
+            Assert.Equal(0, second.SecondaryIndex);
+        }
     }
 }
