@@ -245,7 +245,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             if (tab.Scheme == RegName)
             {
                 var eq = tab.RootElement as EqController;
-                if (eq.Controller != null)
+                if (eq.Controller != null && eq.Controller.Target != null && eq.Controller.Target.Unit != null)
                 {
                     UndoManager.Instance.Execute(new RemoveUnitCommand(tab.Project, tab.Project.Plant, eq.Controller.Target.Unit));
                 }
@@ -277,7 +277,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                 if (cmd.Tab.Chart.Scheme == RegName)
                 {
                     var eq = cmd.Tab.Chart.RootElement as EqController;
-                    if (eq.Controller != null)
+                    if (eq.Controller != null && eq.Controller.Target != null && eq.Controller.Target.Unit != null)
                     {
                         eq.Controller.Target.Unit.Label = cmd.Tab.Title;
                         didchange = true;
