@@ -59,7 +59,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
                 d.Calculated.SetParameters(s);
             }, project, () =>
             {
-                this.Calculated_TargetChanged(d.Calculated, d.Calculated.Target);
+                this.Calculated_TargetChanged(d.Calculated, null);
             }));
             EqFlowDependence computedDependency = d;
             computedDependency.Calculated.TargetChanged.RegisterProject(this.Calculated_TargetChanged);
