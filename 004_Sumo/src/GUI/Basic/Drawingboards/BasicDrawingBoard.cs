@@ -2771,7 +2771,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                         Warning.Invoke(this, new StringEventArgs(LanguageSupport.Instance().Translate("@ERROR_DRAWINGBOARD_INVALIDNAME_" + resp.ToString().ToUpperInvariant(), tb_rolling.GetText(1))));
                     }
                 }
-                else if (pipe.Name != tb_rolling.Texts[0])
+                if (pipe.Name != tb_rolling.Texts[0])
                 {
                     ChangePipeName(pipe, tb_rolling.Texts[0]);
                 }
@@ -3334,7 +3334,7 @@ namespace Sumo.GUI.Basic.Drawingboards
                 text = text.ToLowerInvariant();
                 foreach (ProcUnit pu in _table.Units.Values)
                 {
-                    if (pu.VisibleName.ToLowerInvariant().Contains(text))
+                    if (!UnitPalette.Instance().IsPipeUnit(pu) && pu.VisibleName.ToLowerInvariant().Contains(text))
                     {
                         cb_search.Items.Add(pu.VisibleName);
                     }
