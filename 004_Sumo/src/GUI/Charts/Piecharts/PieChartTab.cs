@@ -56,7 +56,7 @@ namespace Sumo.GUI.Charts.Piecharts
 
         private void Init(string name, PieChartContainer chart)
         {
-            // These handlers are registered per project and never removed here.
+            // These handlers are registered per project and removed in Dispose.
             _project.Plant.UnitBeingDeleted.RegisterProject(UnitDeleted);
             Text = name;
             Chart = chart;
@@ -137,6 +137,15 @@ namespace Sumo.GUI.Charts.Piecharts
                 UndoManager.Instance.Execute(new CommandAddPieChartParameters(_project, Chart, args.Variables));
                 Refresh();
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            _project.Plant.UnitBeingDeleted.Unregister(UnitDeleted);
+            UndoManager.Instance.Undone.Unregister(Instance_Executed);
+            UndoManager.Instance.Redone.Unregister(Instance_Executed);
+            UndoManager.Instance.Executed.Unregister(Instance_Executed);
+            base.Dispose(disposing);
         }
 
         private void UnitDeleted(object sender, ProcUnitArgs e)
