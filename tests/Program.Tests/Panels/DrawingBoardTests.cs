@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Sumo.GUI.Basic.CategoryViewers;
 using Sumo.GUI.Basic.Drawingboards;
@@ -62,6 +63,16 @@ namespace Program.Tests.Panels
             Assert.StartsWith("<sumoguiclipboard>", copied);
             Assert.Contains("Tank1", copied);
             Assert.Contains("Tank2", copied);
+        });
+
+        [Fact]
+        public void The_opened_search_box_lists_the_units_of_the_plant() => Ui.Run(() =>
+        {
+            ProcUnit t1 = _host.Add("tank"), t2 = _host.Add("tank");
+            _board.ActivateSearchField();
+            var cb = PanelHost.Field<ComboBox>(_board, "cb_search");
+            Assert.Contains(t1.VisibleName, cb.Items.Cast<object>());
+            Assert.Contains(t2.VisibleName, cb.Items.Cast<object>());
         });
     }
 }
