@@ -125,7 +125,7 @@ namespace Sumo.GUI.Basic.TableViews.ArrayDescriptors
             }
             catch (Exception)
             {
-                return (IComparable)0;
+                return (IComparable)0.0;
             }
         }
 
