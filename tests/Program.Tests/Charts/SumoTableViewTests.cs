@@ -1,9 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Sumo.GUI.Basic.DecimalControls;
 using Sumo.GUI.Basic.TableViews;
+using Sumo.GUI.Basic.TableViews.ArrayDescriptors;
 using Sumo.GUI.Basic.TableViews.Interfaces;
 using Sumo.GUI.Basic.TableViews.ParameterDescriptors;
+using Sumo.GUI.Main;
 using Sumo.Support.Conversion;
 using Sumo.Support.DataManipulation;
 using Xunit;
@@ -76,6 +80,80 @@ namespace Program.Tests.Charts
                 // An empty line does not move to the next row.
                 PasteAt(stv, 0, ValueDescriptor.Instance.Title, "\n7000");
                 Assert.Equal(new[] { 7.0, 5.0 }, rows.Select(r => r.Value).ToArray());
+            }
+        }
+
+        [Fact]
+        public void Reset_shows_the_default_without_writing_the_rounded_text_back()
+        {
+            using (var p = new ChartProject())
+            {
+                var stv = ParameterTable(p, out var rows);
+                rows[0].Default = 1.2345;
+                rows[0].Tag.DefaultValue = "1.2345";
+                FieldInfo current = typeof(MainForm).GetField("_currentProject", BindingFlags.Static | BindingFlags.NonPublic);
+                current.SetValue(null, p.Project);
+                try
+                {
+                    stv.Reset();
+                }
+                finally
+                {
+                    current.SetValue(null, null);
+                }
+                Assert.Equal(1.2345, rows[0].Value, 6);
+                Assert.Equal("1235", stv.DataGridView.Rows[0].Cells[ValueDescriptor.Instance.Title].Value);
+            }
+        }
+
+        [Fact]
+        public void Hovering_the_value_cell_next_to_the_last_column_shows_the_decimals_control()
+        {
+            using (var p = new ChartProject())
+            {
+                var stv = ParameterTable(p, out var rows);
+                var dc = (DecimalControl)typeof(SumoTableView<TableViewParameter>).GetField("dc_decimals", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(stv);
+                int col = stv.DataGridView.Columns[ValueDescriptor.Instance.Title].Index;
+                typeof(SumoTableView<TableViewParameter>).GetMethod("dgv_CellMouseEnter", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(stv, new object[] { stv.DataGridView, new DataGridViewCellEventArgs(col, 0) });
+                Assert.True(dc.Visible);
+            }
+        }
+
+        [Fact]
+        public void A_long_comment_with_a_character_outside_the_basic_plane_gets_a_wrapped_tooltip()
+        {
+            using (var p = new ChartProject())
+            {
+                var stv = ParameterTable(p, out var rows);
+                string comment = "Maximum specific growth rate \U0001D707 of the heterotrophic biomass at 20 degrees";
+                rows[0].Comment = comment;
+                stv.Columns = new List<IColumnDescriptor<TableViewParameter>> { NameDescriptor.Instance, ValueDescriptor.Instance, CommentDescriptor.Instance };
+                stv.DataSource = rows;
+                string tip = stv.DataGridView.Rows[0].Cells[CommentDescriptor.Instance.Title].ToolTipText;
+                Assert.Equal(comment, tip.Replace(System.Environment.NewLine, " "));
+            }
+        }
+
+        [Fact]
+        public void Choosing_the_system_default_unit_in_the_array_table_shows_that_unit_and_the_value_in_it()
+        {
+            using (var p = new ChartProject())
+            {
+                ParameterTable(p, out var rows);
+                var row = new ArrayRow { Index = 1, Owner = rows[0].Tag, Name = "Volume V1", NativeUnit = "m3", CurrentUnit = "L", Default = 1, Value = 2, Decimals = 0 };
+                var stv = new SumoFinalArrayTable();
+                stv.Columns = new List<IColumnDescriptor<ArrayRow>> { ArrayValueDescriptor.Instance, ArrayUnitDescriptor.Instance };
+                stv.ParameterDescriptor = ArrayDescriptor.Instance;
+                stv.UnitConverter = UnitConverter.MasterInstance;
+                stv.DataSource = new List<ArrayRow> { row };
+                var cells = stv.DataGridView.Rows[0].Cells;
+
+                cells[ArrayUnitDescriptor.Instance.Title].Value = LanguageSupport.Instance().Translate("@TR_UNITCONVERSION_SYSTEMDEFAULT");
+                string unit = UnitConverter.MasterInstance.GetCurrentUnitForInCodeUnit("m3");
+                Assert.NotEqual("", unit);
+                Assert.Equal(unit, cells[ArrayUnitDescriptor.Instance.Title].Value);
+                Assert.Equal(UnitConverter.MasterInstance.FromNative(2, unit, "m3").ToString("0"), cells[ArrayValueDescriptor.Instance.Title].Value);
             }
         }
     }
