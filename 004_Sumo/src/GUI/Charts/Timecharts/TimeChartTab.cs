@@ -31,8 +31,6 @@ namespace Sumo.GUI.Charts.Timecharts
 		//---------------------------------------------------------------------
 		public TimeChartTab(BasicProject project, double stoptime): base(project)
 		{
-            // Only this constructor subscribes to unit deletion. Tabs built through the other
-            // constructor, including clones, do not remove lines for deleted units.
             project.Plant.UnitBeingDeleted.RegisterProject(UnitDeleted);
 
 			Init(LanguageSupport.Instance().Translate("@TR_MONITOR_LABEL_TIMECHART_TITLE"), new TimeChart(project, stoptime));
@@ -42,6 +40,7 @@ namespace Sumo.GUI.Charts.Timecharts
 		//---------------------------------------------------------------------
 		public TimeChartTab(BasicProject project, string name, TimeChart chart, double stoptime) : base(project)
 		{
+            project.Plant.UnitBeingDeleted.RegisterProject(UnitDeleted);
 			if (chart != null)
 				Init(name, chart);
 			else
