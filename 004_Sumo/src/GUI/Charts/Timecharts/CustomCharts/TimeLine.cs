@@ -70,6 +70,7 @@ namespace Sumo.GUI.Charts.Timecharts.CustomCharts
         {
             var res = new TimeLine();
             res._name = this._name;
+            res.Name = this.Name;
             res.Line = this.Line;
             res.PRadius = this.PRadius;
             res.FormattedName = this.FormattedName;
