@@ -85,5 +85,47 @@ namespace Program.Tests.Charts
                 Assert.Equal(4, back.Chart.Chart.SplitX);
             }
         }
+
+        [Fact]
+        public void Copying_settings_from_a_chart_with_fewer_lines_and_undoing_it()
+        {
+            using (var p = new ChartProject())
+            {
+                var to = new TimeChartTab(p.Project, 10);
+                to.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__Q"), -1);
+                to.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__T"), -1);
+                to.Chart.Chart.AutoYMin = false;
+                to.Chart.Chart.MinY = -5;
+                var from = new TimeChartTab(p.Project, 10);
+                from.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__Q"), -1);
+                from.Chart.Chart.AutoYMin = false;
+                from.Chart.Chart.MinY = 2;
+
+                var cmd = new Sumo.GUI.Charts.Timecharts.Commands.CommandCopyTimechartSettings(p.Project, from.Chart.Chart, to.Chart.Chart);
+                cmd.Execute();
+                Assert.Equal(2, to.Chart.Chart.MinY);
+                Assert.Equal(from.Chart.Chart.TimeLines[0].Color, to.Chart.Chart.TimeLines[0].Color);
+                cmd.Undo();
+                Assert.Equal(-5, to.Chart.Chart.MinY);
+            }
+        }
+
+        [Fact]
+        public void A_cloned_XYChart_keeps_its_measured_line_and_points()
+        {
+            using (var p = new ChartProject())
+            {
+                var tab = new XYChartTab(p.Project, 10);
+                tab.Chart.SumoNameXAxle = p.Variable("Sumo__Plant__T");
+                var lab = tab.Chart.AddMeasuredParameter("Lab");
+                tab.Chart.Chart.AddDataPoint(lab, new PointD(1, 4));
+                tab.Chart.Chart.AddDataPoint(lab, new PointD(2, 5));
+
+                var clone = (XYChartTab)tab.Clone();
+                var line = clone.Chart.Chart.TimeLines.Single();
+                Assert.Equal("Lab", line.Name);
+                Assert.Equal(2, line.Points.Count);
+            }
+        }
     }
 }
