@@ -457,8 +457,11 @@ namespace Sumo.Logic.Plants
                     _pn.EndCap = System.Drawing.Drawing2D.LineCap.ArrowAnchor;
                     PointF p = new PointF(v.X - pr.Key.X, v.Y - pr.Key.Y);
                     float mag = (float)Math.Sqrt(p.X * p.X + p.Y * p.Y);
-                    p.X *= (2 * _zoom) / mag;
-                    p.Y *= (2 * _zoom) / mag;
+                    if (mag > 0)
+                    {
+                        p.X *= (2 * _zoom) / mag;
+                        p.Y *= (2 * _zoom) / mag;
+                    }
                     v.X += p.X;
                     v.Y += p.Y;
                 }
@@ -546,8 +549,11 @@ namespace Sumo.Logic.Plants
                         // The arrow end is pulled back by (Width - lw)*zoom, so arrow heads of
                         // narrower layers sit inside the wider L1 head. Example: Width 8, lw 4,
                         // zoom 1 shortens the segment by 4. For L1 the shift is 0.
-                        p.X *= ((Width - lw) * _zoom) / mag;
-                        p.Y *= ((Width - lw) * _zoom) / mag;
+                        if (mag > 0)
+                        {
+                            p.X *= ((Width - lw) * _zoom) / mag;
+                            p.Y *= ((Width - lw) * _zoom) / mag;
+                        }
                         v.X -= p.X;
                         v.Y -= p.Y;
                     }
