@@ -382,8 +382,12 @@ namespace SumoXMLDebugger
 
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing only hides the form, so this instance, its loaded model and its history
-            // remain available when it is shown again.
+            // Closing by the user only hides the form, so this instance, its loaded model and its
+            // history remain available when it is shown again.
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             e.Cancel = true;
             Hide();
         }
