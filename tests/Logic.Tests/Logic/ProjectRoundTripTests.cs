@@ -58,5 +58,47 @@ namespace Program.Tests.Logic
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void NormalSaveIntoFolderWithDotKeepsTheFolder()
+        {
+            BasicProject project = LogicEnvironment.NewProject("dotted");
+            string dir = Path.Combine(Path.GetTempPath(), "sumo.dotted" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                LogicEnvironment.Factory.SaveAs(project, Path.Combine(dir, "plant"), SaveType.Normal, true, false);
+
+                Assert.Equal(Path.Combine(dir, "plant.sumo"), project.SumoFilePath);
+                Assert.True(File.Exists(project.SumoFilePath));
+            }
+            finally
+            {
+                File.Delete(project.SumoFilePath);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ManuallyChosenUnitStaysManualAfterReopen()
+        {
+            BasicProjectFactory factory = LogicEnvironment.Factory;
+            BasicProject project = LogicEnvironment.NewProject("manual");
+            ProcUnit unit = project.Plant.AddUnit(project.Plant.UnitPalette.Units["reactor"], false);
+            unit.AutoChosenPU = false;
+            string file = Path.Combine(Path.GetTempPath(), "manual" + Guid.NewGuid().ToString("N") + ".sumo");
+            try
+            {
+                factory.SaveAs(project, file, SaveType.Normal, true, false);
+
+                BasicProject opened = factory.Open(file, factory.CreateProjectForLoading());
+
+                Assert.False(opened.Plant.Units.Values.Single(u => u.Name == unit.Name).AutoChosenPU);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
