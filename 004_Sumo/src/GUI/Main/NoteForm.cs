@@ -200,9 +200,12 @@ namespace Sumo.GUI.Main {
         }
 
         private void NoteForm_FormClosing(object sender, FormClosingEventArgs e) {
-            // Cancelling the close and hiding keeps this instance and its text alive so it can be
-            // shown again. Load fires only before the first show, so the buffered text is never
+            // Cancelling a close by the user and hiding keeps this instance and its text alive so it
+            // can be shown again. Load fires only before the first show, so the buffered text is never
             // applied twice.
+            if (e.CloseReason != CloseReason.UserClosing) {
+                return;
+            }
             e.Cancel = true;
             this.Hide();
         }
