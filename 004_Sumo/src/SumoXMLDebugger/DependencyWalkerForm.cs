@@ -436,7 +436,11 @@ namespace SumoXMLDebugger
 
         private void DependencyWalkerForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Hides instead of closing, so the form and its graph are kept and can be shown again.
+            // Closing by the user hides instead, so the form and its graph are kept and can be shown again.
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             e.Cancel = true;
             Hide();
         }
