@@ -515,5 +515,14 @@ namespace Sumo.GUI.Charts.Barcharts
                 }
             });
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            UndoManager.Instance.Undone.Unregister(Instance_Executed);
+            UndoManager.Instance.Redone.Unregister(Instance_Executed);
+            UndoManager.Instance.Executed.Unregister(Instance_Executed);
+            _table.UnitBeingDeleted.Unregister(UnitDeleted);
+            base.Dispose(disposing);
+        }
     }
 }
