@@ -90,7 +90,6 @@ namespace ProcessCodeTranslator
     /// <returns>The path definition which maps to a SUMO namespace.</returns>
     private static PathInfo ProcessPrefixes(this ProcessUnit context, IEnumerable<string> path)
     {
-      var nameSpace = new List<string>();
       var currentContext = context;
       // The last prefix element is resolved by ProcessLastPathElement, not here. With an empty
       // path, last is -1 and Take yields nothing.
@@ -106,8 +105,6 @@ namespace ProcessCodeTranslator
           // Callers detect failure by the empty Namespace.
           return ToPathInfo(string.Empty, string.Empty);
         }
-
-        nameSpace.Add(currentContext.Name);
       }
 
       var lastPathInfo = ProcessLastPathElement(currentContext, path);
@@ -116,11 +113,9 @@ namespace ProcessCodeTranslator
         return ToPathInfo(string.Empty, string.Empty);
       }
 
-      // lastPathInfo.Namespace already carries the full parent chain of the resolved unit, so the
-      // names collected in the loop are not put in front of it again.
-      nameSpace.Add(lastPathInfo.Namespace);
+      // lastPathInfo.Namespace already carries the full parent chain of the resolved unit.
       // The result always ends in "__", so the symbol can be appended directly. For example,
-      // ["P1"] plus "P1__P2" gives "P1__P2__".
+      // "P1__P2" gives "P1__P2__".
       return ToPathInfo(lastPathInfo.Namespace + "__", lastPathInfo.PipeName);
     }
 
