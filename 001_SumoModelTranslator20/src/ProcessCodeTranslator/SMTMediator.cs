@@ -89,10 +89,10 @@ namespace ProcessCodeTranslator
                     }
                     else if (mc is ModelCode modelCode)
                     {
-                        var ccc = create_param_modelcode(modelCode, fn);
-                        if (ccc != null)
+                        var paramModelCode = create_param_modelcode(modelCode, fn);
+                        if (paramModelCode != null)
                         {
-                            outputBlock.ModelCodes.Add(ccc);
+                            outputBlock.ModelCodes.Add(paramModelCode);
                         }
                     }
                 }
@@ -150,14 +150,14 @@ namespace ProcessCodeTranslator
             // This collects parameter symbols with "__param__" turned into "__". Code-sheet
             // symbols that match them are recorded in usedAndListedCode, and those symbols do not
             // get an extra ParameterAlias copy.
-            HashSet<string> HasSameRHS = new();
+            HashSet<string> parameterSymbols = new();
             foreach (var group in sumoCode.GroupNames)
             {
                 foreach (var codeLine in sumoCode.GetRange(group))
                 {
                     if (codeLine.GetProperty("$role") == "par")
                     {
-                        HasSameRHS.Add(codeLine.GetProperty("Symbol").Replace("__param__", "__"));
+                        parameterSymbols.Add(codeLine.GetProperty("Symbol").Replace("__param__", "__"));
                     }
                 }
             }
@@ -171,10 +171,10 @@ namespace ProcessCodeTranslator
                 {
                     if (codeLine.GetProperty("$sheet") == "Code")
                     {
-                        string haffadólag = codeLine.GetProperty("Symbol");
-                        if (HasSameRHS.Contains(haffadólag))
+                        string symbol = codeLine.GetProperty("Symbol");
+                        if (parameterSymbols.Contains(symbol))
                         {
-                            usedAndListedCode.Add(haffadólag);
+                            usedAndListedCode.Add(symbol);
                         }
                     }
                 }
@@ -201,11 +201,11 @@ namespace ProcessCodeTranslator
             {
                 foreach (var index in modelCodeCont[block_].Keys)
                 {
-                    var fft = modelCodeCont[block_][index]
+                    var checkParameters = modelCodeCont[block_][index]
                         .OfType<ICheckParameter>()
                          .ToArray();
 
-                    foreach (var parameter in fft)
+                    foreach (var parameter in checkParameters)
                     {
                         if (parameter.IsParamRole)
                         {
@@ -232,20 +232,20 @@ namespace ProcessCodeTranslator
 
             modelCodeCont["ParameterAlias"]["1"] = new();
 
-            foreach (var hq in listOfboth)
+            foreach (var paramCode in listOfboth)
             {
                 // Each parameter copy first goes back to its own block and section. Only copies
                 // whose name, with "param__" removed, was not found on the Code sheet also get a
                 // second copy in ParameterAlias/1.
-                modelCodeCont[hq.CodeLocation.Block][hq.CodeLocation.Section].Add(hq);
+                modelCodeCont[paramCode.CodeLocation.Block][paramCode.CodeLocation.Section].Add(paramCode);
 
-                string vnn = (hq.GetLHSIdentifiers().FirstOrDefault()?.CPPVariableName ?? "").Replace("param__", "");
-                if (!usedAndListedCode.Contains(vnn))
+                string variableName = (paramCode.GetLHSIdentifiers().FirstOrDefault()?.CPPVariableName ?? "").Replace("param__", "");
+                if (!usedAndListedCode.Contains(variableName))
                 {
-                    ISortableModelCode cf = create_param_block((ICheckParameter)hq, codelocation);
+                    ISortableModelCode cf = create_param_block((ICheckParameter)paramCode, codelocation);
                     if (cf == null)
                     {
-                        cf = create_param_modelcode((ICheckParameter)hq, codelocation);
+                        cf = create_param_modelcode((ICheckParameter)paramCode, codelocation);
                     }
 
                     if (cf != null)
