@@ -399,10 +399,10 @@ namespace ProcessCodeTranslator.SMT
                         {
                             List<ISortableModelCode> zerotimeSection = null;
                             {
-                                Dictionary<string, List<ISortableModelCode>> ztbu;
-                                if (container.ModelCodeCont.TryGetValue("ZeroTime", out ztbu))
+                                Dictionary<string, List<ISortableModelCode>> zeroTimeBlock;
+                                if (container.ModelCodeCont.TryGetValue("ZeroTime", out zeroTimeBlock))
                                 {
-                                    ztbu.TryGetValue("1", out zerotimeSection);
+                                    zeroTimeBlock.TryGetValue("1", out zerotimeSection);
                                 }
                             }
 
