@@ -159,12 +159,12 @@ namespace ModelCodeSorter
 		/// <summary>
 		/// Like the function node, but placed at the given code location.
 		/// </summary>
-		public ModelCodeSorter(string something, CodeLocation cl)
+		public ModelCodeSorter(string function, CodeLocation cl)
 		{
-			var musicman = new ModelCodeSorterFunction(something);
-			musicman.SetCodeLocation(cl);
-			_code = musicman;
-			_key = something;
+			var cb = new ModelCodeSorterFunction(function);
+			cb.SetCodeLocation(cl);
+			_code = cb;
+			_key = function;
 			_needsort = false;
 			Init();
 		}
