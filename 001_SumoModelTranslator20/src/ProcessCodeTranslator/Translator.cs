@@ -406,8 +406,8 @@ namespace ProcessCodeTranslator {
                 return;
             }
 
-            Stopwatch waiter = new Stopwatch();
-            waiter.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             GroupedList<SumoCode> expansionCache = new GroupedList<SumoCode>();
             // This count is the upper bound for the progress events published below.
             int totalUnitCount = PlantClass.GetUnitCount();
@@ -448,14 +448,14 @@ namespace ProcessCodeTranslator {
             // The handler is unsubscribed so that later expansions do not publish progress for
             // this run.
             EventAggregator.Instance.Unsubscribe(onTranslatorEvent);
-            waiter.Stop();
+            stopwatch.Stop();
             #endregion
 
             #region Debugging
             logger.LogInfo("SMT",
                 $"Cache hits, Lexer: {root.LexerCacheHits.ToString()}, pu symbol: {root.SymbolCacheHits.ToString()}");
             logger.LogInfo("SMT",
-                $"Expanded code count: {expansionCache.GroupCount.ToString()}, total code lines {expansionCache.TotalListCount.ToString()}, time: {waiter.ElapsedMilliseconds.ToString()}ms");
+                $"Expanded code count: {expansionCache.GroupCount.ToString()}, total code lines {expansionCache.TotalListCount.ToString()}, time: {stopwatch.ElapsedMilliseconds.ToString()}ms");
             #endregion
 
             // Collections run between phases so that the large expansion data can be reclaimed
