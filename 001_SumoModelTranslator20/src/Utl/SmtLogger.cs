@@ -70,14 +70,14 @@ namespace Utl
 				return;
 			}
 
-			(string traceMessage, string message) = PrepareMessage(logType, moduleName, args);
-			Trace.WriteLine(traceMessage);
-			if (LogToFile(message))
+			(string message, string traceMessage) = PrepareMessage(logType, moduleName, args);
+			Trace.WriteLine(message);
+			if (LogToFile(traceMessage))
 			{
 				return;
 			}
 
-			Console.WriteLine(message);
+			Console.WriteLine(traceMessage);
 		}
 
         private void Log1(string logType, string moduleName, params object[] args)
@@ -87,8 +87,8 @@ namespace Utl
                 return;
             }
 
-            (string traceMessage, string _) = PrepareMessage(logType, moduleName, args);
-            LogToFile(traceMessage);
+            (string message, string _) = PrepareMessage(logType, moduleName, args);
+            LogToFile(message);
         }
 
         private (string, string) PrepareMessage(string logType, string moduleName, params object[] args)
