@@ -16,8 +16,7 @@ namespace ProcessCodeReader
         {
             //default preprocessor setting
             ProcessCode processCode = new ProcessCode(null, false, cacheDir, installCacheDir);
-            var table = processCode.GetFirstTable(fileName, sheetName);
-            return table;
+            return processCode.GetFirstTable(fileName, sheetName);
         }
 
         public Dictionary<int, IList<ISumoCell>> GetTableCells(IEnumerable<ISumoCell> cells)

@@ -396,8 +396,7 @@ namespace ProcessCodeTranslator
                 {
                     return model_name;
                 }
-                string decfn = SumoStringBuilderCache.Acquire(16).Append("Sumo__").Append(rootName).Append("__").Append(model_name).Append("__").Append(fnName).GetStringAndRelease();
-                return decfn;
+                return SumoStringBuilderCache.Acquire(16).Append("Sumo__").Append(rootName).Append("__").Append(model_name).Append("__").Append(fnName).GetStringAndRelease();
             }
             foreach (string fn in functions)
             {

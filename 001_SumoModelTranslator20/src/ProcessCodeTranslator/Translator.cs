@@ -282,8 +282,7 @@ namespace ProcessCodeTranslator {
             SymbolExpander expander = new SymbolExpander(codeLine, modelController,
                 new StateVariableCalculator(Enumerable.Empty<SumoCode>(), modelController), rule);
 
-            ExpansionStatus result = expander.Expand(out expansion);
-            return result;
+            return expander.Expand(out expansion);
         }
 
         public IList<SumoCode> ExpandProperties(SumoCode codeLine, string modelId, string modelName, Rule rule,
@@ -291,8 +290,7 @@ namespace ProcessCodeTranslator {
             AddModelWithCheck(modelId, modelName);
             PropertyExpander expander = new PropertyExpander(modelController,
                 new DefaultPreProcessor(), rule, symbols);
-            var result = expander.ExpandAll(new List<SumoCode> { codeLine });
-            return result;
+            return expander.ExpandAll(new List<SumoCode> { codeLine });
         }
 
         public IList<SumoCode> GetModelCode(string modelName, string sheetName) {

@@ -320,8 +320,7 @@ namespace SumoModelTranslator20
                 }
                 CreateLoopExpressions();
             }
-            LeftHandSide lhs = new LeftHandSide(Symbol, this, Rules, this, VariableRole.SystemState, Unit);
-            return lhs;
+            return new LeftHandSide(Symbol, this, Rules, this, VariableRole.SystemState, Unit);
         }
 
         private SimpleAssignment GetEquilibriumAssignmentOf(ProcessUnit pUnit)

@@ -195,8 +195,7 @@ namespace SumoModelTranslator20
                 return new List<CodeLocation> { ToCodeLocation(codeLocations[0]) };
             }
 
-            var cls = codeLocations.Select(b => ToCodeLocation(b)).ToList();
-            return cls;
+            return codeLocations.Select(b => ToCodeLocation(b)).ToList();
         }
 
         private static CodeLocation ToCodeLocation(this string source)

@@ -87,8 +87,7 @@ namespace SumoModelTranslator20.ExcelIntegration
 
         internal static IList<ProcessCodeReader.SumoCode> ConvertToAttributes(UnitSetting us)
         {
-            var attributes = us.Attributes.Select(ToAttribute).ToList();
-            return attributes;
+            return us.Attributes.Select(ToAttribute).ToList();
         }
 
         private static ProcessCodeReader.SumoCode ToAttribute(Setting comSetting)
