@@ -67,13 +67,13 @@ namespace SumoModelTranslator20.ExcelIntegration
 
         internal static UnitSetting ConvertUnitSetting(object comObject)
         {
-            var us = comObject.GetType();
+            var ct = comObject.GetType();
 
             return new UnitSetting()
             {
-                Name = GetProperty<string>(us, "Name", comObject),
-                Attributes = ComCollectionToTypedList(GetProperty<object>(us, "Attributes", comObject), ConvertSetting),
-                Handlings = ComCollectionToTypedList(GetProperty<object>(us, "Handlings", comObject), ConvertSetting),
+                Name = GetProperty<string>(ct, "Name", comObject),
+                Attributes = ComCollectionToTypedList(GetProperty<object>(ct, "Attributes", comObject), ConvertSetting),
+                Handlings = ComCollectionToTypedList(GetProperty<object>(ct, "Handlings", comObject), ConvertSetting),
             };
         }
 
