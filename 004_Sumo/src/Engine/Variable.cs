@@ -91,7 +91,6 @@ namespace Sumo.Engine
 				return _sizeChanged;
 
 			int csize = OldSizes[0];
-			OldSizes[0] = csize;
 			_sizeChanged = GetCurrentSize(0) != csize;
 			_alreadyCheckedSize = true;
 			return _sizeChanged;
