@@ -60,8 +60,7 @@ namespace SumoOpc {
 
         public static (IError err, WrapperInstance winst) Connect(string configFile, string serverUrl) {
             try {
-                var x = RawConnect(configFile, serverUrl);
-                return x;
+                return RawConnect(configFile, serverUrl);
             }
             catch (Exception err) {
                 string _err = err.Message;
