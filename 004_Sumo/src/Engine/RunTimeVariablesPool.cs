@@ -170,8 +170,7 @@ namespace Sumo.Engine
 			get {
 				// A copy is returned so listeners can register or unregister while a notification
 				// loop runs.
-				List<ListenedVariable> ret = _listeners.Keys.ToList();
-				return ret;
+				return _listeners.Keys.ToList();
 			}
         }
         
