@@ -115,7 +115,7 @@ namespace Install
                 using (Graphics g = form.CreateGraphics())
                     try
                     {
-                        using (Font f = new Font("Segoe UI", form.ClientRectangle.Height * 0.63f * size * 0.01f))
+                        using (Font f = new Font("Segoe UI", form.ClientRectangle.Height * UsableHeight * size * 0.01f))
                         {
                             // Ratio of the measured "T" height to the em size, divided by 2.425.
                             // Displays where text measures taller therefore get proportionally
@@ -133,9 +133,9 @@ namespace Install
                     }
 
             if (UseCustomFont)
-                return new Font("Segoe UI", form.ClientRectangle.Height * 0.63f * size * 0.01f / FontScale);
+                return new Font("Segoe UI", form.ClientRectangle.Height * UsableHeight * size * 0.01f / FontScale);
 
-            return new Font(SystemFonts.DefaultFont.FontFamily, form.ClientRectangle.Height * 0.63f * size * 0.01f / FontScale);
+            return new Font(SystemFonts.DefaultFont.FontFamily, form.ClientRectangle.Height * UsableHeight * size * 0.01f / FontScale);
         }
 
         #endregion

@@ -45,7 +45,7 @@ namespace Install.Pages
         {
             // The area is split into 3.5 rows, with the two options in rows one and two and row
             // zero left empty.
-            float spaceH = _form.ClientRectangle.Height * 0.63f / (2 + 1.5f);
+            float spaceH = _form.ClientRectangle.Height * Utility.UsableHeight / (2 + 1.5f);
             float d = spaceH * 0.1f;
 
             float radioPosX = _form.ClientRectangle.Width * 0.4f;

@@ -120,12 +120,12 @@ namespace Install.Pages
 						// The figure travels from 5% of the width to 95% less its own width, so at
 						// 100% its right edge sits at 95%.
 						float x = _form.ClientRectangle.Width * 0.05f + space * ShownProgress * 0.01f;
-						float y = _form.ClientRectangle.Height * 0.63f - imageSize * 0.5f + du * imageSize * 0.1f;
+						float y = _form.ClientRectangle.Height * Utility.UsableHeight - imageSize * 0.5f + du * imageSize * 0.1f;
 						gr.DrawImage(image_start, x, y);
 						string itemProgress = ShownProgress.ToString("0") + "%";
 						SizeF sizeProgress = gr.MeasureString(itemProgress, fntContent);
 						// The percentage is centred under the figure, so it moves along with it.
-						gr.DrawString(itemProgress, fntContent, Utility.TextBrush, x + imageSize * 0.5f - sizeProgress.Width * 0.5f, _form.ClientRectangle.Height * 0.63f + 0.5f * imageSize);
+						gr.DrawString(itemProgress, fntContent, Utility.TextBrush, x + imageSize * 0.5f - sizeProgress.Width * 0.5f, _form.ClientRectangle.Height * Utility.UsableHeight + 0.5f * imageSize);
 					}
                 }
             }

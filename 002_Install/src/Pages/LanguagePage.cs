@@ -56,7 +56,7 @@ namespace Install.Pages
             // Langs holds a placeholder at index 0, so with 7 entries there are 6 real languages
             // in (7-2)/3+1 = 2 rows.
             Int32 rowCount = (Language.Langs.Length - 2 /*0th element is not a real language*/) / 3 + 1;
-            float areaHeight = _form.ClientRectangle.Height * 0.63f;
+            float areaHeight = _form.ClientRectangle.Height * Utility.UsableHeight;
             float itemHeight = areaHeight / rowCount;
             float delta = itemHeight / 8f;
             float xpad = (_form.ClientRectangle.Width - itemHeight * 3f) * 0.5f;

@@ -121,13 +121,13 @@ namespace Install.Pages
      // The figure moves right to left and the label shows 100 - ShownProgress, counting down as
      // files are removed.
      float px = _form.ClientRectangle.Width * 0.05f + (_form.ClientRectangle.Width * 0.9f - size) * (100 - ShownProgress) * 0.01f;
-     float py = _form.ClientRectangle.Height * 0.63f - size * 0.5f + ratio * size * 0.1f;
+     float py = _form.ClientRectangle.Height * Utility.UsableHeight - size * 0.5f + ratio * size * 0.1f;
 
      gr.DrawImage(bmp, px, py);
 
      string number = (100-ShownProgress).ToString("0") + "%";
      SizeF size2 = gr.MeasureString(number, content);
-     gr.DrawString(number, content, Utility.TextBrush, px + size * 0.5f - size2.Width * 0.5f, _form.ClientRectangle.Height * 0.63f + 0.5f * size);
+     gr.DrawString(number, content, Utility.TextBrush, px + size * 0.5f - size2.Width * 0.5f, _form.ClientRectangle.Height * Utility.UsableHeight + 0.5f * size);
 
     }
    }
