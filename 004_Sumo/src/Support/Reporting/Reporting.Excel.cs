@@ -619,8 +619,8 @@ namespace Sumo.Support.Reporting
             {
                 foreach (DocumentFormat.OpenXml.Spreadsheet.Cell cell in row.Elements<DocumentFormat.OpenXml.Spreadsheet.Cell>())
                 {
-                    string num = new string(cell.CellReference.Value.ToCharArray().Where(p => !char.IsDigit(p)).ToArray());
-                    cell.CellReference = num + ((int)row.RowIndex.Value);
+                    string columnName = new string(cell.CellReference.Value.ToCharArray().Where(p => !char.IsDigit(p)).ToArray());
+                    cell.CellReference = columnName + ((int)row.RowIndex.Value);
                 }
             }
             return rows;
