@@ -281,11 +281,11 @@ namespace Install
 			// then deletes the exe, Ionic.Zip.dll and the folder.
 			Exiting = true;
 			if (Utility.IsUninstaller() && !Utility.CommandUninstall && UninstallingPage.Instance.Progress >= 100) {
-				string psth = Path.GetDirectoryName(Application.ExecutablePath);
+				string exeDir = Path.GetDirectoryName(Application.ExecutablePath);
 				// Outside Windows there is no cmd.exe, and the uninstall has already deleted the running exe.
 				try {
 				Process.Start(new System.Diagnostics.ProcessStartInfo() {
-					Arguments = string.Format("/C choice /C Y /N /D Y /T 1 & Del \"{0}\" & Del \"{1}\" & RmDir \"{2}\"", Utility.GetShortName(Application.ExecutablePath), Path.Combine(Utility.GetShortName(psth), "Ionic.Zip.dll"), Utility.GetShortName(psth)),
+					Arguments = string.Format("/C choice /C Y /N /D Y /T 1 & Del \"{0}\" & Del \"{1}\" & RmDir \"{2}\"", Utility.GetShortName(Application.ExecutablePath), Path.Combine(Utility.GetShortName(exeDir), "Ionic.Zip.dll"), Utility.GetShortName(exeDir)),
 					WindowStyle = ProcessWindowStyle.Hidden,
 					CreateNoWindow = true,
 					FileName = "cmd.exe"
