@@ -112,13 +112,13 @@ namespace Install
 		}
 
 		public static string Entry(string target) {
-			return Entry2(target);
+			return EntryWithFallback(target);
 		}
 
 		/// <summary>
 		/// If a key is missing, it falls back to column 1 and then to the key itself.
 		/// </summary>
-		private static string Entry2(string target) {
+		private static string EntryWithFallback(string target) {
 			return _dict[CurrentLanguage].ContainsKey(target) ? _dict[CurrentLanguage][target] :
 						(_dict[Langs[1]].ContainsKey(target) ? _dict[Langs[1]][target] : target);
 		}
