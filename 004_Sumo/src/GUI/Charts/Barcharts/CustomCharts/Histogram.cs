@@ -196,7 +196,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
         /// </summary>
         public void Paint(Graphics gr, float X0, float Y0)
         {
-            SizeF stestF;
+            SizeF textSize;
             if (!_fast)
             {
                 foreach (HistoRow r in this.Rows)
@@ -230,16 +230,16 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
             // never divide by zero.
             if (Max <= Min) { Min = 0; Max = 1E-50;}
             
-            stestF = gr.MeasureString(Max.ToString(_yFormat), _font);
+            textSize = gr.MeasureString(Max.ToString(_yFormat), _font);
             
             
             // The left margin is the width of the widest Y label, taken as the formatted Max. The
             // vertical margin is 1.5 label heights.
-            PointF Offset = new System.Drawing.PointF(stestF.Width, stestF.Height * 1.5f);
+            PointF Offset = new System.Drawing.PointF(textSize.Width, textSize.Height * 1.5f);
             PointF size = new System.Drawing.PointF(this.Width - Offset.Y, this.Height - Offset.Y);
             _ldp.Init(X0 + Offset.X, Y0 + 2F * Offset.Y, size.X - Offset.X, size.Y - 2F * Offset.Y, 0, Min, this.Columns.Count, Max);
 
-            float thos_undefy = this.Height - Offset.Y;
+            float xAxleY = this.Height - Offset.Y;
 
             bool negative = false;
             // When the range crosses zero, the X axis moves up to the pixel row of value 0 instead
@@ -247,7 +247,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
             if (Min < 0 && Max >= 0)
             {
                 PointF w = _ldp.RealWorldCoord(0, 0);
-                thos_undefy = w.Y - Y0;
+                xAxleY = w.Y - Y0;
                 negative = true;
             }
 
@@ -258,15 +258,15 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
             _br.Color = _backColor;
             gr.FillRectangle(_br, 0, 0, Width, Height);
             _pn.Color = _foreColor;
-            XAxleY = thos_undefy;
+            XAxleY = xAxleY;
             
             gr.DrawLine(_pn, Offset.X, this.Height - Offset.Y / 2, Offset.X, Offset.Y);
-            gr.DrawLine(_pn, Offset.X, thos_undefy, this.Width - stestF.Width, thos_undefy);
+            gr.DrawLine(_pn, Offset.X, xAxleY, this.Width - textSize.Width, xAxleY);
             _pn.EndCap = LineCap.NoAnchor;
 
             _br.Color = _foreColor;
-            stestF = gr.MeasureString(this.YAxle, _font);
-            float h = stestF.Height;
+            textSize = gr.MeasureString(this.YAxle, _font);
+            float h = textSize.Height;
             gr.DrawString(this.YAxle, _font, _br, Offset.X, 0);
 
             float yg0 = (size.Y - Offset.Y * 2) / (float)sy;
@@ -304,8 +304,8 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                     float wy = _ldp.RealWorldCoord(0, (float)dwycur).Y - Y0;
                     gr.DrawLine(_pn, Offset.X - Offset.Y * 0.25f, wy, size.X, wy);
                     string str = dwycur.ToString(_yFormat);
-                    stestF = gr.MeasureString(str, _font);
-                    gr.DrawString(str, _font, _br, Offset.X - stestF.Width, wy - stestF.Height / 2);
+                    textSize = gr.MeasureString(str, _font);
+                    gr.DrawString(str, _font, _br, Offset.X - textSize.Width, wy - textSize.Height / 2);
                     dwycur += dwy;
 
                 }
@@ -320,8 +320,8 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
 
                     gr.DrawLine(_pn, Offset.X - Offset.Y * 0.25F, size.Y - yg0 * i, size.X, size.Y - yg0 * i);
                     string str = (Min + dwy * i).ToString(_yFormat);
-                    stestF = gr.MeasureString(str, _font);
-                    gr.DrawString(str, _font, _br, Offset.X - stestF.Width, size.Y - yg0 * i - stestF.Height / 2f);
+                    textSize = gr.MeasureString(str, _font);
+                    gr.DrawString(str, _font, _br, Offset.X - textSize.Width, size.Y - yg0 * i - textSize.Height / 2f);
                 }
             }
 
@@ -344,15 +344,15 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
             foreach (HistoColumn c in this.Columns)
             {
                 string s = DConv.LimitLength(gr, _font, c.Name, xs, "…");
-                stestF = gr.MeasureString(s, _font);
+                textSize = gr.MeasureString(s, _font);
                 _br.Color = _foreColor;
                 c.startX = Offset.X + clp * xs;
                 c.endX = Offset.X + clp * xs + xs;
-                gr.DrawString(s, _font, _br, Offset.X + clp * xs + xs / 2 - stestF.Width / 2, this.Height - stestF.Height);
+                gr.DrawString(s, _font, _br, Offset.X + clp * xs + xs / 2 - textSize.Width / 2, this.Height - textSize.Height);
                 gr.DrawLine(_pn, c.endX, size.Y - Offset.Y / 2, Offset.X + clp * xs + xs, size.Y + Offset.Y / 2);
                 if (negative)
                 {
-                    gr.DrawLine(_pn, (Offset.X + clp * xs + xs), thos_undefy - Offset.Y / 2, (Offset.X + clp * xs + xs), thos_undefy + Offset.Y / 2);
+                    gr.DrawLine(_pn, (Offset.X + clp * xs + xs), xAxleY - Offset.Y / 2, (Offset.X + clp * xs + xs), xAxleY + Offset.Y / 2);
                 }
 
                 // The bars in a group together use 90% of the column width, but a single bar is
@@ -371,12 +371,12 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                         {
                             if (height < 0)
                             {
-                                c.Areas[r] = new RectangleF(Offset.X + clp * xs + lastxdraw, thos_undefy, rwidth, -height);
+                                c.Areas[r] = new RectangleF(Offset.X + clp * xs + lastxdraw, xAxleY, rwidth, -height);
 
                             }
                             else
                             {
-                                c.Areas[r] = new RectangleF(Offset.X + clp * xs + lastxdraw, thos_undefy - height, rwidth, height);
+                                c.Areas[r] = new RectangleF(Offset.X + clp * xs + lastxdraw, xAxleY - height, rwidth, height);
 
                             }
                         }
