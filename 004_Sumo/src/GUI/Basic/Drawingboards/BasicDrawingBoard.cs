@@ -3402,11 +3402,11 @@ namespace Sumo.GUI.Basic.Drawingboards
             // are copied. Values are stored under their unqualified symbols, so they can be pasted
             // onto other units.
             string script = "SV";
-            var apie = _table.Project.Environment.UnitExpander.ExpandExpression(script, _table, null);
+            var stateVariables = _table.Project.Environment.UnitExpander.ExpandExpression(script, _table, null);
             IStringBuilder sbuilder = new StringBuilderWrap();
             ProjectXmlHelper.StartXmlTag(sbuilder, "copiedparams");
             sbuilder.Append(">\n");
-            foreach (var scode in apie)
+            foreach (var scode in stateVariables)
             {
                 string par = scode.GetProperty("Symbol");
                 string symb = HumanToAsciiConversion.SumoName(c, par, false);

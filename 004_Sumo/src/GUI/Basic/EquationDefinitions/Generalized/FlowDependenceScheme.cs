@@ -70,11 +70,11 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             {
                 string loc = "Codelocation(Integrated)";
                 string guardString = t.Chart.SumoName + " ifblock";
-                string eptav = $"{t.Chart.SumoName}_prop";
+                string proportionName = $"{t.Chart.SumoName}_prop";
                 string targetName = computedDependency.Calculated.GetElementCode(new List<string>(), false);
                 string measurementUnit = computedDependency.Calculated.GetMeasurementUnit();
-                string timedetCode = $"{eptav} * {computedDependency.Base.GetElementCode(new List<string>(), false)}";
-                pinfo.PlantwideParam.Add(PCTSourceCodeExtension.CreateSumoParameter(eptav, "0.5", "-", null));
+                string timedetCode = $"{proportionName} * {computedDependency.Base.GetElementCode(new List<string>(), false)}";
+                pinfo.PlantwideParam.Add(PCTSourceCodeExtension.CreateSumoParameter(proportionName, "0.5", "-", null));
 
                 pinfo.PlantwideCode.Add(PCTSourceCodeExtension.CreateSumoCode(targetName, guardString,
                     timedetCode, loc, measurementUnit, null, null));
