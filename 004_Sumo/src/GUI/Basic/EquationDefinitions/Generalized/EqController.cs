@@ -74,7 +74,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             // Width sums the three slots, 120 for the six inner margins and three widths of the
             // last measured "=" text; _textwidth is zero until the first Paint, so sizes before
             // painting come out short.
-            return new System.Drawing.SizeF((float)(0 + MV.GetElementSize().Width + CV.GetElementSize().Width + Controller.GetElementSize().Width + 120 + 3 * _textwidth), height);
+            return new System.Drawing.SizeF(0 + MV.GetElementSize().Width + CV.GetElementSize().Width + Controller.GetElementSize().Width + 120 + 3 * _textwidth, height);
         }
 
         public string GetMeasurementUnit()

@@ -44,7 +44,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             var lowerSize = Lower.GetElementSize();
             // 20 padding each side; for example slots 220 and 300 wide, both 220 high, give 340 by
             // 480.
-            return new System.Drawing.SizeF((float)(upperSize.Width > lowerSize.Width ? upperSize.Width : lowerSize.Width) + 40, upperSize.Height + lowerSize.Height + 40);
+            return new System.Drawing.SizeF((upperSize.Width > lowerSize.Width ? upperSize.Width : lowerSize.Width) + 40, upperSize.Height + lowerSize.Height + 40);
         }
 
         public string GetMeasurementUnit()

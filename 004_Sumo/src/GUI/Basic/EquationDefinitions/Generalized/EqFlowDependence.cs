@@ -59,7 +59,7 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Generalized
             float height = 220;
             // 40 covers the two inner margins; _textwidth is zero until the first Paint and then
             // tracks the translated text width.
-            return new System.Drawing.SizeF((float)(0 + Calculated.GetElementSize().Width + Base.GetElementSize().Width + 40 + _textwidth), height);
+            return new System.Drawing.SizeF(0 + Calculated.GetElementSize().Width + Base.GetElementSize().Width + 40 + _textwidth, height);
         }
 
         public string GetMeasurementUnit()

@@ -292,7 +292,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                 yg0 = (size.Y - Offset.Y * 2) / (float)sy;
             }
             #endregion
-            double dwy = (Max - Min) / (double)sy;
+            double dwy = (Max - Min) / sy;
 
             if (negative)
             {
@@ -359,7 +359,7 @@ namespace Sumo.GUI.Charts.Barcharts.CustomCharts
                 // never wider than half the column. The group is centred in the column.
                 float rwidth = (xs * 0.9F) / Rows;
                 if (rwidth > xs * 0.5F) { rwidth = xs * 0.5F; }
-                float lastxdraw = (float)((xs - rwidth * Rows) / 2F);
+                float lastxdraw = (xs - rwidth * Rows) / 2F;
                 foreach (HistoRow r in this.Rows)
                 {
                     if (r.Visible)
