@@ -16,8 +16,7 @@ namespace Sumo.GUI.Basic.DecimalControls
         /// </summary>
         public void SetHeightPreserveRato(int height)
         { 
-            int newwidth = Width * height / Height;
-            Width = newwidth;
+            Width = Width * height / Height;
             Height = height;
         }
 

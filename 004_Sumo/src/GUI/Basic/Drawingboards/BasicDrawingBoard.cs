@@ -3357,8 +3357,7 @@ namespace Sumo.GUI.Basic.Drawingboards
             if (cb_search.SelectedIndex >= 0)
             {
                 _ignoresearch = true;
-                string search = cb_search.Text;
-                SearchFor(search);
+                SearchFor(cb_search.Text);
                 _ignoresearch = false;
             }
         }

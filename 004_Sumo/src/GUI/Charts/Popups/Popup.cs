@@ -286,8 +286,7 @@ namespace Sumo.GUI.Charts.Popups {
                                     gr.DrawString(fv, this.Font, _br, rect, sf);
                                 }
 
-                                string fullval = sb.ToString();
-                                pe.FullValue = fullval;
+                                pe.FullValue = sb.ToString();
                                 pe.Unit = currentUnit;
 
                                 sf.Alignment = StringAlignment.Near;

@@ -48,10 +48,9 @@ namespace Sumo.GUI.Charts.Popups.Commands
 
         public override string Message()
         {
-            var lang = LanguageSupport.Instance();
             // Equal counts mean no popup was removed, only reordered, so the message names a
             // bring-to-front.
-            return lang.Translate(_newpopups.Count == _oldpopups.Count ? "@TR_GUI_UNDO_POPUPTOFOREGROUND" : "@TR_GUI_UNDO_CLOSEPOPUP");
+            return LanguageSupport.Instance().Translate(_newpopups.Count == _oldpopups.Count ? "@TR_GUI_UNDO_POPUPTOFOREGROUND" : "@TR_GUI_UNDO_CLOSEPOPUP");
         }
     }
 }

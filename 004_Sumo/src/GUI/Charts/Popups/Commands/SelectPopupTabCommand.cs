@@ -43,8 +43,7 @@ namespace Sumo.GUI.Charts.Popups.Commands
 
         public override string Message()
         {
-            var lang = LanguageSupport.Instance();
-            return lang.Translate("@TR_GUI_UNDO_SELECTPOPUPTAB");
+            return LanguageSupport.Instance().Translate("@TR_GUI_UNDO_SELECTPOPUPTAB");
         }
     }
 }
