@@ -114,7 +114,7 @@ namespace Sumo.GUI.Basic.VariableTrees
 
         private void SwitchToView(int newView) {
             // The full view is a custom panel, so switching to it again only repaints it.
-            if (this._currentView == 0 && newView == 0) {
+            if (this._currentView == _FullView && newView == _FullView) {
                 this.Refresh();
                 return;
             }
