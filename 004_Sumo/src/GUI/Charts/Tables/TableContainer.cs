@@ -1165,7 +1165,7 @@ namespace Sumo.GUI.Charts.Tables
       }
       // The drag position is kept at least 20 pixels right of the column start, so a column cannot
       // be sized below 20.
-      if (e.X > l + 20) _dragMid = e.X; else _dragMid = l + 20;
+      if (e.X > l + Constants.TableChart.MinColumnWidth) _dragMid = e.X; else _dragMid = l + Constants.TableChart.MinColumnWidth;
       Redraw = true;
     }
     private void MsMove_HeaderRowLineDrag(MouseEventArgs e)

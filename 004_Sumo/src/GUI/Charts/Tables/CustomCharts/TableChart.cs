@@ -442,7 +442,7 @@ namespace Sumo.GUI.Charts.Tables.CustomCharts
         /// </summary>
         public TableChartHitTestResult HitTest(Point p)
         {
-            if (p.X > this.UnitColumnXEnd + 5)
+            if (p.X > this.UnitColumnXEnd + Support.DataManipulation.Constants.TableChart.ColumnLineSelectRadius)
             {
                 return new TableChartHitTestResult(TableChartHitEnum.None, -1, -1);
             }
@@ -450,7 +450,7 @@ namespace Sumo.GUI.Charts.Tables.CustomCharts
             {
                 if (p.X <= this.NameWidth)
                 {
-                    if (p.X >= this.NameWidth - 5)
+                    if (p.X >= this.NameWidth - Support.DataManipulation.Constants.TableChart.ColumnLineSelectRadius)
                     {
                         return new TableChartHitTestResult(TableChartHitEnum.ColumnLine, -1, -1);
                     }
@@ -462,13 +462,13 @@ namespace Sumo.GUI.Charts.Tables.CustomCharts
                 }
                 else if (p.X >= this.UnitColumnXStart)
                 {
-                    if (p.X < this.UnitColumnXStart + 5)
+                    if (p.X < this.UnitColumnXStart + Support.DataManipulation.Constants.TableChart.ColumnLineSelectRadius)
                     {
                         // The band at the left edge of the unit column belongs to the last data
                         // column. It is -1 when there are no columns.
                         return new TableChartHitTestResult(TableChartHitEnum.ColumnLine, this.Columns.Count - 1, -1);
                     }
-                    if (p.X > this.UnitColumnXEnd - 5)
+                    if (p.X > this.UnitColumnXEnd - Support.DataManipulation.Constants.TableChart.ColumnLineSelectRadius)
                     {
                         return new TableChartHitTestResult(TableChartHitEnum.ColumnLine, this.Columns.Count, -1);
                     }
@@ -483,13 +483,13 @@ namespace Sumo.GUI.Charts.Tables.CustomCharts
                 {
                     if (x <= p.X && x + colt.ColumnWidth >= p.X)
                     {
-                        if (x >= p.X - 5)
+                        if (x >= p.X - Support.DataManipulation.Constants.TableChart.ColumnLineSelectRadius)
                         {
                             // The left edge of a column is treated as the right edge of the
                             // previous column.
                             return new TableChartHitTestResult(TableChartHitEnum.ColumnLine, ix - 1, -1);
                         }
-                        if (x + colt.ColumnWidth - 5 <= p.X)
+                        if (x + colt.ColumnWidth - Support.DataManipulation.Constants.TableChart.ColumnLineSelectRadius <= p.X)
                         {
                             return new TableChartHitTestResult(TableChartHitEnum.ColumnLine, ix, -1);
                         }
