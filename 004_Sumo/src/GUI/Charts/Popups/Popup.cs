@@ -168,7 +168,7 @@ namespace Sumo.GUI.Charts.Popups {
 
             // The shadow goes first, 4 px down and right, so the body covers all of it but the
             // offset edges.
-            gr.FillRectangle(_br, x + 4, y + 4, this.Size.Width, h);
+            gr.FillRectangle(_br, x + Constants.Popup.ShadowDist, y + Constants.Popup.ShadowDist, this.Size.Width, h);
             _br.Color = this.BackColor;
             gr.FillRectangle(_br, x, y, this.Size.Width, h);
             _tmprec[0] = this.LastBoundaries = new RectangleF(x, y, this.Size.Width, _buttonYstart);
@@ -317,7 +317,7 @@ namespace Sumo.GUI.Charts.Popups {
 
             // The close icon fills the 16x16 top-right corner; CalculateSizes keeps the title
             // clear of it.
-            gr.DrawImage(Support.DataManipulation.ImageCache.ClosePopup, x + Size.Width - 16, y, 16, 16);
+            gr.DrawImage(Support.DataManipulation.ImageCache.ClosePopup, x + Size.Width - Constants.Popup.CloseButtonSize, y, Constants.Popup.CloseButtonSize, Constants.Popup.CloseButtonSize);
             
 
             i = 0;
@@ -529,7 +529,7 @@ namespace Sumo.GUI.Charts.Popups {
 
             sz = TextRenderer.MeasureText(this.Title, this.TitleFont);
             // The extra 16 px keep the title clear of the close icon.
-            dummy = sz.Width + 16;
+            dummy = sz.Width + Constants.Popup.CloseButtonSize;
             if (dummy > w)
                 w = dummy;
             h = h + sz.Height;
