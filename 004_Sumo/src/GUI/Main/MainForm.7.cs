@@ -1,8 +1,0 @@
-using System.Windows.Forms;
-
-namespace Sumo.GUI.Main
-{
-    internal partial class MainForm : Form
-    {
-    }
-}
