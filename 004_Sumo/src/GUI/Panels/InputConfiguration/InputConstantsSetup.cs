@@ -1021,21 +1021,21 @@ namespace Sumo.GUI.Panels.InputConfiguration
                 Sumo.Support.Logging.SumoLogger.LogDebug(LogCategory.GUI_OPERATION, "RESIZE: input constants");
                 // The scroll range is the chooser's estimated height minus its visible height,
                 // floored at 0. An estimate of 500 with 210 visible allows 290.
-                float pnler = this.ml_chooser.EstimatedHeight - this.ml_chooser.Height;
-                if (pnler < 0)
+                float scrollRange = this.ml_chooser.EstimatedHeight - this.ml_chooser.Height;
+                if (scrollRange < 0)
                 {
-                    pnler = 0;
+                    scrollRange = 0;
                 }
 
                 // When the range shrinks below the current position, the position is pulled back
                 // to the new end.
-                if (pnler < this.pn_left.VerticalScrollBar.Value)
+                if (scrollRange < this.pn_left.VerticalScrollBar.Value)
                 {
-                    this.pn_left.VerticalScrollBar.Value = pnler;
-                    this.ml_chooser.ScrollUp = pnler;
+                    this.pn_left.VerticalScrollBar.Value = scrollRange;
+                    this.ml_chooser.ScrollUp = scrollRange;
                 }
 
-                this.pn_left.VerticalScrollBar.PreferredMaximum = pnler;
+                this.pn_left.VerticalScrollBar.PreferredMaximum = scrollRange;
                 this.pn_left.VerticalScrollBar.ViewArea = this.ml_chooser.Height;
                 this.pn_left.VerticalScrollBar.Refresh();
             }
