@@ -1365,16 +1365,16 @@ internal class ReportProject : IDisposable
             title = title.Substring(0, 25);
         }
 
-        string tooren_title = title.ToLowerInvariant();
-        if (_tabnumbers.ContainsKey(tooren_title))
+        string lowerTitle = title.ToLowerInvariant();
+        if (_tabnumbers.ContainsKey(lowerTitle))
         {
 
 
-            return string.Format("{0} ({1})", title, ++_tabnumbers[tooren_title]);
+            return string.Format("{0} ({1})", title, ++_tabnumbers[lowerTitle]);
         }
         else
         {
-            _tabnumbers[tooren_title] = 1;
+            _tabnumbers[lowerTitle] = 1;
         }
         return title;
 
