@@ -344,7 +344,6 @@ namespace Sumo.GUI.Panels.InputConfiguration
                 {
                     return;
                 }
-                DyTabControl ctlTab = tablCtl;
                 string s1 = LanguageSupport.Instance().Translate("@TR_INPUTSETUP_LABEL_TITLE_CONSTANTS");
                 string s2 = LanguageSupport.Instance().Translate("@TR_INPUTSETUP_LABEL_TITLE_DYNAMICS");
                 int t1;
@@ -361,7 +360,7 @@ namespace Sumo.GUI.Panels.InputConfiguration
                         : (int)DySelected.Hovered;
                 else
                     t2 = (int)DySelected.Selected;
-                ctlTab.DrawDoubleButton(s1, s2, (DySelected)t1, (DySelected)t2, e);
+                tablCtl.DrawDoubleButton(s1, s2, (DySelected)t1, (DySelected)t2, e);
                 e.CustomDraw = true;
             }
         }
