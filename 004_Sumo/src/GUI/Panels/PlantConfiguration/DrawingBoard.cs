@@ -301,8 +301,8 @@ namespace Sumo.GUI.Panels.PlantConfiguration
             {
                 // Splitters are restored only when a project is present. Otherwise the designer's
                 // 0.5 stays.
-                fp.HorizontalSplit = (float)_table.Project.HorizontalSplitterPercentagle;
-                fp.VerticalSplit = (float)_table.Project.VerticalSplitterPercentagle;
+                fp.HorizontalSplit = _table.Project.HorizontalSplitterPercentagle;
+                fp.VerticalSplit = _table.Project.VerticalSplitterPercentagle;
             }
 
             _categoryClosed.Clear();
