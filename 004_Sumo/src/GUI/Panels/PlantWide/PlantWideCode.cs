@@ -316,7 +316,7 @@ namespace Sumo.GUI.Panels.PlantWide
           return;
         }
 
-        PointF pt = pn.PlantView.TableCoords((int) e.X,(int) e.Y);
+        PointF pt = pn.PlantView.TableCoords(e.X, e.Y);
         // A connector under the cursor takes precedence over a unit. A multi-selection is dragged
         // as a group, otherwise only the single selection is dragged.
         if (pn.PlantView.SelectConnector(pt.X, pt.Y) != null)
