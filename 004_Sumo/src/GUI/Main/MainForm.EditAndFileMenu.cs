@@ -273,7 +273,7 @@ namespace Sumo.GUI.Main
                 
                 this.Invoke((MethodInvoker)(() => setProjectNameInTitle(_currentProject.Name)));
 
-                _currentProject.Ev_LoadingEvent("Setting Tabs", 49);
+                _currentProject.Ev_LoadingEvent("Setting Tabs", Constants.Loading.SetTabs);
 
                 _table = _currentProject.Plant;
                 this.Invoke((MethodInvoker)delegate { mi_showProcUnitnames.Checked = SumoSettings.WorkingTableSettings.ShowProcUnitNames;
@@ -281,7 +281,7 @@ namespace Sumo.GUI.Main
                     setProjectToTabs(_currentProject); });
                 this._firstSave = false;
 
-                _currentProject.Ev_LoadingEvent("Setting Charts", 50);
+                _currentProject.Ev_LoadingEvent("Setting Charts", Constants.Loading.SetCharts);
                 this.Invoke((MethodInvoker)delegate
                 {
                     foreach (OutputTab ot in _currentProject.Results.Outputs)
@@ -383,7 +383,7 @@ namespace Sumo.GUI.Main
                             // is loaded instead.
                             if (!_currentProject.IsPlantModified)
                             {
-                                _currentProject.Ev_LoadingEvent("Loading Model DLL", 51);
+                                _currentProject.Ev_LoadingEvent("Loading Model DLL", Constants.Loading.LoadModelDLLStart);
                                 _engine.LoadModel(_currentProject.ModelDllPath, _currentProject.Plant);
                             }
                             else
@@ -416,7 +416,7 @@ namespace Sumo.GUI.Main
                         if (_currentProject.ErrorManager.ErrorsList.Count > 0)
                         {
                             _firstbuild = true;
-                            _currentProject.Ev_LoadingEvent("Populating error board", 98);
+                            _currentProject.Ev_LoadingEvent("Populating error board", Constants.Loading.PopulateErrorBoard);
 
                             _errorpanel.PopulateProjectInfo(_currentProject);
                             _errorpanel.Show();
@@ -481,7 +481,7 @@ namespace Sumo.GUI.Main
                     _currentProject.IsProjectModified = false;
                     setProjectNameInTitle(_currentProject.Name);
 
-                    _currentProject.Ev_LoadingEvent("Load finished", 100);
+                    _currentProject.Ev_LoadingEvent("Load finished", Constants.Loading.LoadingFinished);
 
                     // The autosave is offered only if its timestamp is later than the project
                     // file's write time, which was recorded before loading began. The default
@@ -518,7 +518,7 @@ namespace Sumo.GUI.Main
 
                 }
                 else
-                    _currentProject.Ev_LoadingEvent("Load finished", 100);
+                    _currentProject.Ev_LoadingEvent("Load finished", Constants.Loading.LoadingFinished);
 
 
                 
@@ -567,7 +567,7 @@ namespace Sumo.GUI.Main
                     _currentProject?.ErrorManager.ErrorsList.Add(new BasicError(BasicErrorTypes.Error, ex.Message,
                                                                                ex.StackTrace, 999999));
 
-                _currentProject?.Ev_LoadingEvent("Load aborted", 100);
+                _currentProject?.Ev_LoadingEvent("Load aborted", Constants.Loading.LoadingFinished);
                 if (!SumoSettings.GUISettings.PullExamples)
                 {
                     SumoMessageBox.Show("Unable to open project:\n\n" + ex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);

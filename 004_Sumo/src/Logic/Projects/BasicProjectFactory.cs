@@ -5,6 +5,7 @@ namespace Sumo.Logic.Projects
     using System.IO;
     using Support.Initialization;
     using Support.Conversion;
+    using Support.DataManipulation;
     using Sumo.Support.Logging;
     using Sumo.Logic.Projects.V1;
     /// <summary>
@@ -66,7 +67,7 @@ namespace Sumo.Logic.Projects
             // projectforloading must not be null here, because it is used without a check.
             if (!SumoFileHandler.Exists(projectFilePath))
             {
-                projectforloading.Ev_LoadingEvent("Load aborted", 100);
+                projectforloading.Ev_LoadingEvent("Load aborted", Constants.Loading.LoadingFinished);
                 return null;
             }
 
@@ -74,7 +75,7 @@ namespace Sumo.Logic.Projects
             if (project == null)
             {
                 SumoLogger.LogError(LogCategory.PROJECT, "Error during instantiate project");
-                if (projectforloading != null) projectforloading.Ev_LoadingEvent("Load aborted", 100);
+                if (projectforloading != null) projectforloading.Ev_LoadingEvent("Load aborted", Constants.Loading.LoadingFinished);
                 return null;
             }
             
@@ -82,7 +83,7 @@ namespace Sumo.Logic.Projects
             // from earlier calls stay in the list.
             if (!project.Open(projectFilePath, this.Environment, _basicProjectErrorManager))
             {
-                if (projectforloading != null) projectforloading.Ev_LoadingEvent("Load aborted", 100);
+                if (projectforloading != null) projectforloading.Ev_LoadingEvent("Load aborted", Constants.Loading.LoadingFinished);
                 return null;
             }
             _extractedProjects.Add(project);
@@ -95,10 +96,10 @@ namespace Sumo.Logic.Projects
         /// </summary>
         protected virtual BasicProject Load(string projectFilePath, BasicProject projectforloading)
         {
-            projectforloading.Ev_LoadingEvent("Generating Project directory", 1);
+            projectforloading.Ev_LoadingEvent("Generating Project directory", Constants.Loading.CreateProjectDirectory);
             string directory = projectforloading.ProjectDataPath;
                        
-            projectforloading.Ev_LoadingEvent("Extracting data", 2);
+            projectforloading.Ev_LoadingEvent("Extracting data", Constants.Loading.ExtractDataStart);
             if (!this._packager.ExtractArchive(projectFilePath, directory, projectforloading))
                 return null;
             string pname = Path.GetFileNameWithoutExtension(projectFilePath);
@@ -107,7 +108,7 @@ namespace Sumo.Logic.Projects
             // Old templates are replaced before the data path is set, so this works on the path
             // taken from the loading project's existing ProjectDataPath.
             HackToChangeOldPlantWideTemplate(project, project.GetPlantWideCodeFilePathInvariant());
-            projectforloading.Ev_LoadingEvent("Setting Data path", 43);
+            projectforloading.Ev_LoadingEvent("Setting Data path", Constants.Loading.SetDataPath);
             project.SetProjectDataPath(directory);
             // EncryptedPlantwide stays true only when a plant-wide code file exists after the
             // template replacement.

@@ -213,7 +213,7 @@ namespace Sumo.Logic.Projects
                 try
                 {
                     if (_projectevents != null)
-                        _projectevents.Ev_LoadingEvent(null, e.EntriesExtracted * 40 / ((ZipProgressEventArgs)e).EntriesTotal + 2);
+                        _projectevents.Ev_LoadingEvent(null, e.EntriesExtracted * Constants.Loading.ExtractDataLength / ((ZipProgressEventArgs)e).EntriesTotal + Constants.Loading.ExtractDataStart);
                     _lastentry = e.EntriesExtracted;
                 }
                 catch (Exception)

@@ -247,7 +247,7 @@ namespace Sumo.Logic.Projects.V1
 
             ErrorManager = errorManager;
             
-            Ev_LoadingEvent("Initializing project", 44);
+            Ev_LoadingEvent("Initializing project", Constants.Loading.InitializeProject);
             InitProject();
 
             if (!OpenWithLoader(projectFilePath,_env))
