@@ -819,7 +819,7 @@ namespace Sumo.GUI.Panels.OutputConfiguration
 				this.Refresh();
 			}
 
-			else if (e.KeyChar == (char)27)
+			else if (e.KeyChar == Constants.Keys.Esc)
 			{
 				tb_renametab.Visible = false;
 				e.Handled = true;

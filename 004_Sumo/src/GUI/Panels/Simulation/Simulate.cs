@@ -1585,7 +1585,7 @@ namespace Sumo.GUI.Panels.Simulation {
                 e.Handled = true;
                 tb_renametab.Visible = false;
                 _context.RefreshButtons();
-            } else if (e.KeyChar == (char)27) {
+            } else if (e.KeyChar == Constants.Keys.Esc) {
                 // escape
                 tb_renametab.Visible = false;
                 e.Handled = true;
