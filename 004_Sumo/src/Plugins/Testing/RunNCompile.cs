@@ -1,6 +1,7 @@
 using Sumo.GUI.Main;
 using Sumo.Logic.Projects.V1;
 using Sumo.Plugins.Interfaces;
+using Sumo.Support.DataManipulation;
 using Sumo.Support.EventArguments;
 using Sumo.Support.Initialization;
 using System;
@@ -66,7 +67,7 @@ namespace Sumo.Plugins.Testing
         public void _project_LoadingEvent(object sender, ProgressEventArgs e)
         {
             // Only a progress of exactly 100 unregisters the handler.
-            if (e.Progress == 100)
+            if (e.Progress == Constants.Loading.LoadingFinished)
             {
                 
                 _project.LoadingEvent.Unregister(_project_LoadingEvent);

@@ -630,7 +630,7 @@ namespace Sumo.Plugins.Testing
 		public void _project_LoadingEvent(object sender, ProgressEventArgs e)
 		{
 			//100 DONE
-			if (e.Progress == 100)
+			if (e.Progress == Constants.Loading.LoadingFinished)
 			{
 				bool ok = true;
 				SumoLogger.XLSXLibLogger.LogInfo("TESTING", "EV: project loaded");
