@@ -294,7 +294,7 @@ namespace Sumo.GUI.Main
                 if (_currentProject.SystemCodeMD5Check != _systemcode.MD5Check)
                 {
                     _currentProject.SystemCodeMD5Check = _systemcode.MD5Check;
-                    _currentProject.ErrorManager.AddError(BasicErrorTypes.Info,LanguageSupport.Instance().Translate("@PROJECTISSUES_SYSTEMCODE_CHANGED"),LanguageSupport.Instance().Translate("@PROJECTISSUES_SYSTEMCODE_CHANGED_SUGGESTION"),110);
+                    _currentProject.ErrorManager.AddError(BasicErrorTypes.Info,LanguageSupport.Instance().Translate("@PROJECTISSUES_SYSTEMCODE_CHANGED"),LanguageSupport.Instance().Translate("@PROJECTISSUES_SYSTEMCODE_CHANGED_SUGGESTION"),Constants.IssuePriorities.SystemCode);
 
                 }
 
@@ -305,7 +305,7 @@ namespace Sumo.GUI.Main
                 {
                     _currentProject.PlantwideMD5 = DConv.MD5ofFile(_currentProject.GetPlantWideCodeFilePathInvariant());
                     _currentProject.IsPlantModified = true;
-                    _currentProject.ErrorManager.AddError(BasicErrorTypes.Info,LanguageSupport.Instance().Translate("@PROJECTISSUES_PLANTWIDECODE_CHANGED"),"",10);
+                    _currentProject.ErrorManager.AddError(BasicErrorTypes.Info,LanguageSupport.Instance().Translate("@PROJECTISSUES_PLANTWIDECODE_CHANGED"),"",Constants.IssuePriorities.PlantWide);
 
                 }
                 if (Directory.Exists(Path.Combine(_currentProject.ProjectDataPath, "Attachments")))
@@ -347,7 +347,7 @@ namespace Sumo.GUI.Main
                                         {
                                             if (DConv.MD5ofFile(pu.Shared.ExcelFile) != activeCodeInZipMD5)
                                             {
-                                                _currentProject.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_CUSTOM_PROCESS_CODE_FOUND"), pu.Shared.ExcelFile, 100);
+                                                _currentProject.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_CUSTOM_PROCESS_CODE_FOUND"), pu.Shared.ExcelFile, Constants.IssuePriorities.ProcUnit);
                                             }
                                             altered.Add(pu.Shared.ExcelFile);
                                         }

@@ -927,7 +927,7 @@ namespace Sumo.Logic.Plants
                 if (Shared.MD5Check != md5check)
                 {
                     _parent.IncompatibleLoad = true;
-                    _parent.Project.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_PROCESSUNIT_CHANGED", new string[] { Shared.CompName + " - " + _name }), LanguageSupport.Instance().Translate("@PROJECTISSUES_PROCESSUNIT_CHANGED_SUGGESTION"), 100);
+                    _parent.Project.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_PROCESSUNIT_CHANGED", new string[] { Shared.CompName + " - " + _name }), LanguageSupport.Instance().Translate("@PROJECTISSUES_PROCESSUNIT_CHANGED_SUGGESTION"), Constants.IssuePriorities.ProcUnit);
                 }
                 // There are two position formats. An older left/top pair is used first; if centerx
                 // is also present, it overrides it.
@@ -1108,7 +1108,7 @@ namespace Sumo.Logic.Plants
                                 }
                                 catch (Exception ex)
                                 {
-                                    _parent.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE", new string[] { _name, LanguageSupport.Instance().Translate(ex.Message) }), LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE_SUGGESTION"), 5);
+                                    _parent.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE", new string[] { _name, LanguageSupport.Instance().Translate(ex.Message) }), LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE_SUGGESTION"), Constants.IssuePriorities.InputData);
                                 }
                                 break;
                             }

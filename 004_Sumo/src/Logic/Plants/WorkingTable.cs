@@ -1219,7 +1219,7 @@ namespace Sumo.Logic.Plants
 							BasicErrorTypes.Error,
 							LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE", Plantwide.Name, LanguageSupport.Instance().Translate(tab.LastError)),
 							LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE_SUGGESTION"),
-							5);
+							Constants.IssuePriorities.InputData);
 						continue;
 					}
 					else
@@ -1264,7 +1264,7 @@ namespace Sumo.Logic.Plants
 								BasicErrorTypes.Error,
 								LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE", "Plant", LanguageSupport.Instance().Translate(tab.LastError)),
 								LanguageSupport.Instance().Translate("@PROJECTISSUE_DYNAMICDATALOADFAILURE_SUGGESTION"),
-								5);
+								Constants.IssuePriorities.InputData);
 						}
 					}
 				}
@@ -1593,7 +1593,7 @@ namespace Sumo.Logic.Plants
 				if (ProjectXmlHelper.ReadParamString(node, "md5check", "") != _model.MD5Check)
 				{
 					this.IncompatibleLoad = true;
-					_project.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_MODEL_CHANGED", name), LanguageSupport.Instance().Translate("@PROJECTISSUES_MODEL_CHANGED_SUGGESTION"), 105);
+					_project.ErrorManager.AddError(BasicErrorTypes.Info, LanguageSupport.Instance().Translate("@PROJECTISSUES_MODEL_CHANGED", name), LanguageSupport.Instance().Translate("@PROJECTISSUES_MODEL_CHANGED_SUGGESTION"), Constants.IssuePriorities.Model);
 				}
 
 				// The error key changes only after the lookup and the MD5 comparison succeed, so a

@@ -452,7 +452,7 @@ namespace Sumo.GUI.Panels.PlantWide
             default:
               _table.Project.ErrorManager.AddError(BasicErrorTypes.Error, LanguageSupport.Instance().
                   Translate("@PROJECTISSUES_UNKNOWNPLANTWIDE", childNode.Name),
-                  LanguageSupport.Instance().Translate("@PROJECTISSUES_UNKNOWNPLANTWIDE_SUGGESTION"), 10);
+                  LanguageSupport.Instance().Translate("@PROJECTISSUES_UNKNOWNPLANTWIDE_SUGGESTION"), Constants.IssuePriorities.PlantWide);
               break;
           }
         } catch (Exception exc)
@@ -465,7 +465,7 @@ namespace Sumo.GUI.Panels.PlantWide
             title = tab.Title;
             tc.TabPages.Remove(tab);
           }
-          _table.Project.ErrorManager.AddError(BasicErrorTypes.Error, string.Format("could not load {0} in plantwide", title), "",10);
+          _table.Project.ErrorManager.AddError(BasicErrorTypes.Error, string.Format("could not load {0} in plantwide", title), "",Constants.IssuePriorities.PlantWide);
           SumoLogger.LogException(exc);
         }
       }
