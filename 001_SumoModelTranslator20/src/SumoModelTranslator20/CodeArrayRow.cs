@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
 
 using SumoModelTranslator20.Interfaces;
 
@@ -43,9 +42,9 @@ namespace SumoModelTranslator20 {
                 {
                     expressionIndexer = new string(child.Remove(child.IndexOf("(")).Trim().ToArray());
 
-                    string[] expressionInterval = Regex.Split(child.Substring(child.IndexOf("("), child.Length - child.IndexOf("("))
+                    string[] expressionInterval = StringExtensions.IndexRangeSeparator.Split(child.Substring(child.IndexOf("("), child.Length - child.IndexOf("("))
                                                               .Replace("(", string.Empty).Replace(")", string.Empty)
-                                                              .Trim(), "(?<![A-Za-z_])to(?![A-Za-z_])");
+                                                              .Trim());
                     expressionFrom = expressionInterval[0].Trim();
                     expressionTo = expressionInterval[1].Trim();
                 }

@@ -34,6 +34,11 @@ namespace SumoModelTranslator20
         private static Regex SafeFileName = new Regex(@"[^a-zA-Z0-9\\/#]", RegexOptions.Compiled);
 
         /// <summary>
+        /// The "to" between the bounds of an index range, when it is not part of an identifier.
+        /// </summary>
+        public static readonly Regex IndexRangeSeparator = new Regex("(?<![A-Za-z_])to(?![A-Za-z_])", RegexOptions.Compiled);
+
+        /// <summary>
         /// Determines if source is array.
         /// </summary>
         /// <param name="source">Source string.</param>
@@ -75,7 +80,7 @@ namespace SumoModelTranslator20
         public static Tuple<string, string> ToArrayIndexRange(this string source)
         {
             // A "to" is replaced only when it is not part of an identifier.
-            source = Regex.Replace(source, "(?<![A-Za-z_])to(?![A-Za-z_])", ",");
+            source = IndexRangeSeparator.Replace(source, ",");
             var rawIndexParts = source.Split(",()".ToCharArray())
                 .Where(p => !string.IsNullOrWhiteSpace(p))
                 .Reverse()
