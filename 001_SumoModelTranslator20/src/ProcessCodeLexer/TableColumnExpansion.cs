@@ -27,9 +27,7 @@ namespace ProcessCodeLexer
             {
                 for (int i = ruleFunctions.Count - 1; i >= 0; i--)
                 {
-                    var entry = ruleFunctions[i];
-                    var paren = entry.IndexOf('(');
-                    if ((paren < 0 ? entry : entry.Substring(0, paren)).Trim() == fnIdentified)
+                    if (RuleFunctionCatalog.ExtractFnName(ruleFunctions[i]) == fnIdentified)
                     {
                         ruleFunctions.RemoveAt(i);
                     }
