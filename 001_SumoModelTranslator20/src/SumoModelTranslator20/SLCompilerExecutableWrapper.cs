@@ -17,7 +17,7 @@ namespace SumoModelTranslator20
             String result;
             try
             {
-                Environment.CurrentDirectory = PlantFactory21.GetBuildPath();
+                Environment.CurrentDirectory = _buildPath;
                 var runner = new ExternalRunner(Path.Combine(PlantFactory21.GetInstallPath(), "slcompiler.exe"));
                 runner.AddArg(_inFile);
                 runner.AddArg("-srcdir");
