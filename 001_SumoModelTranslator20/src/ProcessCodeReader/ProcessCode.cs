@@ -86,9 +86,6 @@ namespace ProcessCodeReader
                 WriteLog( fileName );
 
                 var workbookPart    = document.WorkbookPart;
-                var code            = new SourceCode( fileName, preProcessor: preProcessor );
-                // Stores an empty SourceCode for the file even though only a table is returned.
-                project[fileName]   = code;
 
                 SumoStringBuilderCache.Acquire(16);
                 var sheet = workbookPart.Workbook.Descendants<Sheet>().FirstOrDefault( s => sheetName == (string)s.Name 

@@ -25,6 +25,18 @@ namespace Program.Tests.Translator
         }
 
         [Fact]
+        public void Reading_the_first_table_keeps_the_source_code_already_loaded()
+        {
+            var processCode = new ProcessCode(null, false, CacheDir, "");
+            processCode.GetSourceCode(TranslatorData.Plant);
+
+            processCode.GetFirstTable(TranslatorData.Plant, "Unit");
+
+            var line = Assert.Single(processCode.GetSourceCode(TranslatorData.Plant).GetCode("Unit"));
+            Assert.Equal("Plant1", line.GetProperty("Symbol"));
+        }
+
+        [Fact]
         public void Cells_group_by_header_row_and_the_name_row_of_a_later_table_is_left_out()
         {
             // Table 1: name row 1, header row 2, data rows 3-4. Table 2: name row 6, header row 7.
