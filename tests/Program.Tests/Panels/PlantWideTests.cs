@@ -119,6 +119,26 @@ namespace Program.Tests.Panels
         });
 
         [Fact]
+        public void Undoing_an_added_mark_after_its_removal_was_undone_unmarks_the_port() => Ui.Run(() =>
+        {
+            ProcUnit t1 = _host.Add("tank");
+            GeneralEquationTab tab = FromScheme("SRT");
+            IEqMark controlled = tab.Chart.Marks.Keys.Single();
+            var port = new EqUnitOrPort(t1.DisplayPort, null, tab.Chart);
+            var add = new AddMarkCommand(_host.Project, port, controlled, tab.Chart);
+            add.Execute();
+            var remove = new RemoveMarkCommand(_host.Project, port, controlled, tab.Chart);
+            remove.Execute();
+            remove.Undo();
+
+            add.Undo();
+
+            Assert.Empty(tab.Chart.Marks[controlled]);
+            Assert.Empty(port.Marks);
+            Assert.Equal(Markable_e.Disabled, controlled.Markable(port));
+        });
+
+        [Fact]
         public void Saved_choice_is_found_in_a_later_group_of_the_same_name()
         {
             var vc = new Sumo.Support.DataManipulation.VariableChoices("Variable", false, s => { }, null, () => { });

@@ -43,6 +43,16 @@ namespace Sumo.GUI.Basic.EquationDefinitions.Commands
 
         public override void Undo()
         {
+            // The mark on the target may be a clone that a removal's Undo attached in place of
+            // _mark, so the one in the list now is looked up.
+            foreach (IEqMark m in _tab.Marks[_prototype])
+            {
+                if (m.AttachedTo == _target)
+                {
+                    _mark = m;
+                    break;
+                }
+            }
             // Detaches before removing from the list so the marked element loses its reference
             // too.
             _mark.Detach();
