@@ -111,6 +111,27 @@ namespace Program.Tests.Charts
         }
 
         [Fact]
+        public void Axes_dialog_keeps_fixed_and_automatic_x_limits_as_the_chart_has_them()
+        {
+            using (var p = new ChartProject())
+            {
+                var tab = new TimeChartTab(p.Project, 10);
+                var c = tab.Chart.Chart;
+                c.AutoXMin = AutoMode.None;
+                c.AutoXMax = AutoMode.Growing;
+                c.MinX = 2;
+
+                using (var dialog = new AxesConfiguration())
+                {
+                    dialog.ApplyChart(c, InitialPage.Axes);
+                    Assert.Equal(AutoMode.None, dialog.ModifiedChart.AutoXMin);
+                    Assert.Equal(2, dialog.ModifiedChart.MinX);
+                    Assert.Equal(AutoMode.Growing, dialog.ModifiedChart.AutoXMax);
+                }
+            }
+        }
+
+        [Fact]
         public void A_cloned_XYChart_keeps_its_measured_line_and_points()
         {
             using (var p = new ChartProject())

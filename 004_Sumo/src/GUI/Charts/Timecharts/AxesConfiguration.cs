@@ -69,11 +69,11 @@ internal class AxesConfiguration : Form
         tb_decy.Text = SumoConverter.ToString(chart.YFormat.Decimals);
         tb_width.Text = pb_axles.Width.ToString();
         tb_height.Text = pb_axles.Height.ToString();
-        // For X, any AutoMode other than Off counts as "fixed value" and ticks the box; for Y, a
-        // false auto flag does.
-        cb_maxx.Checked = (chart.AutoXMax != AutoMode.None);
+        // For X, AutoMode None counts as "fixed value" and ticks the box; for Y, a false auto
+        // flag does.
+        cb_maxx.Checked = (chart.AutoXMax == AutoMode.None);
         cb_maxy.Checked = !chart.AutoYMax;
-        cb_minx.Checked = (chart.AutoXMin != AutoMode.None);
+        cb_minx.Checked = (chart.AutoXMin == AutoMode.None);
         cb_miny.Checked = !chart.AutoYMin;
         // These handlers are called directly because setting Checked to a value it already has
         // raises no CheckedChanged event, so the text boxes and the copy's auto flags would
