@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Xml;
 using Sumo.Engine;
 using Sumo.GUI.Charts.Timecharts;
 using Sumo.GUI.Charts.Timecharts.CustomCharts;
@@ -129,6 +130,67 @@ namespace Program.Tests.Charts
                     Assert.Equal(AutoMode.Growing, dialog.ModifiedChart.AutoXMax);
                 }
             }
+        }
+
+        [Fact]
+        public void A_series_whose_variable_is_gone_leaves_the_saved_data_of_the_others_on_their_own_lines()
+        {
+            using (var p = new ChartProject())
+            {
+                var tab = new TimeChartTab(p.Project, 10);
+                var q = tab.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__Q"), -1);
+                var t = tab.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__T"), -1);
+                var lab = tab.Chart.AddMeasuredParameter("Lab");
+                for (int i = 0; i <= 4; i++)
+                {
+                    tab.Chart.Chart.AddDataPoint(q, new PointD(i, 100 + i));
+                    tab.Chart.Chart.AddDataPoint(t, new PointD(i, 200 + i));
+                }
+                tab.Chart.Chart.AddDataPoint(lab, new PointD(1.5, 7));
+                XmlNode xml = ChartProject.ToXml(sb => tab.ObjectXML(sb, ""));
+                // the model no longer has Q
+                xml.SelectSingleNode("timechart/simulated_serie[@name='Sumo__Plant__Q']").Attributes["name"].Value = "Sumo__Plant__Gone__Q";
+
+                var back = new TimeChartTab(p.Project, 10);
+                back.FromXML(xml);
+                var lines = back.Chart.Chart.TimeLines;
+                Assert.Equal(new[] { "Sumo__Plant__T", "Lab" }, lines.Select(l => l.Name).ToArray());
+                Assert.Equal(new[] { 200.0, 201, 202, 203, 204 }, Ys(lines[0]));
+                Assert.Equal(new[] { 7.0 }, Ys(lines[1]));
+            }
+        }
+
+        [Fact]
+        public void An_XYChart_series_whose_variable_is_gone_leaves_the_saved_data_of_the_others_on_their_own_lines()
+        {
+            using (var p = new ChartProject())
+            {
+                var tab = new XYChartTab(p.Project, 10);
+                tab.Chart.SumoNameXAxle = p.Variable("Sumo__Plant__T");
+                var q = tab.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__Q"), -1);
+                var v = tab.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__V"), -1);
+                for (int i = 0; i <= 4; i++)
+                {
+                    tab.Chart.Chart.AddDataPoint(q, new PointD(i, 100 + i));
+                    tab.Chart.Chart.AddDataPoint(v, new PointD(i, 300 + i));
+                }
+                XmlNode xml = ChartProject.ToXml(sb => tab.ObjectXML(sb, ""));
+                xml.SelectSingleNode("xychart/simulated_serie[@name='Sumo__Plant__Q']").Attributes["name"].Value = "Sumo__Plant__Gone__Q";
+
+                var back = new XYChartTab(p.Project, 10);
+                back.FromXML(xml);
+                var line = back.Chart.Chart.TimeLines.Single();
+                Assert.Equal("Sumo__Plant__V", line.Name);
+                Assert.Equal(new[] { 300.0, 301, 302, 303, 304 }, Ys(line));
+            }
+        }
+
+        private static double[] Ys(TimeLine line)
+        {
+            var ys = new System.Collections.Generic.List<double>();
+            for (var curr = line.Points.start; curr != null; curr = curr.next)
+                ys.Add(curr.value.Y);
+            return ys.ToArray();
         }
 
         [Fact]

@@ -13,6 +13,10 @@ namespace Sumo.GUI.Charts.Timecharts
         /// saveAllX defaults to false, so callers who omit it keep the default X-value behaviour.
         /// </summary>
         void Save(CustomCharts.TimeChart chart, BasicProject project, string filename, bool saveAllX = false);
-        void Load(CustomCharts.TimeChart chart, BasicProject project, string filename);
+        /// <summary>
+        /// lines holds the chart's lines in the order they were saved, null where a saved line
+        /// was not recreated, so that each data block goes to its own line.
+        /// </summary>
+        void Load(CustomCharts.TimeChart chart, BasicProject project, string filename, System.Collections.Generic.List<TimeLine> lines);
     }
 }

@@ -157,7 +157,7 @@ namespace Sumo.GUI.Charts.Timecharts {
 		const int maxlen = 128;
 
 		///<inheritdoc/>
-		public void Load(CustomCharts.TimeChart chart, BasicProject project, string filename) {
+		public void Load(CustomCharts.TimeChart chart, BasicProject project, string filename, List<TimeLine> lines) {
 			FileStream fs = null;
 			try {
 				var linelengths = new List<List<double>>();
@@ -180,7 +180,12 @@ namespace Sumo.GUI.Charts.Timecharts {
 							var d = LoadDoubleList(fs, linelengths[xlineindex].Count);
 
 							//find the corresponding line and insert/replace the data
-							TimeLine tl = chart.TimeLines[_yLine];
+							TimeLine tl = lines[_yLine];
+							// The block of a saved line that was not recreated is read past.
+							if (tl == null) {
+								_yLine++;
+								break;
+							}
 							tl.Points.Clear();
 							for (int i = 0; i < d.Count; i++) {
 								// The final false is passed for every restored point; its meaning

@@ -755,6 +755,9 @@ namespace Sumo.GUI.Charts.Timecharts
                 _chart.XAxleConversion = UnitConverter.MasterInstance.GetConversion("d", "d");
 
             string datasrc = ProjectXmlHelper.ReadParamString(node, "datasrc", "");
+            // The lines in their saved order, null for a series that is not recreated, so the
+            // data file's blocks are matched to their own lines.
+            List<TimeLine> savedLines = new List<TimeLine>();
 
             foreach (XmlNode xn in node.ChildNodes)
             {
@@ -796,6 +799,9 @@ namespace Sumo.GUI.Charts.Timecharts
                         }
                     default: break;
                 }
+                // name is set only for a saved series.
+                if (name != null)
+                    savedLines.Add(tl);
                 if (tl != null)
                 {
                     int rcol = ProjectXmlHelper.ReadParamInt(xn, "colorR", -1);
@@ -847,7 +853,7 @@ namespace Sumo.GUI.Charts.Timecharts
             if (!String.IsNullOrEmpty(datasrc))
             {
                 ITimeChartSerializer serializer = new SimpleBinaryTimeChartSerializer();
-                serializer.Load(_chart, _project, System.IO.Path.Combine(_project.ProjectDataPath, datasrc));
+                serializer.Load(_chart, _project, System.IO.Path.Combine(_project.ProjectDataPath, datasrc), savedLines);
             }
         }
 

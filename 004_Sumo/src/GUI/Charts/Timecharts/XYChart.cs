@@ -208,6 +208,9 @@ namespace Sumo.GUI.Charts.Timecharts {
 			_chart.YFormat.Decimals = ProjectXmlHelper.ReadParamInt(node, "decy", _chart.YFormat.Decimals);
 			string xunit = ProjectXmlHelper.ReadParamString(node, "xunit", "!!SystemDefault!!");
 			string datafile = ProjectXmlHelper.ReadParamString(node, "datasrc", "");
+			// The lines in their saved order, null for a series that is not recreated, so the
+			// data file's blocks are matched to their own lines.
+			System.Collections.Generic.List<TimeLine> savedLines = new System.Collections.Generic.List<TimeLine>();
 			int yalter = ProjectXmlHelper.ReadParamInt(node, "yalter", 0);
 			// Only values 0 and 1 are accepted; anything else keeps the current AlterFunction.
 			if (yalter >= 0 && yalter < 2) { _chart.AlterFunction = (AlterFunction)yalter; }
@@ -244,8 +247,8 @@ namespace Sumo.GUI.Charts.Timecharts {
 						t = VariableItem.Create(null, _project.Plant, fullname);
 						if (t.Type == VariableType.Undefined) {
 							_project.ErrorManager.AddError(Logic.Projects.BasicErrorTypes.Warning, LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING", node.ParentNode.Attributes["name"]==null ? "(null)" : node.ParentNode.Attributes["name"].Value,child.Attributes["name"].Value), LanguageSupport.Instance().Translate("@PROJECTISSUES_TIMELINEMISSING_SUGGESTION"), 0);
-							// No line is created for a missing variable, so the data file's Y
-							// blocks no longer line up with the remaining lines.
+							// No line is created for a missing variable; its data block is
+							// skipped by position.
 							t = null;
 						} else {
 							t2 = AddSimulatedParameter(t, arrayindex);
@@ -256,6 +259,10 @@ namespace Sumo.GUI.Charts.Timecharts {
 						name = ProjectXmlHelper.ReadParamString(child, "name", string.Empty);
 						t2 = AddMeasuredParameter(name);
 						break;
+				}
+				// name is set only for a saved series.
+				if (name != null) {
+					savedLines.Add(t2);
 				}
 
 				if (t2 != null) {//if the node is a simulated_serie or a measured_serie and we have a valid t2
@@ -284,7 +291,7 @@ namespace Sumo.GUI.Charts.Timecharts {
 			// Binary data is loaded after all lines are created, because it fills them by position
 			// and replaces points set from the XML.
 			if (!string.IsNullOrEmpty(datafile)) {
-				new SimpleBinaryTimeChartSerializer().Load(_chart, _project, Path.Combine(_project.ProjectDataPath, datafile));
+				new SimpleBinaryTimeChartSerializer().Load(_chart, _project, Path.Combine(_project.ProjectDataPath, datafile), savedLines);
 			}
 		}
 	}
