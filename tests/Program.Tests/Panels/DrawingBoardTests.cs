@@ -74,5 +74,25 @@ namespace Program.Tests.Panels
             Assert.Contains(t1.VisibleName, cb.Items.Cast<object>());
             Assert.Contains(t2.VisibleName, cb.Items.Cast<object>());
         });
+
+        [Fact]
+        public void A_pipe_between_two_ports_facing_down_bends_below_both_ports() => Ui.Run(() =>
+        {
+            ProcUnit t1 = _host.Add("tank"), t2 = _host.Add("tank");
+            // a quarter turn puts the first tank's effluent at its bottom, three put the second
+            // tank's influent there; the influent lies lower, so the input stub is clamped to 2
+            t1.Rotates = 1;
+            t2.Rotates = 3;
+            t1.Location = new PointF(100, 100);
+            t2.Location = new PointF(300, 300);
+            Pipe pipe = _host.Plant.Connect(t1.GetConnector("Effluent"), t2.GetConnector("Influent"));
+            using (var bmp = new Bitmap(500, 500))
+            using (Graphics g = Graphics.FromImage(bmp))
+                PanelHost.Call(_board, "BasicDrawingBoard_Paint", _board, new PaintEventArgs(g, new Rectangle(0, 0, 500, 500)));
+
+            Assert.Equal(2f, pipe.InputStart);
+            Assert.Equal(pipe.Input.AbsPos.Y + pipe.InputStart, pipe.InputPoint.Y, 3);
+            Assert.Equal(pipe.Output.AbsPos.Y + pipe.OutputStart, pipe.OutputPoint.Y, 3);
+        });
     }
 }

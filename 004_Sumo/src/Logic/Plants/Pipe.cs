@@ -407,11 +407,6 @@ namespace Sumo.Logic.Plants
                 //Fix input start and output start
                 x = 0.5f * (Input.AbsPos.Y + _inputstart * _dInp.Y + Output.AbsPos.Y + _outputstart * _dOut.Y);
 
-                // These points are set before the clamp below moves x, so after a clamp they use
-                // the unclamped x. The X-axis branch sets them after the clamp.
-                _pInp = new Vector2D(Input.AbsPos.X, x);
-                _pOut = new Vector2D(Output.AbsPos.X, x);
-                
                 _inputstart = _dInp.Y * (x - Input.AbsPos.Y);
                 _outputstart = _dInp.Y * (x - Output.AbsPos.Y);
 
@@ -427,6 +422,9 @@ namespace Sumo.Logic.Plants
                     x = Output.AbsPos.Y + _outputstart * _dOut.Y;
                     _inputstart = _dInp.Y * (x - Input.AbsPos.Y);
                 }
+
+                _pInp = new Vector2D(Input.AbsPos.X, x);
+                _pOut = new Vector2D(Output.AbsPos.X, x);
             }
 
             _point = (PointF)(0.5f * (_pInp + _pOut));
