@@ -78,6 +78,28 @@ namespace Program.Tests.Logic
         }
 
         [Fact]
+        public void PipeInputIsNotMovedOntoAnInputThatHoldsAPipe()
+        {
+            BasicProject project = LogicEnvironment.NewProject("reconnect");
+            WorkingTable table = project.Plant;
+            ProcUnit r1 = table.AddUnit(table.UnitPalette.Units["reactor"], false);
+            ProcUnit r2 = table.AddUnit(table.UnitPalette.Units["reactor"], false);
+            ProcUnit r3 = table.AddUnit(table.UnitPalette.Units["reactor"], false);
+            Pipe first = table.Connect(r1.GetConnector("Effluent"), r2.GetConnector("Influent"));
+            Pipe second = table.Connect(r3.GetConnector("Effluent"), r1.GetConnector("Influent"));
+
+            // the drawing board drops the second pipe's input end on the first pipe's input; the
+            // group lets the command run without a licence
+            UndoManager.Instance.BeginGroupCommandExecution(new GroupCommand());
+            table.ChangePipeInput(second, r2.GetConnector("Influent"));
+            UndoManager.Instance.FinishGroupCommandExecution();
+
+            Assert.Same(first, Assert.Single(r2.GetConnector("Influent").Pipes));
+            Assert.Same(r1.GetConnector("Influent"), second.Input);
+            Assert.Same(second, Assert.Single(r1.GetConnector("Influent").Pipes));
+        }
+
+        [Fact]
         public void PlantFileOfAnotherVersionLoadsWithWarning()
         {
             BasicProject project = LogicEnvironment.NewProject("version");

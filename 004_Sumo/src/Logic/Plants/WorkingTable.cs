@@ -712,6 +712,7 @@ namespace Sumo.Logic.Plants
 		public void ChangePipeInput(Pipe pipe, Connector newcon)
 		{
 			if (newcon.CType != ConIO.Inp) { return; }
+			if (newcon.Pipes.Count > 0) { return; }
 			_undomanager.Execute(new ChangePipeInputCommand(_project, pipe, newcon));
 		}
 
