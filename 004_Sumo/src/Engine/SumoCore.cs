@@ -960,9 +960,9 @@ namespace Sumo.Engine
                         }
                         // The short name is the text after the last delimiter. With the default
                         // "__", "a__b__c" gives "c", and a name without the delimiter is kept
-                        // whole, because LastIndexOf returns -1 and -1 + 2 skips the first 2
-                        // characters... for such a name the result starts at index 1.
-                        variable.FormattedName = variable.Name = var.Substring(var.LastIndexOf(NameSpaceDelimiter) + NameSpaceDelimiter.Length);
+                        // whole.
+                        int last = var.LastIndexOf(NameSpaceDelimiter);
+                        variable.FormattedName = variable.Name = last < 0 ? var : var.Substring(last + NameSpaceDelimiter.Length);
                         variable.NameIndex = count;
                         Variables[var] = variable;
                         count++;

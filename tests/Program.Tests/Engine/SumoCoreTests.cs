@@ -44,5 +44,28 @@ namespace Program.Tests.Engine
             core.CSumo_Destroy();
             core.FreeCore();
         }
+
+        [Fact]
+        public void A_variable_without_a_namespace_keeps_its_whole_name_as_short_name()
+        {
+            INIManager.Instance["ModelDll_MaxSize"] = "600000000";
+            string model = Path.Combine(Path.GetTempPath(), "g004a_core_" + Guid.NewGuid().ToString("N") + ".model");
+            File.WriteAllText(model, "SUMOMODEL 1\nTemperature\tREAL\tC\t20\nSumo__Plant__Q\tREAL\tm3/d\t5\n");
+            var core = new SumoCore();
+            Assert.True(core.LoadCore("sumocore.dll"), core.LastError);
+            try
+            {
+                Assert.Equal(InitModelReturnVal.OK, core.InitModel(model, true));
+                Assert.Equal("Temperature", core.Variables["Temperature"].Name);
+                Assert.Equal("Q", core.Variables["Sumo__Plant__Q"].Name);
+            }
+            finally
+            {
+                core.Stop();
+                core.CSumo_Destroy();
+                core.FreeCore();
+                File.Delete(model);
+            }
+        }
     }
 }
