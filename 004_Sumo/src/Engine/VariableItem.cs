@@ -102,7 +102,8 @@ namespace Sumo.Engine
 
 		/// <summary>
 		/// Rebuilds FullName from Type and the owners. Unit and model cases need OwnerUnit,
-		/// OwnerModel or OwnerConnector set, or they throw on null.
+		/// OwnerModel or OwnerConnector set, or they throw on null. An Undefined item keeps its
+		/// FullName and NameSpace.
 		/// </summary>
 		public void Reconstruct() {
 			StringBuilder sb = new StringBuilder();
@@ -147,6 +148,10 @@ namespace Sumo.Engine
 					FullName = string.Format("{0}{1}__<<{2}__{3}__{4}", "Sumo__Plant__", OwnerConnector.Owner.GetFullName(),
 						OwnerConnector.PipedName, HumanToAsciiConversion.Translate(OwnerModel.Name, "_"), Symbol);
 					break;
+				case VariableType.Undefined:
+					// A path whose middle parts matched no unit, pipe, connector or model keeps
+					// the name it was created with.
+					return;
 				default:
 					throw new NotImplementedException(string.Format("This type of variable is not implemented: {0}\nOriginal name: {1}", Type.ToString(), FullName));
 			}

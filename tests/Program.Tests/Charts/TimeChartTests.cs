@@ -63,6 +63,24 @@ namespace Program.Tests.Charts
         }
 
         [Fact]
+        public void TimeChart_KeepsALineWhoseUnitIsNotInThePlantThroughAnEngineRefresh()
+        {
+            using (var p = new ChartProject())
+            {
+                p.LoadModel();
+                var tab = new TimeChartTab(p.Project, 10);
+                // the plant has no unit Tank1, so the path stays unresolved
+                tab.Chart.AddSimulatedParameter(p.Variable("Sumo__Plant__Tank1__param__V"), -1);
+
+                // after a build the main window refreshes the lines from the engine
+                tab.UpdateFromEngine(p.Engine);
+                var line = tab.Chart.Chart.TimeLines.Single();
+                Assert.Equal("Sumo__Plant__Tank1__param__V", line.Name);
+                Assert.Equal("m3", line.MeasuredNativeUnit);
+            }
+        }
+
+        [Fact]
         public void XYChart_DrawsAgainstItsXVariable_AndKeepsItThroughProjectXml()
         {
             using (var p = new ChartProject())
