@@ -94,5 +94,24 @@ namespace Program.Tests.Plugins
             Assert.Equal("1/2/2", File.ReadAllText(Path.Combine(output, "Dynamic", "tldr.txt")).Trim());
             mainform.Dispose();
         }
+
+        [Fact]
+        public void A_result_of_the_opposite_sign_to_the_reference_fails()
+        {
+            string dir = PluginHost.NewDir("testing");
+            PluginHost.Start(dir, "WorkingDirectory=" + dir);
+            var testing = PluginList.Testing;
+            string data = Path.Combine(PluginHost.Data, "Testing");
+            var entry = new TestEntry("sign.sumo");
+            entry.Entry.ReferenceHeaders = Path.Combine(data, "tsvheaders.tsv");
+            entry.Entry.ReferenceTSV = Path.Combine(data, "reference.tsv");
+            entry.Entry.ResultTSV = Path.Combine(data, "result_sign.tsv");
+            Set(testing, "_currentRun", entry.Entry);
+
+            // SNHx -0.1 against the reference 0.1: neither is 1.1 times the other, yet they differ by 0.2
+            Assert.False((bool)Call(testing, "CheckTSVValues"));
+            Assert.Equal("red", entry.Entry.PassedColor);
+            Assert.Contains("<td>Sumo__Plant__Effluent__SNHx</td>", entry.Entry.Passed);
+        }
     }
 }

@@ -503,9 +503,10 @@ namespace Sumo.Plugins.Testing
 					else
 					{
 						// Relative check first: a value fails only if one side is at least 1.1
-						// times the other and they also differ by 0.1 or more, e.g. ref 0.05 and
-						// result 0.1 differ twofold but pass on the absolute test.
-						if ((referenceval / curval >= 1.1) || (curval / referenceval >= 1.1))
+						// times the other, or their signs differ, and they also differ by 0.1 or
+						// more, e.g. ref 0.05 and result 0.1 differ twofold but pass on the
+						// absolute test.
+						if ((referenceval / curval >= 1.1) || (curval / referenceval >= 1.1) || (Math.Sign(referenceval) != Math.Sign(curval)))
 						{
 							if (Math.Abs(referenceval - curval) >= 0.1)
 							{
