@@ -40,6 +40,8 @@ namespace Program.Tests.Gui
             var guard = new System.Windows.Forms.Timer { Interval = 15000 };
             guard.Tick += (s, e) => { guard.Stop(); loadingLeftOpen = loading.Visible; loading.DialogResult = DialogResult.Cancel; };
             guard.Start();
+            // As under a debugger on Windows: a control touched from a thread that did not make it throws.
+            Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
                 SumoStart.OpenProject(bad);
@@ -52,6 +54,7 @@ namespace Program.Tests.Gui
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = false;
                 guard.Stop();
                 end = DateTime.Now;
                 user.Join();

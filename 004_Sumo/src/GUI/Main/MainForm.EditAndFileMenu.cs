@@ -570,8 +570,10 @@ namespace Sumo.GUI.Main
                 _currentProject?.Ev_LoadingEvent("Load aborted", Constants.Loading.LoadingFinished);
                 if (!SumoSettings.GUISettings.PullExamples)
                 {
-                    SumoMessageBox.Show("Unable to open project:\n\n" + ex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    handleCloseProject(true);
+                    this.Invoke((MethodInvoker)(() => {
+                        SumoMessageBox.Show("Unable to open project:\n\n" + ex.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        handleCloseProject(true);
+                    }));
                 }
 
                 return;
